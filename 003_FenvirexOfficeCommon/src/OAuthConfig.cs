@@ -1,0 +1,54 @@
+using DevDefined.OAuth.Framework;
+using fastJSON;
+using System;
+using System.IO;
+
+namespace Fenvirex.Office.Common
+{
+    /// <summary>
+    /// Stores no token in memory; every get reads the file again and every set overwrites it.
+    /// </summary>
+    public class OAuthConfig
+    {
+        /// <summary>
+        /// An Fenvirex access token
+        /// <seealso cref="TokenBase"/>
+        /// </summary>
+        /// <remarks>Use this to save and restore a token for subsequent use</remarks>
+        public TokenBase AccessToken
+        {
+            get
+            {
+                // Getter and setter must build the same folder and file name, or a saved token
+                // will not be found on later runs.
+                var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\";
+                var tokenPath = path + "token.json";
+                if (Directory.Exists(path) && File.Exists(tokenPath))
+                {
+                    var str = File.ReadAllText(tokenPath);
+                    return JSON.Instance.ToObject<TokenBase>(str);
+                }
+                // Null means no token has been saved yet.
+                return null;
+            }
+            set
+            {
+
+                var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\";
+                var tokenPath = path + "token.json";
+                if (!Directory.Exists(path))
+                {
+                    // The folder is created on first save, since WriteAllText does not create
+                    // missing folders.
+                    Directory.CreateDirectory(path);
+                }
+                File.WriteAllText(tokenPath, JSON.Instance.ToJSON(value));
+            }
+        }
+
+        public void SaveAccessToken(TokenBase token)
+        {
+            AccessToken = token;
+        }
+    }
+}

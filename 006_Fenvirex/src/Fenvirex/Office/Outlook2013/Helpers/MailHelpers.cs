@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Fenvirex.Office.Common.Api;
+using Fenvirex.Office.Outlook2013.UI.ViewModels;
+using Fenvirex.Office.Outlook2013.UI.Window;
+using Fenvirex.Office.Outlook2013.ViewModel;
+using Microsoft.Office.Interop.Outlook;
+using Exception = System.Exception;
+
+namespace Fenvirex.Office.Outlook2013.Helpers
+{
+    public static partial class MailHelper
+    {
+        private const string HIDE_ATTACHMENT_MARKER = "urn:schemas:mailheader:X-MS-Exchange-Organization-Untrusted";
+
+        /// <summary>
+        /// This will check the integrity of an attachment and return true if it has been checked for saving.
+        /// </summary>
+        /// <param name="mail">The mail to check.</param>
+        /// <param name="vm">The viewmodel to make the window data bind with.</param>
+        /// <param name="emailId">The email ID to check against if this mail has already been verified.</param>
+        /// <param name="api">The API to call out to in the event of a required ASAPI upload.</param>
+        /// <param name="existingAttachments">The existing attachments to check against.</param>
+        /// <returns>True to proceed to save, false otherwise.</returns>
+        public static async Task<bool> CheckMailAttachmentIntegrity(MailItem mail, AttachmentIntegrityCheckViewModel vm, string emailId, FenvirexApi api, List<object> existingAttachments)
+        {
+            // first check the mail and see if we actually have to worry about any attachments.
+            if (mail.Attachments.Count == 0)
+            {
+                return true;
+            }
+
+            // check the LastModificationTime, which is the closest role I can find to identify
+            // whether or not the email has been modified since last attempting to save.
+            if (emailId == (mail.GetFolderPath() + ":" + mail.EntryID + "-" + mail.LastModificationTime))
+            {
+                return true;
+            }
+
+            const string flagName = "WroteAttachmentsToNfs";
+            const string systemNfsPathProp = "urn:schemas:httpmail:x-asfolder-systemnfspath";
+            var hasEmailRetainedEntry = false;
+
+            // The check below operates quickly, but is less foolproof.
+            try
+            {
+                var existingRetainedMailIds = vm.RetainedEmailAttachmentsToIntegrityDictonary.Keys.ToArray();
+                foreach (var eid in existingRetainedMailIds)
+                {
+                    // Only the text before the first '-' is compared. A retained entry can
+                    // therefore match even when its modification time differs.
+                    if (emailId.Split('-')[0] != eid.Split('-')[0]) continue;
+                    hasEmailRetainedEntry = true;
+                    break;
+                }
+            }
+            catch (Exception) {}
+
+            if (hasEmailRetainedEntry)
+            {
+                return true;
+            }
+
+            // Create the dictionary here to hold our attachments.
+            var attachmentsToProcess = new Dictionary<string, byte[]>();
+
+            // save each attachment to a bytearray so we can store it and act on it later.
+            for (var i = mail.Attachments.Count; i >= 1; i--)
+            {
+                try
+                {
+                    // we need to check each attachment to see if it has our ASAPI flag...
+                    // this flag dictates what happens when we send
+                    var at = mail.Attachments[i];
+                    PropertyAccessor pa = null;
+                    const string flag = HIDE_ATTACHMENT_MARKER;
+
+                    try
+                    {
+                        pa = at.PropertyAccessor;
+                        // If the property is missing or is not a bool, the cast throws and the
+                        // attachment goes to the error path below.
+                        var f = (bool)pa.GetProperty(flag);
+                        // True means an earlier pass already handled this attachment, because the
+                        // marker is set on line 101.
+                        if (f)
+                        {
+                            continue;
+                        }
+
+                        var fileName = at.FileName;
+                        // This fixes the current index so the lambda below sees this attachment's
+                        // position rather than the changing loop variable.
+                        var index = i;
+
+                        // By De Morgan's law, the attachment is collected when
+                        // WroteAttachmentsToNfs is set. It is also collected when both of these
+                        // hold: an existing attachment has the same display name and oldNfsPath
+                        // "AttachmentIndex" plus the index (for example "AttachmentIndex3"), and
+                        // the system NFS path property is non-null.
+                        if (!(pa.GetProperty(flagName) == null && (!existingAttachments.Any((dynamic ex) => ex.displayName == fileName && ex.oldNfsPath == "AttachmentIndex" + index) ||
+                            (bool?)pa.GetProperty(systemNfsPathProp) == null)))
+                        {
+                            // Dictionary.Add throws on a second attachment with the same file
+                            // name. That attachment is then recorded as errored and logged.
+                            attachmentsToProcess.Add(at.FileName, (byte[])at.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37010102"));
+                        }
+                        try
+                        {
+                            // This marks the attachment as handled so later passes skip it, even
+                            // when it was not collected. A failure to set it is ignored.
+                            pa.SetProperty(flag, true);
+                        }
+                        catch (Exception)
+                        { }
+                    }
+                    catch (Exception e)
+                    {
+                        // The error is recorded for the window and then rethrown, so the outer
+                        // handler logs it and the loop continues.
+                        vm.ErroredAttachments.Add(new ErroredAttachmentViewModel { File = at, ErrorMessage = e.Message });
+
+                        throw;
+                    }
+                }
+                catch(Exception e)
+                {
+                    // just keep going.
+                    ApplicationState.ExceptionHandler(e);
+                }
+            }
+
+            // Diagnostics are written only when at least one attachment was collected.
+            if (attachmentsToProcess.Any())
+            {
+                var emailInfo = "";
+                var environmentInfo = "";
+
+                var outlook = new OutlookEnvironment();
+                emailInfo = String.Concat(emailInfo, "EntryId: ", mail.EntryID, "\n");
+                emailInfo = String.Concat(emailInfo, "\t ConversationId: ", mail.ConversationID, "\n");
+                emailInfo = String.Concat(emailInfo, "\t Attachment Count: ", attachmentsToProcess?.Count ?? 0, "\n");
+                emailInfo = String.Concat(emailInfo, "\t Has Fenvirex Flag: ", attachmentsToProcess.Any(), "\n");
+                emailInfo = String.Concat(emailInfo, "^-----------------\n");
+
+                environmentInfo = String.Concat(environmentInfo, "IsLoggedInToFenvirex: ", outlook.asSession.IsLoggedIn(), "\n");
+                environmentInfo = String.Concat(environmentInfo, "\t OfficeVersion: ", outlook.GetOfficeVerion(), "\n");
+                environmentInfo = String.Concat(environmentInfo, "\t OfficeBitVersion: ", outlook.GetOfficeBitVersion(), "\n");
+                environmentInfo = String.Concat(environmentInfo, "^-----------------\n");
+
+                ApplicationState.DebugHandler(String.Concat("Attempting to cache email locally...\n",
+                                    "---- Mail Info ----------\n",
+                                    emailInfo,
+                                    "---- Environment Info ---\n",
+                                    environmentInfo
+                                    ));
+            }
+
+
+            // The key format matches the check on line 41, so an unchanged mail returns early next
+            // time.
+            var localMailId = mail.GetFolderPath() + ":" + mail.EntryID + "-" + mail.LastModificationTime;
+
+            // add to the viewmodel
+            vm.RetainedEmailAttachmentsToIntegrityDictonary.Add(localMailId, attachmentsToProcess);
+            return true;
+        }
+    }
+}

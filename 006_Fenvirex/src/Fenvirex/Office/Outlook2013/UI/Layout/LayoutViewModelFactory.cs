@@ -1,0 +1,103 @@
+using System;
+using System.Reflection;
+using Fenvirex.Api;
+using Fenvirex.Office.Common;
+using Fenvirex.Office.Outlook2013.UI.Action;
+using Fenvirex.Office.Outlook2013.UI.Action.Document;
+using Fenvirex.Office.Outlook2013.UI.Action.Participant;
+using Fenvirex.Office.Outlook2013.UI.Action.Task;
+using Fenvirex.Office.Outlook2013.UI.Associate;
+using Fenvirex.Office.Outlook2013.UI.Authentication;
+using DevDefined.OAuth.Framework;
+
+namespace Fenvirex.Office.Outlook2013.UI.Layout
+{
+    /// <summary>
+    /// One factory holds a single API client and Configuration that every layout it builds shares.
+    /// </summary>
+    public class LayoutViewModelFactory
+    {
+        private readonly FenvirexApiClient api;
+        private readonly Configuration config;
+
+        public FenvirexApiClient Api { get { return api; } }
+
+        public LayoutViewModelFactory()
+        {
+            config = new Configuration();
+
+            // Wire up the token retrieved from the OAuth config. 
+            var oAuthConfig = new OAuthConfig();
+            TokenBase token = oAuthConfig.AccessToken;
+            FenvirexApiClientFactory factory = new FenvirexApiClientFactory();
+            api = factory.BuildApiClient("Fenvirex.Office.Outlook2013/" + Assembly.GetExecutingAssembly().GetName().Version.ToString(), token);
+            // Saving each new token lets the next start read the latest one.
+            api.CredentialsChanged += oAuthConfig.SaveAccessToken;
+            // Both calls return at their first await. Configuration values may change after
+            // layouts are already built.
+            SetActionAliasAsync();
+            CheckVersionAsync();
+        }
+
+        public LayoutViewModel BuildLayout()
+        {
+            var authViewModel = new AuthenticationViewModel(api);
+            var associateActionViewModel = new AssociateActionViewModel(api, config);
+            var participantVM = new ActionParticipantViewModel();
+            var uploadDocumentVM = new UploadDocumentViewModel(api, config);
+            var actionDetailVM = new ActionDetailViewModel(api, config);
+            var taskListVM = new TaskListViewModel(api);
+            var actionVM = new ActionViewModel(api, participantVM, uploadDocumentVM, actionDetailVM, taskListVM);
+
+            var vm = new LayoutViewModel(api, config, actionVM, authViewModel, associateActionViewModel);
+            return vm;
+        }
+
+        public void CleanLayout(LayoutViewModel layoutViewModel)
+        {
+        }
+
+        public TaskDetailViewWindow BuildTaskDetailWindow(TaskDetailViewModel vm)
+        {
+            var wnd = new TaskDetailViewWindow(vm);
+            return wnd;
+        }
+
+        private async void SetActionAliasAsync()
+        {
+            // The alias is fetched only if signed in at startup. A null or empty alias keeps the
+            // current value.
+            if(!api.Authorized)
+                return;
+
+            var alias = await api.GetActionAliasAsync();
+            
+            if (!string.IsNullOrEmpty(alias))
+            {
+                config.ActionAlias = alias;
+            }
+        }
+
+        private async void CheckVersionAsync()
+        {
+            var version = await api.GetCurrentVersionAsync();
+
+            if (version != null)
+            {
+                var assembly = Assembly.GetExecutingAssembly();
+                var thisVersion = AssemblyName.GetAssemblyName(assembly.Location).Version;
+
+                var apiVersion = new Version(version);
+
+                if (thisVersion.CompareTo(apiVersion) < 0)
+                {
+                    config.ShowUpdate = true;
+                    return;
+                }
+            }
+
+            config.ShowUpdate = false;
+
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Microsoft.Office.Interop.Outlook
+{
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// Values match the COM enum, so they are not consecutive: 2 and 3 are skipped.
+    /// </summary>
+    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlAttachmentType")]
+    public enum OlAttachmentType
+    {
+        /// <summary>
+        /// One is the lowest value; zero is not a defined attachment type.
+        /// </summary>
+        olByValue = 1,
+        olByReference = 4,
+        olEmbeddeditem = 5,
+        olOLE = 6
+    }
+}

@@ -1,0 +1,16 @@
+namespace Microsoft.Office.Interop.Outlook
+{
+    using System.Runtime.InteropServices;
+
+    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlMailRecipientType")]
+    public enum OlMailRecipientType
+    {
+        /// <summary>
+        /// Zero is the originator, so only 1 to 3 are real To, CC and BCC recipients.
+        /// </summary>
+        olBCC = 3,
+        olCC = 2,
+        olOriginator = 0,
+        olTo = 1
+    }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace Microsoft.Office.Interop.PowerPoint
+{
+    /// <summary>
+    /// Type-equivalent delegate raised when a protected view window is deactivated.
+    /// </summary>
+    [TypeIdentifier("91493440-5a91-11cf-8700-00aa0060263b", "Microsoft.Office.Interop.PowerPoint.EApplication_ProtectedViewWindowDeactivateEventHandler")]
+    public delegate void EApplication_ProtectedViewWindowDeactivateEventHandler([In][MarshalAs(UnmanagedType.Interface)] ProtectedViewWindow ProtViewWindow);
+}
