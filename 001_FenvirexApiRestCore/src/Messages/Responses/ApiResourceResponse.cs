@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Fenvirex.Api.Rest.Core.Helpers;
-using Fenvirex.Api.Rest.Core.JsonSerializer;
 namespace Fenvirex.Api.Rest.Core.Messages.Responses
 {
 	public class ApiResourceResponse<T> : ApiResponseBase
