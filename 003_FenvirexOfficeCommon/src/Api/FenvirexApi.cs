@@ -291,12 +291,12 @@ namespace Fenvirex.Office.Common.Api
 					{
 						status = apg.First().action.status,
 						modifiedTimestamp = apg.First().action.modifiedTimestamp,
-						actionId = apg.First().action.id,
+						id = apg.First().action.id,
 						name = apg.First().action.name,
 						actionTypeName = apg.First().action.actionType != null ? apg.First().action.actionType.name : "",
 						actionType = apg.First().action.actionType,
 						assignedTo = apg.First().action.assignedTo,
-						displayParticipants = (apg.First().action.actionType != null && apg.First().action.actionType.primaryParticipantType != null)
+						primaryParticipants = (apg.First().action.actionType != null && apg.First().action.actionType.primaryParticipantType != null)
 							? string.Join("; ", apg.Where(ap => ap.participantType.id == ap.action.actionType.primaryParticipantType.id).GroupBy(ap => ap.participant.id).Select(pg => pg.First().participant.displayName))
 							: ""
 					})

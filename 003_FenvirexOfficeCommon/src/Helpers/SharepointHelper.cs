@@ -25,8 +25,8 @@ namespace Fenvirex.Office.Common.Helpers
 
             if (Array.IndexOf(parts, "addf") > -1)
             {
-                // Action documents nest as actions\<action key>\<logbook key>, the two levels
-                // RemoveExpiredFiles walks when clearing the cache.
+                // Action documents nest as actions\<action key>\<logbook key>, with a timestamped
+                // folder per download below (BuildPath), the levels RemoveExpiredFiles walks.
                 string actionKey = CheckFolderName(parts[Array.IndexOf(parts, "a") + 1]);
                 string logbookKey = CheckFolderName(parts[Array.IndexOf(parts, "l") + 1]);
                 actionfolder += "actions\\" + actionKey + "\\" + logbookKey;
@@ -267,7 +267,7 @@ namespace Fenvirex.Office.Common.Helpers
                             {
                                 if (actionKeyFolder.Exists)
                                 {
-                                    foreach (DirectoryInfo folder in actionKeyFolder.GetDirectories())
+                                    foreach (DirectoryInfo folder in actionKeyFolder.GetDirectories().SelectMany(logbook => logbook.GetDirectories()))
                                     {
                                         FileInfo[] files = folder.GetFiles();
                                         FileInfo meta = files.FirstOrDefault(f => f.Extension == metaExtension);
@@ -312,7 +312,11 @@ namespace Fenvirex.Office.Common.Helpers
                                         }
                                     }
 
-                                    // Delete the action directory if there are no logbook directories remaining
+                                    // Delete the logbook directories left empty, then the action directory if none remain
+                                    foreach (DirectoryInfo logbook in actionKeyFolder.GetDirectories().Where(l => !l.EnumerateFileSystemInfos().Any()))
+                                    {
+                                        logbook.Delete();
+                                    }
                                     if (!actionKeyFolder.GetDirectories().Any())
                                     {
                                         actionKeyFolder.Delete();

@@ -25,6 +25,16 @@ namespace Fenvirex.Office.Common.Helpers
 
 		private bool CheckRunning;
 
+		/// <summary>
+		/// Names the environment setting that points the version file at another address.
+		/// </summary>
+		public const string VersionUrlSetting = "FENVIREX_VERSION_URL";
+
+		private static string VersionUrl
+		{
+			get { return Environment.GetEnvironmentVariable(VersionUrlSetting) ?? Constants.VersionUrl; }
+		}
+
 		public bool CheckRun;
 
 		public async Task CheckForUpdate()
@@ -115,7 +125,7 @@ namespace Fenvirex.Office.Common.Helpers
 		{
 			try
 			{
-				Process.Start("http://www.vendor.example/officeplugin");
+				Process.Start(Constants.UpdateDownloadUrl);
 			}
 			catch (Exception e)
 			{
@@ -133,7 +143,7 @@ namespace Fenvirex.Office.Common.Helpers
 			{
 				try
 				{
-					var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "http://resources.vendor.example/addin/outlook/2013/versionInfo.json");
+					var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, VersionUrl);
 					var response = await client.SendAsync(request);
 
 					var content = await response.Content.ReadAsStringAsync();

@@ -1,11 +1,9 @@
 using Fenvirex.Office.Common.Api;
-using Fenvirex.Office.Common.UI.Dialogs;
 using Fenvirex.Office.Common.UI.Interfaces;
 using System.IO.Compression;
 using System.Windows;
 using Fenvirex.Office.Common.Helpers;
 using Fenvirex.Office.Common.UI.ViewModels;
-using Fenvirex.Office.Common.UI.SaveFileTypes;
 
 namespace Fenvirex.Office.Common.Models
 {

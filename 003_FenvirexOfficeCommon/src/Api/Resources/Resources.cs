@@ -1,4 +1,3 @@
-using Fenvirex.Office.Common.Providers;
 using Fenvirex.Office.Common.Helpers;
 using Fenvirex.Api.Rest.Core;
 using Fenvirex.Api.Rest.Core.Messages.Responses;

@@ -1,5 +1,4 @@
 using Fenvirex.Api.Rest.Core;
-using Fenvirex.Api.Rest.Core.Messages.Requests;
 using Fenvirex.Api.Rest.Core.Messages.Responses;
 using fastJSON;
 using System.Threading.Tasks;

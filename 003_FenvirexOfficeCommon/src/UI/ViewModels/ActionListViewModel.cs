@@ -134,10 +134,10 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                     }
                 }
 
-                var filter = "action = " + this.ActionId + "AND isDeleted = 'F'";
+                var filter = "action = " + this.ActionId + " AND isDeleted = 'F'";
                 if (extensions != null)
                 {
-                    filter = filter + "AND extension iin (" + string.Join(",", extensions.Select(e => "'" + e + "'")) + ")";
+                    filter = filter + " AND extension iin (" + string.Join(",", extensions.Select(e => "'" + e + "'")) + ")";
                 }
 
                 // Newest first, capped at 200. Each folder therefore lists its documents newest

@@ -2,7 +2,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels {
     #region Using Directives
 
 
-    using Fenvirex.Office.Common.Api.EntityFramework;
     using Fenvirex.Office.Common.Helpers;
     using Fenvirex.Office.Common.UI.Interfaces;
 

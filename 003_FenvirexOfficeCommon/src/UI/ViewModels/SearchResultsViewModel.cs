@@ -8,7 +8,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels {
 
     using Fenvirex.Api.Rest.Core.Messages.Responses;
     using Fenvirex.Office.Common.Api;
-    using Fenvirex.Office.Common.Api.EntityFramework;
     using Fenvirex.Office.Common.Helpers;
     using Fenvirex.Office.Common.UI.Interfaces;
 

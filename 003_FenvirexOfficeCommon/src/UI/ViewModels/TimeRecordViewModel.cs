@@ -124,12 +124,14 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                 ShowRate = true;
                 Rate = record.rate.name;
             }
-            Description = record.notes;
-            Start = DateHelper.FormatDateTime(record.startTimestamp);
-            // The hour values are assigned to string properties as they stand, so the record must
+            // Read under the names TimeRecords.CreateTimeRecordAsync writes; the record carries no start
+            // of its own, so the time it was entered is shown.
+            Description = record.description;
+            Start = DateHelper.FormatDateTime(record.createdTimestamp);
+            // The minute values are assigned to string properties as they stand, so the record must
             // supply them as strings or null.
-            Actual = record.actualHours;
-            Billable = record.billableHours;
+            Actual = record.quantityActual;
+            Billable = record.quantityBillable;
         }
     }
 }

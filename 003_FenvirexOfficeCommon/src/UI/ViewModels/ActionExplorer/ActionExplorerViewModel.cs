@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Fenvirex.Api.Rest.Core.Interfaces.Data;
 using System.Windows.Input;
 using Fenvirex.Office.Common.Helpers;
 using System.Windows.Threading;
@@ -482,7 +481,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels.ActionExplorer
 
         #region Cleanup
 
-        public void Cleanup()
+        public override void Cleanup()
         {
             searchTimer = null;
             NavigationViewModel.NavigationItemChanged -= NavigationViewModel_NavigationItemChanged;
