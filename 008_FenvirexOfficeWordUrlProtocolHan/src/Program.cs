@@ -69,7 +69,7 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
             {
                 if (domain == "fenvirex.com" || domain == "fenvirexlabs.com")
                 {
-                    var absoluteUrl = uriResult.AbsoluteUri;
+                    var absoluteUrl = uriResult.GetLeftPart(UriPartial.Path);
                     int length = absoluteUrl.LastIndexOf(".") + 1;
                     string extension = absoluteUrl.Length > length ? absoluteUrl.Substring(length) : "";
 
@@ -221,7 +221,7 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
 
         private static async Task PrintFile(Uri uriResult)
         {
-            var absoluteUri = uriResult.AbsoluteUri;
+            var absoluteUri = uriResult.GetLeftPart(UriPartial.Path);
             int length = absoluteUri.LastIndexOf(".") + 1;
             string extension = absoluteUri.Length > length ? absoluteUri.Substring(length) : "";
 
@@ -277,7 +277,7 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
         private static async Task OpenInOffice(Uri uriResult)
         {
             Log("OpenInOffice()");
-            var absoluteUri = uriResult.AbsoluteUri;
+            var absoluteUri = uriResult.GetLeftPart(UriPartial.Path);
             int length = absoluteUri.LastIndexOf(".") + 1;
             string extension = absoluteUri.Length > length ? absoluteUri.Substring(length) : "";
 
@@ -390,7 +390,7 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
                 var metadata = new
                 {
                     uri = uri,
-                    datetime = DateTime.Now.ToString(),
+                    created = DateTime.Now.ToString(),
                     checkedout = false,
                     hash = "",
                     hashedlocation = ""
