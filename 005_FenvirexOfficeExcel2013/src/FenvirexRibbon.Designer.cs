@@ -195,6 +195,13 @@ namespace Fenvirex.Office.Excel2013
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup groupSettings;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup groupLoading;
         internal Microsoft.Office.Tools.Ribbon.RibbonLabel labelLoading;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonAuthorize;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonOpen;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonSave;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonSaveAs;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonDetails;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonSettings;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonUpdate;
     }
 
     [System.Diagnostics.DebuggerNonUserCode]

@@ -210,8 +210,16 @@ namespace Fenvirex.Office.Common.Models
             bool succeeded = await SharepointHelper.SaveToFenvirexAsync(FilePath);
             if (!succeeded)
             {
-                MessageBox.Show("Failed to save file to Fenvirex");
+                ShowSaveFailed();
             }
+        }
+
+        /// <summary>
+        /// Kept apart so that a save runs where WPF cannot be loaded.
+        /// </summary>
+        private static void ShowSaveFailed()
+        {
+            MessageBox.Show("Failed to save file to Fenvirex");
         }
 
         #endregion

@@ -61,9 +61,7 @@ namespace Fenvirex.Office.Powerpoint2013.Models
             {
                 // On failure the user sees a warning box and the method returns false; the
                 // exception is not rethrown.
-                MessageBox.Show(
-                    ex.InnerException + Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace,
-                    "Save failed", MessageBoxButton.OK, MessageBoxImage.Warning);
+                ShowSaveFailed(ex);
             }
 
             return false;
@@ -89,16 +87,27 @@ namespace Fenvirex.Office.Powerpoint2013.Models
                 // msoFalse is passed as the third argument, so the file is not saved in the
                 // embedded-fonts form.
                 presentation.SaveAs(url, format, Microsoft.Office.Core.MsoTriState.msoFalse);
+                // The details are read again, so FilePath names the new file the upload sends.
+                SetDetails(presentation.Name, presentation.Path);
                 // Local copies are removed and Saved is raised only if SaveAs does not throw.
                 DeleteLocalFiles(filePath, localPath);
                 OnSaved();
             }
             catch (Exception ex)
             {
-                MessageBox.Show(
-                    ex.InnerException + Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace,
-                    "Save failed", MessageBoxButton.OK, MessageBoxImage.Warning);
+                ShowSaveFailed(ex);
             }
+        }
+
+        /// <summary>
+        /// The warning box of a failed save, in a method of its own so that the saves do not need
+        /// the window assemblies unless a save fails.
+        /// </summary>
+        private static void ShowSaveFailed(Exception ex)
+        {
+            MessageBox.Show(
+                ex.InnerException + Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace,
+                "Save failed", MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
         public event EventHandler Saved;
