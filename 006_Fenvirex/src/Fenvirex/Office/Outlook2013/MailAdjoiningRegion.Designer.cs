@@ -1,4 +1,5 @@
-using Fenvirex.Office.Outlook2013.UI.Action.Task;
+using Fenvirex.Office.Outlook2013.Helpers;
+using Fenvirex.Office.Outlook2013.UI.ViewModels;
 using Microsoft.Office.Tools.Outlook;
 
 namespace Fenvirex.Office.Outlook2013
@@ -8,7 +9,7 @@ namespace Fenvirex.Office.Outlook2013
     {
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Integration.ElementHost elementHost1;
-        private UI.Layout.LayoutView layoutView1;
+        private UI.Views.LayoutView layoutView1;
 
         public MailAdjoiningRegion(Microsoft.Office.Interop.Outlook.FormRegion formRegion)
             : base(Globals.Factory, formRegion)
@@ -16,14 +17,16 @@ namespace Fenvirex.Office.Outlook2013
             this.InitializeComponent();
         }
 
-        private void MailAdjoiningRegion_FormRegionShowing(object sender, System.EventArgs e)
+        private async void MailAdjoiningRegion_FormRegionShowing(object sender, System.EventArgs e)
         {
             var mail = base.OutlookItem as Microsoft.Office.Interop.Outlook.MailItem;
 
             var vm = Globals.ThisAddIn.LayoutViewModelFactory.BuildLayout();
-            vm.SetMailObject(mail);
             layoutView1.DataContext = vm;
             vm.OpenTaskForm += OpenTaskForm;
+            vm.OpenAuthorizationForm += OpenAuthorizationForm;
+            vm.OpenSettings += OpenSettings;
+            await vm.Initialize(new MailWrapper(mail));
         }
 
         private void OpenTaskForm(TaskDetailViewModel vm)
@@ -32,12 +35,27 @@ namespace Fenvirex.Office.Outlook2013
             wnd.ShowDialog();
         }
 
+        private void OpenAuthorizationForm()
+        {
+            Globals.ThisAddIn.LayoutViewModelFactory.BuildAuthorizationWindow().ShowDialog();
+        }
+
+        private void OpenSettings()
+        {
+            Globals.ThisAddIn.LayoutViewModelFactory.BuildSettingsWindow().ShowDialog();
+        }
+
         private void MailAdjoiningRegion_FormRegionClosed(object sender, System.EventArgs e)
         {
-            var vm = layoutView1.DataContext as UI.Layout.LayoutViewModel;
+            var vm = layoutView1.DataContext as LayoutViewModel;
 
             if (vm != null)
+            {
                 vm.OpenTaskForm -= OpenTaskForm;
+                vm.OpenAuthorizationForm -= OpenAuthorizationForm;
+                vm.OpenSettings -= OpenSettings;
+                vm.Cleanup();
+            }
 
             layoutView1.DataContext = null;
         }
@@ -64,7 +82,7 @@ namespace Fenvirex.Office.Outlook2013
         private void InitializeComponent()
         {
             this.elementHost1 = new System.Windows.Forms.Integration.ElementHost();
-            this.layoutView1 = new UI.Layout.LayoutView();
+            this.layoutView1 = new UI.Views.LayoutView();
             this.SuspendLayout();
             // 
             // elementHost1
@@ -98,5 +116,33 @@ namespace Fenvirex.Office.Outlook2013
             manifest.FormRegionType = Microsoft.Office.Tools.Outlook.FormRegionType.Adjoining;
             manifest.Title = "FenviRexMailContext";
         }
+
+        #region Form Region Factory
+
+        /// <summary>
+        /// Makes the region for each mail Outlook shows, described by InitializeManifest.
+        /// </summary>
+        public class MailAdjoiningRegionFactory : Microsoft.Office.Tools.Outlook.IFormRegionFactory
+        {
+            private readonly Microsoft.Office.Tools.Outlook.FormRegionManifest _Manifest;
+
+            public MailAdjoiningRegionFactory()
+            {
+                this._Manifest = Globals.Factory.CreateFormRegionManifest();
+                MailAdjoiningRegion.InitializeManifest(this._Manifest, Globals.Factory);
+            }
+
+            public Microsoft.Office.Tools.Outlook.FormRegionManifest Manifest
+            {
+                get { return this._Manifest; }
+            }
+
+            public Microsoft.Office.Tools.Outlook.IFormRegion CreateFormRegion(object formRegion)
+            {
+                return new MailAdjoiningRegion((Microsoft.Office.Interop.Outlook.FormRegion)formRegion);
+            }
+        }
+
+        #endregion
     }
 }

@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Outlook = Microsoft.Office.Interop.Outlook;
-using Word = Microsoft.Office.Interop.Word;
-using System.Windows.Forms;
-using Microsoft.Office.Tools.Ribbon;
 using Fenvirex.Office.Common.Models;
-using Extensions = Fenvirex.Office.Common.Helpers.Extensions;
-using static Fenvirex.Office.Outlook2013.Helpers.DocManageHelper;
 using Fenvirex.Office.Common.Helpers;
-using ApiCallStatus = Fenvirex.Office.Common.Models.ApiCallStatus;
 using Fenvirex.Office.Common.Api;
 using Fenvirex.Office.Outlook2013.UI;
 using Fenvirex.Office.Outlook2013.UI.ViewModels;
@@ -88,7 +82,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers {
                                 // exist than attachments, nothing is done.
                                 if (emailAttachmentsForItem.Count < attachments.Count) { //could be >
                                     //call upload function
-                                    bool uploaded = await UploadAttachments(mailItem, emailAttachmentsForItem, emailId, api, vm);
+                                    bool uploaded = await UploadAttachments(mailItem, api, emailId, emailAttachmentsForItem, vm);
                                     if (uploaded) {
                                         vm.AddMessage($"Attachments uploaded for email {emailId}");
                                         emails.Add(emailId);

@@ -54,7 +54,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     folderModel.Checked.AddRange(emailIdsChecked);
 
                     vm.AddMessage(emailIdsChecked.Count + " uploaded sent emails found between " + attachmentCheckBoundary.ToShortDateString() + " and " + attachmentCheckCutOff.ToShortDateString() + " were found.");
-                    var emailAttachments = await GetEmailAttachments(emailIdsChecked, vm, api) as List<object>;
+                    var emailAttachments = await GetAttachments(vm, emailIdsChecked, api) as List<object>;
 
                     if (emailAttachments != null)
                     {
@@ -64,7 +64,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                             // Each uploaded email is paired with its own attachments by the
                             // attachment's email link id. An email with no attachments gets an
                             // empty list, which still counts as zero uploaded.
-                            emailAttachmentGroups.Add(new Tuple<dynamic, List<dynamic>>(email, emailAttachments.Where(ea => string.Equals(((dynamic)ea).links.email.id.ToString(), ((dynamic)email).id.ToString())).ToList()));
+                            emailAttachmentGroups.Add(new Tuple<dynamic, List<dynamic>>(email, emailAttachments.Where(ea => string.Equals(((dynamic)ea).email.id.ToString(), ((dynamic)email).id.ToString())).ToList()));
                         }
 
                         vm.AddMessage("Checking attachments in " + folder.Name);
@@ -175,7 +175,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                                 if (matchedEmail.Item2.Count() < attachments.Count) //if already all uploaded, no need to complete upload, but still record as Checked
                                                 {
                                                     emailId = ((dynamic)matchedEmail.Item1).id.ToString();
-                                                    var attachmentUploadComplete = await UploadAttachments(mailItem, matchedEmail.Item2, emailId, api, vm);
+                                                    var attachmentUploadComplete = await UploadAttachments(mailItem, api, emailId, matchedEmail.Item2, vm);
                                                     if (attachmentUploadComplete)
                                                     {
                                                         vm.AddMessage("Attachments uploaded for sent email " + emailId);

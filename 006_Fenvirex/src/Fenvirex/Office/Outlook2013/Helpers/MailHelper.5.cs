@@ -39,32 +39,6 @@ namespace Fenvirex.Office.Outlook2013.Helpers
         private static DateTime attachmentCheckCutOff = new DateTime(2015, 12, 31);
 
         /// <summary>
-        /// Get API email attachments.
-        /// </summary>
-        /// <param name="emails">the list of emails</param>
-        /// <param name="vm">the attachment integrity check view model</param>
-        /// <param name="api">Fenvirex API client</param>
-        /// <returns></returns>
-        private static async Task<List<object>> GetEmailAttachments(List<string> emails, dynamic vm, FenvirexApi api)
-        {
-            var emailId = vm.email.id;
-            var actionId = vm.email.id;
-
-            // Only attachments whose email.id matches the view model's email id are kept from the
-            // API result.
-            Func<dynamic, bool> idEqual = _ => _.email.id == emailId;
-
-            // Each kept attachment is paired with the id, so the returned list holds Tuple<object,
-            // string> values typed as object.
-            Func<dynamic, Tuple<object, string>> withActionId = _ => new Tuple<object, string>(_, actionId);
-
-            // emails.First() throws on an empty list, so callers must pass at least one address.
-            IEnumerable<object> attachments = await api.API.AttachmentEmails_Get(actionId: actionId, email: emails.First());
-
-            return attachments.Where(idEqual).Select(withActionId).ToList<object>();
-        }
-
-        /// <summary>
         /// Get email Id in FenviRex stored in the mail item.
         /// Though the email id should be passed as an integer, we convert it 
         /// to string to conform to the API specification.
@@ -296,15 +270,16 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     break;
             }
 
-            // The id joins file id and file name with ';'. For example, file id "12" and name
-            // "a.pdf" give "12;a.pdf", and index "3" becomes "AttachmentIndex3".
+            // The fields MailWrapper's upload writes: the file joins file id and file name with
+            // ';'. For example, file id "12" and name "a.pdf" give "12;a.pdf", and index "3"
+            // becomes "AttachmentIndex3".
             return new
             {
-                type = isInline ? "inline" : "attachment",
-                internetContentId = prAttachContentId,
-                filename = fileName,
-                index = "AttachmentIndex" + index,
-                id = fileId + ";" + fileName,
+                contentDisposition = isInline ? "inline" : "attachment",
+                mimeContentId = prAttachContentId,
+                displayName = fileName,
+                oldNfsPath = "AttachmentIndex" + index,
+                file = fileId + ";" + fileName,
                 email = new
                 {
                     id = emailId

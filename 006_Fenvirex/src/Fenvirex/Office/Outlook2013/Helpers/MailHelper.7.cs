@@ -4,9 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Fenvirex.Api.Rest.Core.Messages.Responses;
-using Fenvirex.Office.Common.Dialogs.ObjectViewer;
 using Fenvirex.Office.Common.Helpers;
-using Fenvirex.Office.Ribbon;
+using Fenvirex.Office.Outlook2013.UI.ViewModels;
 using Microsoft.Office.Interop.Outlook;
 using Fenvirex.Office.Common.Api;
 using Fenvirex.Office.Common.Api.Resources;
@@ -15,7 +14,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 {
     public static partial class MailHelper
     {
-        public static async Task<bool> UploadAttachments(MailItem mail, ApiClient api, string emailId, List<dynamic>existingAttachments, ViewModel vm)
+        public static async Task<bool> UploadAttachments(MailItem mail, FenvirexApi api, string emailId, List<dynamic>existingAttachments, AttachmentIntegrityCheckViewModel vm)
         {
             ErrorHelper.LogMessage("Upload Attachments");
             var success = true;
@@ -108,14 +107,9 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     var hidden = (long)attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37050003"); // PR_ATTACHMENT_HIDDEN
                     var pHidden = (long)attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
                     
-                    // Skips an attachment already on the filed email: a match on its content id in
-                    // "[cid:...]" form, a linked file with a hidden flag, no second flag and an
-                    // index over 100 with the same file name, or an embedded file with the same
-                    // name.
-                    if (!existingAttachments.Any(att =>
-                            (cid != null && att.asParam == "[cid:" + cid + "]") ||
-                            (hidden.ToString() == "32770" && pHidden == 0 && index > 100 && att.analysis.attachment_type == "Linked file" && fileName == att.filename) ||
-                            att.analysis.attachment_type == "Embedded file" && att.filename == fileName))
+                    // Skips an attachment already on the filed email: one with the same display
+                    // name and "AttachmentIndex" tag, as MailWrapper's upload records them.
+                    if (!existingAttachments.Any(att => att.displayName == fileName && att.oldNfsPath == "AttachmentIndex" + index))
                     {
                         await vm.UpdateState("Checking attachments", "Email " + emailId + " Uploading attachment " + j + " / " + attachmentCount);
                         //create the file

@@ -12,7 +12,6 @@ using Fenvirex.Office.Common.Api.Resources;
 using System.IO;
 using Fenvirex.Office.Common.Helpers;
 using Fenvirex.Office.Common.Api;
-using Fenvirex.Api.Rest.Core.Constants;
 using Fenvirex.Api.Rest.Core.Messages.Responses;
 
 namespace Fenvirex.Office.Outlook2013.Helpers
@@ -290,7 +289,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                         name.Contains("LogId")))
                     {
                         userProperties.Remove(i);
-                        i = 1;
+                        i = 0;
                     }
                 }
                 mail.Save();
@@ -710,7 +709,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                             { "fields[emails]", "id" },
                             { "fields[actions]", "id" },
                             { "include", "email,action" },
-                            { "filter", "email.id = " + emailId + "AND action.id = " + actionId }
+                            { "filter", "email.id = " + emailId + " AND action.id = " + actionId }
                         };
                         response = await api.Resources.EmailAssociations.Get(urlParameters);
                         if (response.Success)
@@ -850,7 +849,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                 }
                 if (missingAttachments)
                 {
-                    MessageBox.Show(missingAttachmentsCount + " attachment" + (missingAttachmentsCount > 1 ? "s" : "") + " unable to be uploaded");
+                    ShowMessage(missingAttachmentsCount + " attachment" + (missingAttachmentsCount > 1 ? "s" : "") + " unable to be uploaded");
                 }
                 return true;
             } else {
@@ -858,9 +857,21 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                 // the user which part to retry.
                 string emailOrAttachmentError = resultMailSuccess ? "the email" : "email attachments";
                 ErrorHelper.LogMessage("MailWrapper.UploadEmailAsync failed");
-                MessageBox.Show("There was a problem uploading " + emailOrAttachmentError + ", please retry", "Email Upload Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                ShowUploadError("There was a problem uploading " + emailOrAttachmentError + ", please retry");
                 return false;
             }
+        }
+
+        // WPF's MessageBox is kept out of UploadEmailAsync, so it runs where only these messages
+        // would need WPF.
+        private static void ShowMessage(string text)
+        {
+            MessageBox.Show(text);
+        }
+
+        private static void ShowUploadError(string text)
+        {
+            MessageBox.Show(text, "Email Upload Error", MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
         private async Task<bool> UploadAttachment(FenvirexApi api, int attachmentIndex, byte[] file, string fileName, string emailId, dynamic attachmentDetail)

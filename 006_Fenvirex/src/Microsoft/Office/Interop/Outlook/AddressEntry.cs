@@ -7,7 +7,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// The member order and DispIds must match the COM interface for calls to dispatch correctly.
     /// </summary>
-    [Guid("0006304B-0000-0000-C000-000000000046"), TypeIdentifier, ComImport]
+    [Guid("0006304B-0000-0000-C000-000000000046"), ComImport]
     public interface AddressEntry
     {
         /// <summary>

@@ -6,6 +6,5 @@ namespace Microsoft.Office.Interop.Outlook
     /// Setting Cancel to true through the ref parameter stops the item from being sent; Item is
     /// passed as IDispatch and must be cast to the item type.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ApplicationEvents_11_ItemSendEventHandler")]
     public delegate void ApplicationEvents_11_ItemSendEventHandler([MarshalAs(UnmanagedType.IDispatch), In] object Item, [In, Out] ref bool Cancel);
 }

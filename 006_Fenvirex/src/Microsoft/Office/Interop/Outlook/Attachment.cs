@@ -9,7 +9,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// The GUID must match the COM interface, since calls are bound by interface identity and
     /// dispatch ids.
     /// </summary>
-    [Guid("00063007-0000-0000-C000-000000000046"), TypeIdentifier]
+    [Guid("00063007-0000-0000-C000-000000000046")]
     [ComImport]
     public interface Attachment
     {

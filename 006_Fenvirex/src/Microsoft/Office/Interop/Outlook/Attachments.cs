@@ -8,7 +8,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// Enumerating this collection yields Attachment objects through the non-generic IEnumerable.
     /// </summary>
-    [Guid("0006303C-0000-0000-C000-000000000046"), TypeIdentifier, ComImport]
+    [Guid("0006303C-0000-0000-C000-000000000046"), ComImport]
     public interface Attachments : IEnumerable
     {
         /// <summary>

@@ -5,7 +5,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// Values match the COM enum, so they are not consecutive: 2 and 3 are skipped.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlAttachmentType")]
     public enum OlAttachmentType
     {
         /// <summary>

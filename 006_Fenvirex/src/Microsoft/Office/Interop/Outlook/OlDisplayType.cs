@@ -5,7 +5,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// Zero is olUser, so an uninitialised value reads as a user.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlDisplayType")]
     public enum OlDisplayType
     {
         /// <summary>

@@ -2,7 +2,6 @@ namespace Microsoft.Office.Interop.Outlook
 {
     using System.Runtime.InteropServices;
 
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlMailRecipientType")]
     public enum OlMailRecipientType
     {
         /// <summary>

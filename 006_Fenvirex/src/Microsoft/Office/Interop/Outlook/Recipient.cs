@@ -8,7 +8,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// Recipient.Type is a plain int holding values of the recipient type enum, so casts are
     /// needed.
     /// </summary>
-    [Guid("00063045-0000-0000-C000-000000000046"), ComImport, TypeIdentifier]
+    [Guid("00063045-0000-0000-C000-000000000046"), ComImport]
     public interface Recipient
     {
         /// <summary>

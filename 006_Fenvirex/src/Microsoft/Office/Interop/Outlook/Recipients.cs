@@ -8,7 +8,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>
     /// Enumerating yields Recipient objects; the indexer takes a variant index.
     /// </summary>
-    [Guid("0006303B-0000-0000-C000-000000000046"), TypeIdentifier, ComImport]
+    [Guid("0006303B-0000-0000-C000-000000000046"), ComImport]
     public interface Recipients : IEnumerable
     {
         /// <summary>

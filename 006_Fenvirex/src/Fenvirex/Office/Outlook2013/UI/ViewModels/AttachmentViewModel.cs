@@ -1,4 +1,5 @@
 using System.Globalization;
+using Fenvirex.Office.Common.UI.ViewModels;
 
 namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 {

@@ -18,7 +18,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 
     using Api.Rest.Core.Messages.Responses;
 
-    using Resources;
+    using Common.UI.ViewModels;
 
     public class LayoutViewModel : ViewModelBase
     {
@@ -259,7 +259,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 
             // A weak handler is used so the long-lived api does not keep this view model alive.
             // Cleanup removes it explicitly as well.
-            WeakEventManager<FenvirexApi, EventArgs>.AddHandler(api, "AuthChanged", ApiAuthChanged);
+            AuthChangedEventManager.AddHandler(api, ApiAuthChanged);
 
             associateActionViewModel.ActionAssociated += ActionChanged;
             actionViewModel.OpenTaskForm += OnOpenTaskForm;
@@ -368,7 +368,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                 else
                 {
                     ErrorHelper.LogMessage("LayoutViewModel.ActionChanged mailitem unsaved");
-                    MessageBox.Show("Unable to upload mailitem");
+                    ShowMessage("Unable to upload mailitem");
                 }
             }
             else
@@ -376,7 +376,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                 if (!mail.SetAssociation(actionId, actionName, api.CurrentUser.OrgKey))
                 {
                     ErrorHelper.LogMessage("LayoutViewModel.ActionChanged Unable to set action association on draft");
-                    MessageBox.Show("Error setting mail association on draft");
+                    ShowMessage("Error setting mail association on draft");
                 }
                 await SetState();
             }
@@ -393,11 +393,11 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
             // failed delete leaves the mail still tagged.
             if (!string.IsNullOrEmpty(actionViewModel.EmailAssociationId))
             {
-                ApiDeleteResponse response = await api.Resources.EmailAssociations.DeleteAsync(this.actionViewModel.EmailAssociationId);
+                ApiDeleteResponse response = await api.Resources.EmailAssociations.DeleteAsync(new[] { this.actionViewModel.EmailAssociationId });
                 if (!response.Success)
                 {
                     ErrorHelper.LogMessage("LayoutViewModel.DissociateEmail error removing association");
-                    MessageBox.Show("Failed to remove email association", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    ShowError("Failed to remove email association");
                 }
                 else
                 {
@@ -434,7 +434,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 
                     List<string> recipients = mail.GetRecipientAddressList();
                     string sender = mail.GetSenderSmtpAddress();
-                    await this.associateActionViewModel.GetSuggestedActionsAsync(sender, recipients, mail.ConversationId);
+                    await this.associateActionViewModel.GetSuggestedActionsAsync(sender, recipients, mail.ConversationId, null);
                 }
             }
 
@@ -604,6 +604,19 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
             var response = await request;
             return response;
         }
+
+        // WPF's MessageBox is kept out of the methods that call these, so they run where only
+        // their error branch would need WPF.
+        private static void ShowMessage(string text)
+        {
+            MessageBox.Show(text);
+        }
+
+        private static void ShowError(string text)
+        {
+            MessageBox.Show(text, "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+        }
+
         private void CloseSubViews()
         {
             this.AssociateActionViewModel.IsOpen = false;
@@ -642,7 +655,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
         public void Cleanup()
         {
             
-            WeakEventManager<FenvirexApi, EventArgs>.RemoveHandler(api, "AuthChanged", ApiAuthChanged);
+            AuthChangedEventManager.RemoveHandler(api, ApiAuthChanged);
             associateActionViewModel.ActionAssociated -= ActionChanged;
             actionViewModel.OpenTaskForm -= OnOpenTaskForm;
             actionViewModel.AttachmentViewModel.AddAttachment -=

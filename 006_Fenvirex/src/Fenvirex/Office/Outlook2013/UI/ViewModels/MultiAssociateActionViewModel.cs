@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Fenvirex.Office.Common.Api;
-using Fenvirex.Office.Common.Api.Document;
+using Fenvirex.Office.Common.UI.ViewModels;
 using Fenvirex.Office.Common.UI;
 using Fenvirex.Office.Common.UI.ViewModels.ActionExplorer;
 using Fenvirex.Office.Outlook2013.Helpers;
@@ -202,7 +202,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
             // Stops before any upload view models are built when the selection held no mail items.
             if (!this.mailItems.Any())
             {
-                MessageBox.Show("No mail items selected");
+                ShowMessage("No mail items selected");
                 return;
             }
 
@@ -224,10 +224,17 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
             }
             else
             {
-                MessageBox.Show("No action selected");
+                ShowMessage("No action selected");
             }
         }
 
+
+        // WPF's MessageBox is kept out of AssignEmails, so it runs where only this message would
+        // need WPF.
+        private static void ShowMessage(string text)
+        {
+            MessageBox.Show(text);
+        }
 
         private async Task UploadEmails()
         {

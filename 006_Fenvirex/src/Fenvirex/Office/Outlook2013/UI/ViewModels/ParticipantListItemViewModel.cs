@@ -1,3 +1,5 @@
+using Fenvirex.Office.Common.UI.ViewModels;
+
 namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 {
 	public class ParticipantListItemViewModel : ViewModelBase

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Fenvirex.Office.Common.Api;
-using Fenvirex.Office.Common.Enums;
+using Fenvirex.Office.Common.UI.ViewModels;
 using Fenvirex.Office.Common.Helpers;
 using Fenvirex.Office.Outlook2013.Helpers;
 

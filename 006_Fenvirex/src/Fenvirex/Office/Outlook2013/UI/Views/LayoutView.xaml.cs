@@ -1,6 +1,7 @@
 namespace Fenvirex.Office.Outlook2013.UI.Views
 {
 	using System;
+	using System.Linq;
 	using System.Windows;
 	using System.Windows.Controls;
 
@@ -70,6 +71,46 @@ namespace Fenvirex.Office.Outlook2013.UI.Views
 			if (vm != null)
 			{
 				vm.ActionViewModel.CloseSubView();
+			}
+		}
+
+		private void ButtonCopyAttachmentsClick(object sender, RoutedEventArgs e)
+		{
+			var button = (Button)sender;
+			var vm = button.DataContext as DocumentsViewModel;
+			var selected = button.Tag as System.Collections.IList;
+			if (vm != null && selected != null && selected.Count > 0)
+			{
+				vm.CopyAttachmentToDocumentFolder(selected.Cast<AttachmentViewModel>().ToList());
+			}
+		}
+
+		private void ButtonAttachDocumentClick(object sender, RoutedEventArgs e)
+		{
+			var vm = ((FrameworkElement)sender).DataContext as DocumentsViewModel;
+			if (vm != null)
+			{
+				vm.AttachDocumentToEmail();
+			}
+		}
+
+		private async void ButtonNewTaskClick(object sender, RoutedEventArgs e)
+		{
+			var vm = ((FrameworkElement)sender).DataContext as TaskListViewModel;
+			if (vm != null)
+			{
+				await vm.NewTask();
+			}
+		}
+
+		private async void ListBoxTasksDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+		{
+			var list = (ListBox)sender;
+			var vm = list.DataContext as TaskListViewModel;
+			var task = list.SelectedItem as TaskDetailViewModel;
+			if (vm != null && task != null)
+			{
+				await vm.EditTask(task);
 			}
 		}
 

@@ -65,7 +65,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Views
                 // nothing open to retry from.
                 Close();
 
-                MailHelper.CreateMail("support@helpdesk.example;", reportSubject, body, attachment1, attachment2);
+                MailHelper.CreateMail("support@helpdesk.example;", reportSubject, body, new[] { attachment1, attachment2 });
             }
             catch (Exception ex)
             {

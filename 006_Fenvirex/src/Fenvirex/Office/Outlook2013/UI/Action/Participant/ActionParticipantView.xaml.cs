@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Fenvirex.Office.Outlook2013.UI.ViewModels;
 
 namespace Fenvirex.Office.Outlook2013.UI.Action.Participant
 {
@@ -23,7 +24,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Participant
         private void ButtonEmailClick(object sender, RoutedEventArgs e)
         {                       
             // DataContext may not be this view model yet; then the click does nothing.
-            ActionParticipantViewModel model = DataContext as ActionParticipantViewModel;
+            ParticipantListViewModel model = DataContext as ParticipantListViewModel;
 
             // The list box allows several rows to be selected; they are copied to a list before
             // being handed to the view model.

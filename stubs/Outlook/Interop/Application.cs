@@ -1,0 +1,17 @@
+// Stand-in (stubs/Outlook): plain declaration of an Outlook interop type that the add-in uses and
+// 006 does not embed itself. It is compiled into the add-in beside 006's own embedded interop types,
+// as an add-in embeds the interop types it uses; the stand-in Outlook (stubs/Outlook/Host) implements it.
+namespace Microsoft.Office.Interop.Outlook
+{
+    public interface Application
+    {
+        string Name { get; }
+        string Version { get; }
+        NameSpace Session { get; }
+        Explorer ActiveExplorer();
+        object ActiveWindow();
+        object CreateItem(OlItemType ItemType);
+        NameSpace GetNamespace(string Type);
+        event ApplicationEvents_11_ItemSendEventHandler ItemSend;
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in (stubs/Outlook): plain declaration of an Outlook interop type that the add-in uses and
+// 006 does not embed itself. It is compiled into the add-in beside 006's own embedded interop types,
+// as an add-in embeds the interop types it uses; the stand-in Outlook (stubs/Outlook/Host) implements it.
+namespace Microsoft.Office.Interop.Outlook
+{
+    public interface ExchangeUser
+    {
+        string PrimarySmtpAddress { get; }
+    }
+
+    public interface ExchangeDistributionList
+    {
+        string PrimarySmtpAddress { get; }
+    }
+
+    public interface Account
+    {
+        string SmtpAddress { get; }
+    }
+
+    public interface FormRegion
+    {
+        object Item { get; }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in (stubs/Outlook): plain declaration of an Outlook interop type that the add-in uses and
+// 006 does not embed itself. It is compiled into the add-in beside 006's own embedded interop types,
+// as an add-in embeds the interop types it uses; the stand-in Outlook (stubs/Outlook/Host) implements it.
+namespace Microsoft.Office.Interop.Outlook
+{
+    public interface MAPIFolder
+    {
+        string Name { get; }
+        string FolderPath { get; }
+        string StoreID { get; }
+        Items Items { get; }
+        Folders Folders { get; }
+    }
+
+    public interface Folder : MAPIFolder
+    {
+    }
+}

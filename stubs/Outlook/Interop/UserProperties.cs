@@ -1,0 +1,20 @@
+// Stand-in (stubs/Outlook): plain declaration of an Outlook interop type that the add-in uses and
+// 006 does not embed itself. It is compiled into the add-in beside 006's own embedded interop types,
+// as an add-in embeds the interop types it uses; the stand-in Outlook (stubs/Outlook/Host) implements it.
+namespace Microsoft.Office.Interop.Outlook
+{
+    public interface UserProperties
+    {
+        int Count { get; }
+        UserProperty this[object Index] { get; }
+        UserProperty Add(string Name, OlUserPropertyType Type, object AddToFolderFields = null, object DisplayFormat = null);
+        UserProperty Find(string Name, object Custom = null);
+        void Remove(int Index);
+    }
+
+    public interface UserProperty
+    {
+        string Name { get; }
+        object Value { get; set; }
+    }
+}
