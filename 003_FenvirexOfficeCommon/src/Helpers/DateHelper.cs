@@ -1,4 +1,7 @@
 using System;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Fenvirex.Office.Common.Helpers
 {
@@ -26,6 +29,52 @@ namespace Fenvirex.Office.Common.Helpers
                 return parsedDate.ToLocalTime().ToShortDateString();
             }
             return date;
+        }
+
+        /// <summary>
+        /// Turns typed time into whole minutes: "45" stays "45", "1,5h" becomes 90, "2h" becomes
+        /// 120. Empty input is returned as it is; anything unusable gives an empty string.
+        /// </summary>
+        public static string ValidateTime(string input)
+        {
+            if (string.IsNullOrEmpty(input))
+            {
+                return input;
+            }
+
+            string output = input.ToLower();
+            output = Regex.Replace(output, "[^0-9h.,]", "");
+            // Drops every 'h' except one at the very end, which marks the value as hours.
+            output = Regex.Replace(output, "[hh](?!$)", "");
+            output = output.Replace(',', '.');
+
+            if (output.Count(c => c == '.') > 1)
+            {
+                return "";
+            }
+
+            bool hours = false;
+            if (string.IsNullOrEmpty(output))
+            {
+                return output;
+            }
+            else if (output.Last() == 'h')
+            {
+                output = output.Substring(0, output.Length - 1);
+                hours = true;
+            }
+
+            double minutes;
+            if (!double.TryParse(output, NumberStyles.Float, CultureInfo.InvariantCulture, out minutes))
+            {
+                return "";
+            }
+            if (hours)
+            {
+                minutes = minutes * 60;
+            }
+
+            return Math.Round(minutes, 0).ToString(CultureInfo.InvariantCulture);
         }
     }
 }
