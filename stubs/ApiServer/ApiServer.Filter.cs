@@ -1,5 +1,5 @@
 // Stand-in of the practice-management service for tests and runs: the "filter" expressions the
-// add-ins send (=, <>, <, >, in (...), iin (...), IS [NOT] NULL, AND, OR over dotted paths).
+// add-ins send (=, <>, <, >, in (...), iin (...), IS NOT NULL, AND over dotted paths).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,7 +59,7 @@ namespace Fenvirex.Stubs
             readonly List<bool> quoted = new List<bool>();
             static readonly Dictionary<string, Func<int, bool>> Tests = new Dictionary<string, Func<int, bool>>
             {
-                { "=", c => c == 0 }, { "<", c => c < 0 }, { ">", c => c > 0 }, { "<=", c => c <= 0 }, { ">=", c => c >= 0 }
+                { "=", c => c == 0 }, { "<>", c => c != 0 }, { "<", c => c < 0 }, { ">", c => c > 0 }
             };
             readonly ApiServer server;
             int pos;
@@ -79,16 +79,16 @@ namespace Fenvirex.Stubs
                         Add(sb.ToString(), true);
                     }
                     else if ("(),".IndexOf(c) >= 0) { Add(c.ToString(), false); i++; }
-                    else if ("=<>!".IndexOf(c) >= 0)
+                    else if ("=<>".IndexOf(c) >= 0)
                     {
                         int s = i;
-                        while (i < text.Length && "=<>!".IndexOf(text[i]) >= 0) i++;
+                        while (i < text.Length && "=<>".IndexOf(text[i]) >= 0) i++;
                         Add(text.Substring(s, i - s), false);
                     }
                     else
                     {
                         int s = i;
-                        while (i < text.Length && !char.IsWhiteSpace(text[i]) && "(),=<>!'\"".IndexOf(text[i]) < 0) i++;
+                        while (i < text.Length && !char.IsWhiteSpace(text[i]) && "(),=<>'\"".IndexOf(text[i]) < 0) i++;
                         Add(text.Substring(s, i - s), false);
                     }
                 }
@@ -99,7 +99,7 @@ namespace Fenvirex.Stubs
             public static Func<Record, bool> Parse(string text, ApiServer server)
             {
                 var p = new FilterParser(text, server);
-                var f = p.Or();
+                var f = p.And();
                 if (p.pos < p.tokens.Count) throw new FormatException("Unexpected \"" + p.tokens[p.pos] + "\" in filter: " + text);
                 return f;
             }
@@ -128,13 +128,6 @@ namespace Fenvirex.Stubs
                 if (Next("\"" + token + "\"") != token) throw new FormatException("\"" + token + "\" expected in filter, found \"" + tokens[pos - 1] + "\"");
             }
 
-            Func<Record, bool> Or()
-            {
-                var f = And();
-                while (Keyword("OR")) { var a = f; var b = And(); f = r => a(r) || b(r); }
-                return f;
-            }
-
             Func<Record, bool> And()
             {
                 var f = Condition();
@@ -144,16 +137,13 @@ namespace Fenvirex.Stubs
 
             Func<Record, bool> Condition()
             {
-                if (Keyword("(")) { var inner = Or(); Expect(")"); return inner; }
                 var path = Next("a field");
                 var s = server;
                 if (Keyword("IS"))
                 {
-                    bool not = Keyword("NOT");
-                    if (!Keyword("NULL")) throw new FormatException("NULL expected after IS in filter");
-                    return r => s.Resolve(r, path).Any(v => v != null) == not;
+                    if (!Keyword("NOT") || !Keyword("NULL")) throw new FormatException("NOT NULL expected after IS in filter");
+                    return r => s.Resolve(r, path).Any(v => v != null);
                 }
-                bool negate = Keyword("NOT");
                 bool ignoreCase = pos < tokens.Count && !quoted[pos] && string.Equals(tokens[pos], "iin", StringComparison.OrdinalIgnoreCase);
                 if (Keyword("in") || Keyword("iin"))
                 {
@@ -165,15 +155,13 @@ namespace Fenvirex.Stubs
                         values.Add(Next("a value"));
                     }
                     Func<string, string, bool> eq = (a, b) => a != null && (ignoreCase ? string.Equals(a, b, StringComparison.OrdinalIgnoreCase) : Compare(a, b) == 0);
-                    return r => s.Resolve(r, path).Any(v => values.Any(x => eq(v, x))) != negate;
+                    return r => s.Resolve(r, path).Any(v => values.Any(x => eq(v, x)));
                 }
-                if (negate) throw new FormatException("IN expected after NOT in filter");
                 var op = Next("an operator");
                 var value = Next("a value");
-                bool differs = op == "<>" || op == "!=";
                 Func<int, bool> test;
-                if (!Tests.TryGetValue(differs ? "=" : op, out test)) throw new FormatException("Unknown operator \"" + op + "\" in filter");
-                return r => s.Resolve(r, path).Any(v => v != null && test(Compare(v, value))) != differs;
+                if (!Tests.TryGetValue(op, out test)) throw new FormatException("Unknown operator \"" + op + "\" in filter");
+                return r => s.Resolve(r, path).Any(v => v != null && test(Compare(v, value)));
             }
         }
     }

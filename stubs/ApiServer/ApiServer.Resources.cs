@@ -20,21 +20,19 @@ namespace Fenvirex.Stubs
 
         class FileEntry
         {
-            public string Name;
             public byte[][] Parts;
             public byte[] Bytes { get { return Parts.Where(p => p != null).SelectMany(p => p).ToArray(); } }
         }
 
-        // resource:link=linkedResource,... for every resource the add-ins call; a link stored under
-        // another name is added at run time.
+        // resource:link=linkedResource,... for every resource the add-ins call.
         const string DefaultLinks = "users:participant=participants,division=divisions;divisions:participant=participants;" +
             "participants:;participanttypes:;actiontypes:primaryParticipantType=participanttypes;" +
             "actions:assignedTo=participants,actionType=actiontypes,primaryParticipants=participants;" +
             "actionparticipants:action=actions,participant=participants,participantType=participanttypes;" +
-            "actionfolders:action=actions,parentFolder=actionfolders;actiondocuments:action=actions,folder=actionfolders,createdBy=participants;" +
+            "actionfolders:action=actions,parentFolder=actionfolders;actiondocuments:action=actions,folder=actionfolders;" +
             "emails:createdBy=participants;emailassociations:email=emails,action=actions,createdBy=participants;emailattachments:email=emails;" +
-            "filenotes:action=actions,createdBy=participants;tasks:action=actions,assignee=participants,rate=rates;" +
-            "timerecords:action=actions,rate=rates,activity=timerecordactivities,createdBy=participants;" +
+            "filenotes:action=actions;tasks:action=actions,assignee=participants,rate=rates;" +
+            "timerecords:action=actions,rate=rates,activity=timerecordactivities;" +
             "timerecordactivities:;rates:;settings:;files:";
 
         static readonly string[] Reserved = { "filter", "search", "sort", "page", "pageSize", "include", "fields" };
@@ -47,9 +45,8 @@ namespace Fenvirex.Stubs
 
         // ---- seeding and read-back for tests and runs ----
 
-        /// <summary>Stores a record (anonymous object, dictionary or JObject) and returns its id. Keys
-        /// naming a link ("action", "actionId", {"id": ..}, "relationships": {...}) become links; an
-        /// "id" given is kept.</summary>
+        /// <summary>Stores a record (anonymous object or JObject) and returns its id. Keys naming a
+        /// link ("action", "actionId") become links; an "id" given is kept.</summary>
         public string Add(string resource, object attributes)
         {
             lock (sync) return Insert(resource, ToJObject(attributes), null, false).Id;
@@ -59,11 +56,6 @@ namespace Fenvirex.Stubs
         public void Set(string resource, string id, object attributes)
         {
             lock (sync) Apply(Find(resource, id, true), ToJObject(attributes));
-        }
-
-        public bool Remove(string resource, string id)
-        {
-            lock (sync) { var r = Find(resource, id, false); return r != null && records[resource].Remove(r); }
         }
 
         /// <summary>The record as the service shows it (attributes, computed fields, "links"), or null.</summary>
@@ -85,9 +77,10 @@ namespace Fenvirex.Stubs
                     Add(p.Name, o);
         }
 
+        /// <summary>Stores an uploaded file; the service keeps only its bytes, not the name.</summary>
         public string AddFile(string name, byte[] bytes)
         {
-            lock (sync) return NewFile(name, bytes);
+            lock (sync) return NewFile(bytes);
         }
 
         /// <summary>The bytes of a stored file (all parts received so far), or null.</summary>
@@ -165,19 +158,8 @@ namespace Fenvirex.Stubs
             return string.IsNullOrEmpty(s) ? JValue.CreateNull() : new JValue(s);
         }
 
-        void SetLink(Record r, string name, JToken v)
-        {
-            if (LinkType(r.Type, name) == null)
-            {
-                var typed = v is JObject ? (v["data"] as JObject ?? v) : null;
-                if (!linkTypes.ContainsKey(r.Type)) linkTypes[r.Type] = new Dictionary<string, string>();
-                linkTypes[r.Type][name] = typed != null && typed["type"] != null ? (string)typed["type"] : name + "s";
-            }
-            r.Links[name] = LinkValue(v);
-        }
-
         /// <summary>Takes attributes and links from a body object: "attributes" is flattened,
-        /// "relationships"/"links" and keys naming a link (also as xxxId) become links.</summary>
+        /// "relationships" and keys naming a link (also as xxxId) become links.</summary>
         void Apply(Record r, JObject o)
         {
             foreach (var p in o.Properties().ToList())
@@ -186,10 +168,10 @@ namespace Fenvirex.Stubs
                 var v = p.Value;
                 if (n == "id" || (n == "type" && v.Type == JTokenType.String && (string)v == r.Type)) continue;
                 if (n == "attributes" && v is JObject) Apply(r, (JObject)v);
-                else if ((n == "relationships" || n == "links") && v is JObject)
-                    foreach (var l in ((JObject)v).Properties()) SetLink(r, l.Name, l.Value);
-                else if (LinkType(r.Type, n) != null || (v is JObject && v["data"] is JObject)) SetLink(r, n, v);
-                else if (bare != null && LinkType(r.Type, bare) != null) SetLink(r, bare, v);
+                else if (n == "relationships" && v is JObject)
+                    foreach (var l in ((JObject)v).Properties()) r.Links[l.Name] = LinkValue(l.Value);
+                else if (LinkType(r.Type, n) != null) r.Links[n] = LinkValue(v);
+                else if (bare != null && LinkType(r.Type, bare) != null) r.Links[bare] = LinkValue(v);
                 else r.Attrs[n] = v.DeepClone();
             }
             if (r.Type != "actiondocuments") return;
@@ -204,7 +186,7 @@ namespace Fenvirex.Stubs
             FileEntry from;
             if (source != null && files.TryGetValue(source.Split(';')[0], out from))
             {
-                r.Attrs["file"] = NewFile((string)r.Attrs["name"] + (string)r.Attrs["extension"], from.Bytes);
+                r.Attrs["file"] = NewFile(from.Bytes);
                 r.Attrs["modifiedTimestamp"] = Now();
             }
         }
@@ -226,7 +208,7 @@ namespace Fenvirex.Stubs
             {
                 Default(r, "status", "Current");
                 Default(r, "isDeleted", "F");
-                if (r.Attrs["file"] == null) r.Attrs["file"] = NewFile((string)r.Attrs["name"] + (string)r.Attrs["extension"], new byte[0]);
+                if (r.Attrs["file"] == null) r.Attrs["file"] = NewFile(new byte[0]);
             }
             if (type == "filenotes")
             {
@@ -254,7 +236,7 @@ namespace Fenvirex.Stubs
             {
                 if (file != null) o["fileSize"] = file.Bytes.Length;
                 if (o["sharepointUrl"] == null)
-                    o["sharepointUrl"] = BaseUrl + "sp/t/" + Tenant + "/o/" + (r.Org ?? OrgKey) + "/a/" + (LinkIds(r, "action").FirstOrDefault() ?? "0") +
+                    o["sharepointUrl"] = BaseUrl + "sp/t/t1/o/" + (r.Org ?? "o1") + "/a/" + (LinkIds(r, "action").FirstOrDefault() ?? "0") +
                         "/l/" + r.Id + "/addf/" + Uri.EscapeDataString((string)r.Attrs["name"] + (string)r.Attrs["extension"]);
             }
             if (r.Type == "emailattachments" && o["attachmentSize"] == null && file != null)
@@ -295,7 +277,7 @@ namespace Fenvirex.Stubs
                 IOrderedEnumerable<Record> sorted = null;
                 foreach (var key in sort.Split(',').Select(k => k.Trim()).Where(k => k.Length > 0))
                 {
-                    var path = key.TrimStart('-', '+');
+                    var path = key.TrimStart('-');
                     Func<Record, string> by = r => Resolve(r, path).FirstOrDefault();
                     var cmp = Comparer<string>.Create(Compare);
                     sorted = sorted == null
@@ -305,7 +287,7 @@ namespace Fenvirex.Stubs
                 if (sorted != null) rs = sorted;
             }
             var all = rs.ToList();
-            int size = PositiveInt(q, "pageSize", DefaultPageSize), page = PositiveInt(q, "page", 1);
+            int size = PositiveInt(q, "pageSize", 100), page = PositiveInt(q, "page", 1);
             int pages = Math.Max(1, (all.Count + size - 1) / size);
             var items = all.Skip((page - 1) * size).Take(size).ToList();
             var root = new JObject { [res] = new JArray(items.Select(Render)) };
@@ -317,16 +299,12 @@ namespace Fenvirex.Stubs
                 var kept = (qi < 0 ? "" : raw.Substring(qi + 1)).Split('&').Where(p => p.Length > 0 && !p.StartsWith("page="));
                 return BaseUrl.TrimEnd('/') + (qi < 0 ? raw : raw.Substring(0, qi)) + "?" + string.Join("&", kept.Concat(new[] { "page=" + n }));
             };
-            root["meta"] = Meta(res, all.Count, pages, page, size, pageUrl(page - 1), pageUrl(page + 1));
-            return Json(200, root);
-        }
-
-        static JObject Meta(string res, int count, int pages, int page, int size, JToken prev, JToken next)
-        {
-            return new JObject { ["paging"] = new JObject { [res] = new JObject
+            root["meta"] = new JObject { ["paging"] = new JObject { [res] = new JObject
             {
-                ["recordCount"] = count, ["pageCount"] = pages, ["page"] = page, ["pageSize"] = size, ["prevPage"] = prev, ["nextPage"] = next
+                ["recordCount"] = all.Count, ["pageCount"] = pages, ["page"] = page, ["pageSize"] = size,
+                ["prevPage"] = pageUrl(page - 1), ["nextPage"] = pageUrl(page + 1)
             } } };
+            return Json(200, root);
         }
 
         static int PositiveInt(Dictionary<string, string> q, string key, int fallback)
@@ -338,14 +316,12 @@ namespace Fenvirex.Stubs
             return v;
         }
 
-        Reply GetByIds(string res, string id, Dictionary<string, string> q)
+        Reply GetById(string res, string id, Dictionary<string, string> q)
         {
-            var ids = id.Split(',');
-            var found = ids.Select(i => Find(res, i, false)).ToList();
-            if (found.Contains(null)) return Error(404, "Not Found", "No " + res + " with id " + ids[found.IndexOf(null)]);
-            var root = new JObject { [res] = ids.Length == 1 ? (JToken)Render(found[0]) : new JArray(found.Select(Render)) };
-            Include(root, res, found, Arg(q, "include"));
-            root["meta"] = Meta(res, found.Count, 1, 1, found.Count, null, null);
+            var found = Find(res, id, false);
+            if (found == null) return Error(404, "Not Found", "No " + res + " with id " + id);
+            var root = new JObject { [res] = Render(found) };
+            Include(root, res, new List<Record> { found }, Arg(q, "include"));
             return Json(200, root);
         }
 
@@ -415,10 +391,10 @@ namespace Fenvirex.Stubs
 
         // ---- files and document content ----
 
-        string NewFile(string name, byte[] bytes)
+        string NewFile(byte[] bytes)
         {
             var id = NextId();
-            files[id] = new FileEntry { Name = name, Parts = new[] { bytes } };
+            files[id] = new FileEntry { Parts = new[] { bytes } };
             return id;
         }
 
@@ -436,18 +412,9 @@ namespace Fenvirex.Stubs
         void SetContent(Record doc, byte[] bytes)
         {
             var f = DocumentFile(doc);
-            if (f == null) doc.Attrs["file"] = NewFile((string)doc.Attrs["name"] + (string)doc.Attrs["extension"], bytes);
+            if (f == null) doc.Attrs["file"] = NewFile(bytes);
             else f.Parts = new[] { bytes };
             doc.Attrs["modifiedTimestamp"] = Now();
-        }
-
-        static JObject FileJson(string id, FileEntry f)
-        {
-            return new JObject
-            {
-                ["id"] = id, ["name"] = f.Name, ["size"] = f.Bytes.Length, ["partCount"] = f.Parts.Length,
-                ["partsReceived"] = f.Parts.Count(p => p != null)
-            };
         }
 
         Reply Files(string method, string id, Dictionary<string, string> q, byte[] body, string contentType)
@@ -455,31 +422,25 @@ namespace Fenvirex.Stubs
             if (method == "POST" && id == null)
             {
                 int number = PositiveInt(q, "part_number", 1), count = PositiveInt(q, "part_count", 1);
-                string name = null;
-                var bytes = body;
+                // The part's bytes: between the blank line after its headers and the next delimiter.
                 var boundary = (contentType ?? "").Split(';').Select(s => s.Trim()).FirstOrDefault(s => s.StartsWith("boundary="));
-                if (boundary != null)
-                {
-                    var delimiter = Encoding.ASCII.GetBytes("--" + boundary.Substring(9).Trim('"'));
-                    int start = IndexOf(body, delimiter, 0), headEnd = start < 0 ? -1 : IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), start);
-                    int end = headEnd < 0 ? -1 : IndexOf(body, Encoding.ASCII.GetBytes("\r\n").Concat(delimiter).ToArray(), headEnd + 4);
-                    if (end < 0) return Error(400, "Bad Request", "The multipart body has no complete part");
-                    var head = Encoding.UTF8.GetString(body, start, headEnd - start);
-                    int fn = head.IndexOf("filename=\"");
-                    if (fn >= 0) name = head.Substring(fn + 10, head.IndexOf('"', fn + 10) - fn - 10);
-                    bytes = body.Skip(headEnd + 4).Take(end - headEnd - 4).ToArray();
-                }
+                if (boundary == null) return Error(400, "Bad Request", "A multipart body with its boundary expected");
+                var delimiter = Encoding.ASCII.GetBytes("--" + boundary.Substring(9));
+                int start = IndexOf(body, delimiter, 0), headEnd = start < 0 ? -1 : IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), start);
+                int end = headEnd < 0 ? -1 : IndexOf(body, Encoding.ASCII.GetBytes("\r\n").Concat(delimiter).ToArray(), headEnd + 4);
+                if (end < 0) return Error(400, "Bad Request", "The multipart body has no complete part");
+                var bytes = body.Skip(headEnd + 4).Take(end - headEnd - 4).ToArray();
                 FileEntry f;
                 var identifier = Arg(q, "identifier");
                 if (identifier == null)
                 {
                     identifier = NextId();
-                    files[identifier] = f = new FileEntry { Name = name, Parts = new byte[count][] };
+                    files[identifier] = f = new FileEntry { Parts = new byte[count][] };
                 }
                 else if (!files.TryGetValue(identifier, out f)) return Error(404, "Not Found", "No file with identifier " + identifier);
                 if (number > f.Parts.Length) return Error(400, "Bad Request", "part_number " + number + " is past part_count " + f.Parts.Length);
                 f.Parts[number - 1] = bytes;
-                return Json(201, new JObject { ["files"] = FileJson(identifier, f) });
+                return Json(201, new JObject { ["files"] = new JObject { ["id"] = identifier } });
             }
             if (method == "GET" && id != null)
             {

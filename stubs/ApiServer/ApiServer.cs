@@ -17,7 +17,7 @@ namespace Fenvirex.Stubs
     /// <summary>A token pair as the token address hands it out.</summary>
     public class IssuedToken
     {
-        public string AccessToken, RefreshToken, Endpoint, UserId;
+        public string AccessToken, RefreshToken, Endpoint;
         public int ExpiresIn;
     }
 
@@ -33,7 +33,7 @@ namespace Fenvirex.Stubs
         readonly Dictionary<string, Grant> codes = new Dictionary<string, Grant>();
         readonly List<string> log = new List<string>();
         HttpListener listener;
-        int port, codeGrants, refreshGrants, unauthorized;
+        int port;
 
         /// <summary>Port 0 picks a free one on Start.</summary>
         public ApiServer(int port = 0)
@@ -55,19 +55,7 @@ namespace Fenvirex.Stubs
         public int ExpiresIn { get; set; } = 3600;
         /// <summary>Files larger than this are served in parts (206).</summary>
         public int PartSize { get; set; } = 5 * 1024 * 1024;
-        public int DefaultPageSize { get; set; } = 100;
-        /// <summary>When set, the token address accepts only these client credentials.</summary>
-        public string ClientId { get; set; }
-        public string ClientSecret { get; set; }
-        /// <summary>The user the authorize address signs in; null means the first stored user.</summary>
-        public string SignInUserId { get; set; }
-        /// <summary>Tenant and organisation keys of document addresses (org: the creating user's orgKey first).</summary>
-        public string Tenant { get; set; } = "t1";
-        public string OrgKey { get; set; } = "o1";
 
-        public int CodeGrants { get { return codeGrants; } }
-        public int RefreshGrants { get { return refreshGrants; } }
-        public int UnauthorizedCount { get { return unauthorized; } }
         public string LastUserAgent { get; private set; }
         /// <summary>"METHOD rawUrl" of every request served, in order.</summary>
         public List<string> Log { get { lock (log) return log.ToList(); } }
@@ -97,25 +85,17 @@ namespace Fenvirex.Stubs
             }) { IsBackground = true }.Start();
         }
 
-        public void Stop()
+        public void Dispose()
         {
             var l = listener;
             listener = null;
             if (l != null) try { l.Stop(); l.Close(); } catch { }
         }
 
-        public void Dispose() { Stop(); }
-
         /// <summary>Issues a token pair for a user directly (null: the sign-in user).</summary>
         public IssuedToken IssueToken(string userId = null)
         {
             lock (sync) return NewToken(userId ?? SignInUser());
-        }
-
-        /// <summary>Makes every access token issued so far expired.</summary>
-        public void ExpireTokens()
-        {
-            lock (sync) foreach (var t in accessTokens.Values) t.ExpiresUtc = DateTime.UtcNow.AddSeconds(-1);
         }
 
         /// <summary>Runs the stand-in: ApiServer.exe [port] [seed.json]; prints its base URL, serves until killed.</summary>
@@ -213,15 +193,15 @@ namespace Fenvirex.Stubs
 
         static string NewSecret() { return Guid.NewGuid().ToString("N"); }
 
+        /// <summary>The authorize address signs in the first stored user.</summary>
         string SignInUser()
         {
-            List<Record> users;
-            return SignInUserId ?? (records.TryGetValue("users", out users) ? users.Select(u => u.Id).FirstOrDefault() : null);
+            return Records("users").Select(u => u.Id).FirstOrDefault();
         }
 
         IssuedToken NewToken(string userId)
         {
-            var t = new IssuedToken { AccessToken = NewSecret(), RefreshToken = NewSecret(), ExpiresIn = ExpiresIn, Endpoint = ApiUrl, UserId = userId };
+            var t = new IssuedToken { AccessToken = NewSecret(), RefreshToken = NewSecret(), ExpiresIn = ExpiresIn, Endpoint = ApiUrl };
             accessTokens[t.AccessToken] = new Token { UserId = userId, ExpiresUtc = DateTime.UtcNow.AddSeconds(ExpiresIn) };
             refreshTokens[t.RefreshToken] = userId;
             return t;
@@ -236,21 +216,12 @@ namespace Fenvirex.Stubs
                     var redirect = Arg(q, "redirect_uri");
                     if (string.IsNullOrEmpty(redirect) || Arg(q, "response_type") != "code")
                         return OAuthError("invalid_request", "response_type=code and redirect_uri are required");
-                    if (ClientId != null && Arg(q, "client_id") != ClientId)
-                        return OAuthError("unauthorized_client", "Unknown client_id");
                     var code = NewSecret();
                     codes[code] = new Grant { UserId = SignInUser(), RedirectUri = redirect };
-                    var state = Arg(q, "state");
-                    return new Reply
-                    {
-                        Status = 302,
-                        Location = redirect + (redirect.Contains("?") ? "&" : "?") + "code=" + code + (state == null ? "" : "&state=" + Uri.EscapeDataString(state))
-                    };
+                    return new Reply { Status = 302, Location = redirect + "?code=" + code };
                 }
                 if (action != "token" || method != "POST") return OAuthError("invalid_request", "Unknown address: " + method + " " + action);
                 var f = ParseQuery(Encoding.UTF8.GetString(body), true);
-                if ((ClientId != null && Arg(f, "client_id") != ClientId) || (ClientSecret != null && Arg(f, "client_secret") != ClientSecret))
-                    return OAuthError("invalid_client", "Client credentials rejected");
                 string userId;
                 switch (Arg(f, "grant_type"))
                 {
@@ -261,13 +232,11 @@ namespace Fenvirex.Stubs
                         if (g.RedirectUri != Arg(f, "redirect_uri")) return OAuthError("invalid_grant", "redirect_uri differs from the authorize request");
                         codes.Remove(code);
                         userId = g.UserId;
-                        codeGrants++;
                         break;
                     case "refresh_token":
                         var rt = Arg(f, "refresh_token") ?? "";
                         if (!refreshTokens.TryGetValue(rt, out userId)) return OAuthError("invalid_grant", "Unknown or used refresh token");
                         refreshTokens.Remove(rt);
-                        refreshGrants++;
                         break;
                     default:
                         return OAuthError("unsupported_grant_type", "grant_type must be authorization_code or refresh_token");
@@ -289,7 +258,6 @@ namespace Fenvirex.Stubs
                 var bearer = authorization != null && authorization.StartsWith("Bearer ") ? authorization.Substring(7).Trim() : null;
                 if (bearer == null || !accessTokens.TryGetValue(bearer, out token) || token.ExpiresUtc <= DateTime.UtcNow)
                 {
-                    unauthorized++;
                     return Json(401, new JArray(new JObject
                     {
                         ["status"] = "401", ["title"] = "Unauthorized",
@@ -316,7 +284,7 @@ namespace Fenvirex.Stubs
                 {
                     switch (method)
                     {
-                        case "GET": return id == null ? List(res, q, raw) : GetByIds(res, id, q);
+                        case "GET": return id == null ? List(res, q, raw) : GetById(res, id, q);
                         case "POST": return id == null ? Create(res, json, token.UserId) : Error(405, "Method Not Allowed", "POST to an id");
                         case "PUT": return id == null ? Error(405, "Method Not Allowed", "PUT without an id") : Update(res, id, json);
                         case "DELETE": return id == null ? Error(405, "Method Not Allowed", "DELETE without an id") : Delete(res, id);

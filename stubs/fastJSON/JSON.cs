@@ -85,10 +85,6 @@ namespace fastJSON
             {
                 return new DynamicJson(dictionary);
             }
-            if (value is List<object> list)
-            {
-                return list.Select(Wrap).ToList();
-            }
             return value;
         }
 
@@ -104,13 +100,6 @@ namespace fastJSON
             public override bool TryGetMember(GetMemberBinder binder, out object result)
             {
                 members.TryGetValue(binder.Name, out result);
-                result = Wrap(result);
-                return true;
-            }
-
-            public override bool TryGetIndex(GetIndexBinder binder, object[] indexes, out object result)
-            {
-                members.TryGetValue(indexes[0] as string ?? "", out result);
                 result = Wrap(result);
                 return true;
             }

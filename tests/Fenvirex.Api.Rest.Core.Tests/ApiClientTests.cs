@@ -169,11 +169,13 @@ namespace Fenvirex.Api.Rest.Core.Tests
             server.ExpiresIn = 900;
             var client = SignedInClient();
             server.ExpiresIn = 3600;
+            // A second client on the same store, as another program signed in on this machine.
+            var other = new ApiClientFactory().BuildApiClient(clientId, "secret");
 
-            var replies = await Task.WhenAll(client.Get("users"), client.Get("users"));
+            var replies = await Task.WhenAll(client.Get("users"), other.Get("users"));
 
             Assert.All(replies, r => Assert.True(r.Success));
-            Assert.Equal(1, server.RefreshGrants);
+            Assert.Single(server.Log, l => l.StartsWith("POST /oauth/token"));
             Assert.False(File.Exists(TokenFolder + "tokenLock"));
         }
 

@@ -134,7 +134,7 @@ namespace Fenvirex.Office.Common.Tests
                 await vm.SetInitialAction();
 
                 await vm.PerformButtonAction("Report");
-                Assert.True(vm.NameConflict);
+                Assert.Equal("Report.xlsx", vm.Conflicts.Single().Name);
                 Assert.Empty(urls);
                 await vm.ResolveNameConflicts();
 
@@ -169,7 +169,7 @@ namespace Fenvirex.Office.Common.Tests
                 Assert.Equal("a.pdf", vm.Conflicts.Single().Name);
                 await vm.ResolveNameConflicts();
 
-                Assert.True(vm.SaveComplete && vm.Attachments.All(a => a.Success));
+                Assert.True(vm.Attachments.All(a => a.Success));
                 var names = s.Server.All("actiondocuments").Select(d => (string)d["name"] + d["extension"] + d["fileSize"]);
                 Assert.Equal(new[] { "a (2).pdf1", "a.pdf0", "b.pdf1" }, names.OrderBy(n => n, StringComparer.Ordinal));
             }
@@ -188,12 +188,11 @@ namespace Fenvirex.Office.Common.Tests
 
                 await vm.SearchActions("case");
                 Assert.Equal(20, vm.CurrentItem.Contents.Count);
-                Assert.True(vm.MoreResults);
                 Assert.Equal("20 of 25 results", vm.ResultCountText);
 
                 await vm.LoadMoreResultsAsync();
                 Assert.Equal(25, vm.CurrentItem.Contents.OfType<ActionListViewModel>().Select(a => a.ActionId).Distinct().Count());
-                Assert.False(vm.MoreResults);
+                Assert.Equal("25 of 25 results", vm.ResultCountText);
             }
         }
 

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using Fenvirex.Api.Rest.Core;
 using Fenvirex.Api.Rest.Windows.Desktop;
 using Fenvirex.Stubs;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Fenvirex.Office.WordUrlProtocolHandler.Tests
@@ -122,6 +123,7 @@ namespace Fenvirex.Office.WordUrlProtocolHandler.Tests
         {
             SignIn();
             var url = Document("letter", ".docx", "Dear Pat") + "?op=open";
+            var served = Server.Log.Count;
 
             await Run("OpenInOffice", url);
 
@@ -132,22 +134,27 @@ namespace Fenvirex.Office.WordUrlProtocolHandler.Tests
             var meta = (IDictionary<string, object>)fastJSON.JSON.Parse(File.ReadAllText(path + ".asmeta"));
             Assert.Equal(url, meta["uri"]);
             Assert.True(DateTime.TryParse((string)meta["created"], out _));
-            Assert.Contains("GET /api/users/current", Server.Log);
+            Assert.Contains("GET /api/users/current", Server.Log.Skip(served));
             Assert.Empty(Boxes);
         }
 
         [Fact]
-        public async Task Open_refuses_without_sign_in_and_for_an_unknown_type()
+        public async Task Open_refuses_without_sign_in_with_the_add_in_unloaded_and_for_an_unknown_type()
         {
             File.Delete(TokenFolder + "token.json");
             await Run("OpenInOffice", Document("memo", ".docx", "x"));
             SignIn();
+            const string addIn = @"Software\Microsoft\Office\Word\Addins\Fenvirex.Office.Word2013";
+            Registry.CurrentUser.CreateSubKey(addIn).SetValue("LoadBehavior", 2);
+            try { await Run("OpenInOffice", Document("memo", ".docx", "x") + "?op=open"); }
+            finally { Registry.CurrentUser.DeleteSubKeyTree(addIn); }
             var notes = Document("notes", ".xyz", "x");
             await Run("OpenInOffice", notes);
 
             Assert.Equal(new[]
             {
                 "Unable to open file|Office plugin is not authorized",
+                "Unable to open file|Office plugin load behavior set to unloaded",
                 "|Unable to open " + notes + Environment.NewLine + "Unknown file extension: xyz"
             }, Boxes);
             Assert.False(File.Exists(OfficeLog));

@@ -125,7 +125,7 @@ namespace Fenvirex.Office.Common.Helpers
 		{
 			try
 			{
-				Process.Start(Constants.UpdateDownloadUrl);
+				Process.Start("http://www.vendor.example/officeplugin");
 			}
 			catch (Exception e)
 			{

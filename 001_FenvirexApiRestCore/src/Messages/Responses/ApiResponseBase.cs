@@ -6,13 +6,11 @@ namespace Fenvirex.Api.Rest.Core.Messages.Responses
 {
     public class ApiResponseBase
     {
-        public HttpResponseMessage Response { get; set; }
         public bool Success { get; set; }
         public List<ApiError> Errors { get; set; }
 
         public ApiResponseBase(HttpResponseMessage response = null, List<ApiError> errors = null)
         {
-            Response = response;
             Errors = errors;
         }
 

@@ -16,32 +16,8 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         public event CloseEventHandler Close;
 
         private bool authorizing;
-        public bool Authorizing
-        {
-            get { return authorizing; }
-            set
-            {
-                if (value != authorizing)
-                {
-                    authorizing = value;
-                    OnPropertyChanged("Authorizing");
-                }
-            }
-        }
 
-        private bool success;
-        public bool Success
-        {
-            get { return success; }
-            set
-            {
-                if (value != success)
-                {
-                    success = value;
-                    OnPropertyChanged("Success");
-                }
-            }
-        }
+        public bool Success { get; private set; }
 
         public AuthorizationViewModel(FenvirexApi api)
         {
@@ -56,14 +32,14 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         {
             ErrorHelper.LogMessage("AuthorizationViewModel.OpenAuthorizationUrl");
 
-            if (Authorizing)
+            if (authorizing)
             {
                 return;
             }
 
-            Authorizing = true;
+            authorizing = true;
             Success = await api.AuthorizeApiAsync();
-            Authorizing = false;
+            authorizing = false;
 
             if (Success)
             {
@@ -77,7 +53,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         /// </summary>
         public void Cancel()
         {
-            if (Authorizing)
+            if (authorizing)
             {
                 api.CancelAuthorize();
             }

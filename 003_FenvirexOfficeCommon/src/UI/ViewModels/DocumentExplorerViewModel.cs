@@ -34,18 +34,19 @@ namespace Fenvirex.Office.Common.UI.ViewModels
 
         private readonly FenvirexApi api;
         private readonly IFile file;
+        private readonly DocumentExplorerType explorerType;
         private readonly string initialActionId;
         private readonly AsyncLock requestLock = new AsyncLock();
         private CancellationTokenSource cts = new CancellationTokenSource();
         private Tuple<string, ApiResourceResponse<object>, int> currentSearch;
         private int searchId;
         private bool saveCancelled;
+        private bool loadingMoreResults;
+        private IDocumentExplorerItem selectedItem;
 
         #endregion
 
         #region Properties
-
-        public DocumentExplorerType ExplorerType { get; private set; }
 
         public List<ISaveFileType> FileTypes { get; private set; }
 
@@ -54,27 +55,15 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         /// </summary>
         public ObservableCollection<SaveDocumentViewModel> Attachments { get; private set; }
 
-        public bool SavingAttachments { get { return Attachments != null; } }
+        private bool SavingAttachments { get { return Attachments != null; } }
 
-        private DocumentExplorerNavigationViewModel navigationViewModel;
-        public DocumentExplorerNavigationViewModel NavigationViewModel
-        {
-            get { return navigationViewModel; }
-            set { if (value != navigationViewModel) { navigationViewModel = value; OnPropertyChanged("NavigationViewModel"); } }
-        }
+        public DocumentExplorerNavigationViewModel NavigationViewModel { get; private set; }
 
         private IDocumentExplorerItem currentItem;
         public IDocumentExplorerItem CurrentItem
         {
             get { return currentItem; }
             set { if (value != currentItem) { currentItem = value; OnPropertyChanged("CurrentItem"); } }
-        }
-
-        private IDocumentExplorerItem selectedItem;
-        public IDocumentExplorerItem SelectedItem
-        {
-            get { return selectedItem; }
-            set { if (value != selectedItem) { selectedItem = value; OnPropertyChanged("SelectedItem"); } }
         }
 
         private ISaveFileType selectedFileType;
@@ -91,13 +80,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
             set { if (value != documentName) { documentName = value; OnPropertyChanged("DocumentName"); } }
         }
 
-        private string searchText;
-        public string SearchText
-        {
-            get { return searchText; }
-            set { if (value != searchText) { searchText = value; OnPropertyChanged("SearchText"); } }
-        }
-
         private string resultCountText;
         public string ResultCountText
         {
@@ -112,56 +94,11 @@ namespace Fenvirex.Office.Common.UI.ViewModels
             set { if (value != statusText) { statusText = value; OnPropertyChanged("StatusText"); } }
         }
 
-        private bool loadingSearchResults;
-        public bool LoadingSearchResults
-        {
-            get { return loadingSearchResults; }
-            set { if (value != loadingSearchResults) { loadingSearchResults = value; OnPropertyChanged("LoadingSearchResults"); } }
-        }
-
-        private bool loadingMoreResults;
-        public bool LoadingMoreResults
-        {
-            get { return loadingMoreResults; }
-            set { if (value != loadingMoreResults) { loadingMoreResults = value; OnPropertyChanged("LoadingMoreResults"); } }
-        }
-
-        private bool moreResults;
-        public bool MoreResults
-        {
-            get { return moreResults; }
-            set { if (value != moreResults) { moreResults = value; OnPropertyChanged("MoreResults"); } }
-        }
-
-        private bool nameConflict;
-        /// <summary>
-        /// True while the names that already exist in the target folder wait for Replace/AutoRename.
-        /// </summary>
-        public bool NameConflict
-        {
-            get { return nameConflict; }
-            set { if (value != nameConflict) { nameConflict = value; OnPropertyChanged("NameConflict"); } }
-        }
-
         private ObservableCollection<SaveDocumentViewModel> conflicts;
         public ObservableCollection<SaveDocumentViewModel> Conflicts
         {
             get { return conflicts; }
             set { if (value != conflicts) { conflicts = value; OnPropertyChanged("Conflicts"); } }
-        }
-
-        private bool saving;
-        public bool Saving
-        {
-            get { return saving; }
-            set { if (value != saving) { saving = value; OnPropertyChanged("Saving"); } }
-        }
-
-        private bool saveComplete;
-        public bool SaveComplete
-        {
-            get { return saveComplete; }
-            set { if (value != saveComplete) { saveComplete = value; OnPropertyChanged("SaveComplete"); } }
         }
 
         #endregion
@@ -208,7 +145,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         private DocumentExplorerViewModel(FenvirexApi api, DocumentExplorerType type, List<ISaveFileType> fileTypes, string actionId)
         {
             this.api = api;
-            ExplorerType = type;
+            explorerType = type;
             FileTypes = fileTypes ?? new List<ISaveFileType>();
             SelectedFileType = FileTypes.FirstOrDefault();
             initialActionId = actionId;
@@ -250,11 +187,11 @@ namespace Fenvirex.Office.Common.UI.ViewModels
 
         public void SelectItem(IDocumentExplorerItem item)
         {
-            SelectedItem = item;
+            selectedItem = item;
 
             // Picking a document while saving takes its name, like a file dialog.
             var document = item as DocumentViewModel;
-            if (document != null && ExplorerType == DocumentExplorerType.Save && !SavingAttachments)
+            if (document != null && explorerType == DocumentExplorerType.Save && !SavingAttachments)
             {
                 DocumentName = document.DocumentName;
                 SetDocumentName();
@@ -271,7 +208,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
             {
                 await OpenItem(item);
             }
-            else if (ExplorerType == DocumentExplorerType.Open)
+            else if (explorerType == DocumentExplorerType.Open)
             {
                 OnOpenFromFenvirex(document.DocumentId, document.SharepointUrl, document.File, document.DocumentName);
             }
@@ -295,15 +232,14 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         private async Task SetCurrentItem(IDocumentExplorerItem item)
         {
             CurrentItem = item;
-            SelectedItem = null;
+            selectedItem = null;
 
             var searchResults = item as SearchResultsViewModel;
             if (searchResults != null)
             {
-                // Going back to a search brings back its text and paging for LoadMoreResultsAsync.
+                // Going back to a search brings back its paging for LoadMoreResultsAsync.
                 currentSearch = searchResults.Search;
                 searchId = currentSearch.Item3;
-                SearchText = currentSearch.Item1;
                 SetResultsInfo();
             }
 
@@ -327,12 +263,8 @@ namespace Fenvirex.Office.Common.UI.ViewModels
 
             if (string.IsNullOrWhiteSpace(searchText))
             {
-                LoadingSearchResults = false;
                 return;
             }
-
-            SearchText = searchText;
-            LoadingSearchResults = true;
 
             using (await requestLock.LockAsync())
             {
@@ -347,7 +279,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                     currentSearch = results;
                     var viewModel = new SearchResultsViewModel(results.Item2.Success ? results.Item2.Resources : null, api, currentSearch);
                     await OpenItem(viewModel);
-                    LoadingSearchResults = false;
                 }
             }
         }
@@ -358,12 +289,12 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         public async Task LoadMoreResultsAsync()
         {
             var results = CurrentItem as SearchResultsViewModel;
-            if (LoadingMoreResults || currentSearch == null || results == null)
+            if (loadingMoreResults || currentSearch == null || results == null)
             {
                 return;
             }
 
-            LoadingMoreResults = true;
+            loadingMoreResults = true;
             int id = currentSearch.Item3;
 
             using (await requestLock.LockAsync())
@@ -382,7 +313,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                 }
             }
 
-            LoadingMoreResults = false;
+            loadingMoreResults = false;
         }
 
         private int IncrementSearch()
@@ -400,11 +331,9 @@ namespace Fenvirex.Office.Common.UI.ViewModels
             if (paging != null && paging.PageCount > 1)
             {
                 ResultCountText = count + " of " + paging.RecordCount + " results";
-                MoreResults = paging.Page < paging.PageCount;
             }
             else
             {
-                MoreResults = false;
                 ResultCountText = count + (count == 1 ? " result" : " results");
             }
         }
@@ -436,11 +365,11 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         /// </summary>
         public async Task PerformButtonAction(string fileName)
         {
-            if (ExplorerType == DocumentExplorerType.Open)
+            if (explorerType == DocumentExplorerType.Open)
             {
-                if (SelectedItem != null)
+                if (selectedItem != null)
                 {
-                    await PerformItemAction(SelectedItem);
+                    await PerformItemAction(selectedItem);
                 }
                 return;
             }
@@ -471,7 +400,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
             if (existing != null)
             {
                 Conflicts = new ObservableCollection<SaveDocumentViewModel> { new SaveDocumentViewModel(existing, DocumentName, existing.id.ToString()) };
-                NameConflict = true;
                 return;
             }
 
@@ -483,8 +411,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         /// </summary>
         public async Task ResolveNameConflicts()
         {
-            NameConflict = false;
-
             if (SavingAttachments)
             {
                 foreach (var conflict in Conflicts)
@@ -519,7 +445,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
 
         public void CancelResolveConflicts()
         {
-            NameConflict = false;
             Conflicts = new ObservableCollection<SaveDocumentViewModel>();
         }
 
@@ -584,7 +509,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
             Conflicts = new ObservableCollection<SaveDocumentViewModel>(Attachments.Where(a => a.Id != null));
             if (Conflicts.Any())
             {
-                NameConflict = true;
                 return;
             }
 
@@ -597,7 +521,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         /// </summary>
         private async Task SaveAttachments()
         {
-            Saving = true;
             saveCancelled = false;
 
             var copies = Attachments.Where(a => a.Id == null && !a.Cancelled && !Conflicts.Contains(a)).ToList();
@@ -626,9 +549,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                 }
                 await conflict.Save(api, CurrentItem);
             }
-
-            Saving = false;
-            SaveComplete = true;
         }
 
         private void OnOpenFromFenvirex(string id, string url, string file, string fileName)
@@ -650,11 +570,5 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         }
 
         #endregion
-
-        public override void Cleanup()
-        {
-            cts.Cancel();
-            NavigationViewModel.NavigationItemChanged -= NavigationViewModel_NavigationItemChanged;
-        }
     }
 }

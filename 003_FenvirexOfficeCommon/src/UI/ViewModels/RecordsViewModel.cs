@@ -92,20 +92,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
             set { if (value != newRecord) { newRecord = value; OnPropertyChanged("NewRecord"); } }
         }
 
-        private bool loadingRecords;
-        public bool LoadingRecords
-        {
-            get { return loadingRecords; }
-            set { if (value != loadingRecords) { loadingRecords = value; OnPropertyChanged("LoadingRecords"); } }
-        }
-
-        private bool saving;
-        public bool Saving
-        {
-            get { return saving; }
-            set { if (value != saving) { saving = value; OnPropertyChanged("Saving"); } }
-        }
-
         public RecordsViewModel(FenvirexApi api)
         {
             this.api = api;
@@ -135,7 +121,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
 
         public async Task<ObservableCollection<dynamic>> LoadRecordsAsync()
         {
-            LoadingRecords = true;
             Records = null;
 
             var list = await api.Resources.TimeRecords.GetAll(new Dictionary<string, string>
@@ -153,7 +138,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                 Records = new ObservableCollection<TimeRecordViewModel>(list.Select(r => new TimeRecordViewModel(r)));
             }
 
-            LoadingRecords = false;
             return result;
         }
 
@@ -202,7 +186,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                 return false;
             }
 
-            Saving = true;
             var response = await api.Resources.TimeRecords.CreateTimeRecordAsync(
                 actionId,
                 Description,
@@ -218,7 +201,6 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                 NewRecord = false;
                 await LoadRecordsAsync();
             }
-            Saving = false;
             return success;
         }
 
