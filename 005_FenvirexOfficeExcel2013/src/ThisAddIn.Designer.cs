@@ -16,7 +16,6 @@ namespace Fenvirex.Office.Excel2013
         {
             base.Initialize();
             this.Application = this.GetHostItem<Microsoft.Office.Interop.Excel.Application>(typeof(Microsoft.Office.Interop.Excel.Application), "Application");
-            Globals.ThisAddIn = this;
         }
 
         protected override void FinishInitialization()
@@ -33,19 +32,11 @@ namespace Fenvirex.Office.Excel2013
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "12.0.0.0")]
     internal sealed partial class Globals
     {
-        private static ThisAddIn _ThisAddIn;
-
         private static Microsoft.Office.Tools.Factory _factory;
 
         private static ThisRibbonCollection _ThisRibbonCollection;
 
         private Globals() {}
-
-        internal static ThisAddIn ThisAddIn
-        {
-            get { return _ThisAddIn; }
-            set { _ThisAddIn = value; }
-        }
 
         /// <summary>
         /// Each load of the add-in hands in its factory, whose ribbons Ribbons then reaches.

@@ -2,7 +2,6 @@
 // with its workbooks and the application events the add-in subscribes to. A workbook is kept whole
 // as the bytes of its file (no cells): open reads the file, save and save as write it back.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
@@ -23,7 +22,6 @@ namespace Microsoft.Office.Interop.Excel
         xlCSV = 6,
         xlExcel8 = 56,
         xlOpenXMLWorkbook = 51,
-        xlWorkbookDefault = 51,
     }
 
     public class Application
@@ -95,7 +93,7 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// Paths are taken as given (full paths, as the add-in passes them), like Excel on Windows.
     /// </summary>
-    public class Workbooks : IEnumerable
+    public class Workbooks
     {
         private readonly Application application;
         private readonly List<Workbook> workbooks = new List<Workbook>();
@@ -104,19 +102,6 @@ namespace Microsoft.Office.Interop.Excel
         internal Workbooks(Application application)
         {
             this.application = application;
-        }
-
-        public int Count
-        {
-            get { return workbooks.Count; }
-        }
-
-        /// <summary>
-        /// One-based, as in Excel.
-        /// </summary>
-        public Workbook this[int index]
-        {
-            get { return workbooks[index - 1]; }
         }
 
         public Workbook Add()
@@ -143,11 +128,6 @@ namespace Microsoft.Office.Interop.Excel
                 application.Activate(workbooks.Count > 0 ? workbooks[workbooks.Count - 1] : null);
             }
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return workbooks.GetEnumerator();
-        }
     }
 
     public class Workbook
@@ -160,12 +140,7 @@ namespace Microsoft.Office.Interop.Excel
             Name = name;
             Path = path;
             Content = content;
-            FileFormat = XlFileFormat.xlWorkbookDefault;
-        }
-
-        public Application Application
-        {
-            get { return application; }
+            FileFormat = XlFileFormat.xlOpenXMLWorkbook;
         }
 
         public string Name { get; private set; }
@@ -186,11 +161,6 @@ namespace Microsoft.Office.Interop.Excel
         /// What the workbook holds: the bytes its file is written with.
         /// </summary>
         public byte[] Content { get; set; }
-
-        public void Activate()
-        {
-            application.Activate(this);
-        }
 
         public void Save()
         {

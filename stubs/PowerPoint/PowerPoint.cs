@@ -6,7 +6,6 @@
 // (MsoTriState, DocumentWindow, the event delegates): those carry TypeIdentifier, so no other
 // assembly can build on them.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Office.Core;
@@ -16,9 +15,7 @@ namespace Microsoft.Office.Interop.PowerPoint
     public enum PpSaveAsFileType
     {
         ppSaveAsPresentation = 1,
-        ppSaveAsDefault = 11,
         ppSaveAsOpenXMLPresentation = 24,
-        ppSaveAsPDF = 32,
     }
 
     public class Application
@@ -139,7 +136,7 @@ namespace Microsoft.Office.Interop.PowerPoint
     /// <summary>
     /// Paths are taken as given (full paths, as the add-in passes them), like PowerPoint on Windows.
     /// </summary>
-    public class Presentations : IEnumerable
+    public class Presentations
     {
         private readonly Application application;
         private readonly List<Presentation> presentations = new List<Presentation>();
@@ -183,11 +180,6 @@ namespace Microsoft.Office.Interop.PowerPoint
             presentations.Remove(pres);
             application.Closed(pres);
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return presentations.GetEnumerator();
-        }
     }
 
     public class Presentation
@@ -201,11 +193,6 @@ namespace Microsoft.Office.Interop.PowerPoint
             Path = path;
             Content = content;
             Window = new PresentationWindow(this);
-        }
-
-        public Application Application
-        {
-            get { return application; }
         }
 
         public string Name { get; private set; }
@@ -277,7 +264,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
     }
 
-    public class ProtectedViewWindows : IEnumerable
+    public class ProtectedViewWindows
     {
         private readonly Application application;
         private readonly List<ProtectedViewWindow> windows = new List<ProtectedViewWindow>();
@@ -285,11 +272,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         internal ProtectedViewWindows(Application application)
         {
             this.application = application;
-        }
-
-        public int Count
-        {
-            get { return windows.Count; }
         }
 
         /// <summary>
@@ -309,11 +291,6 @@ namespace Microsoft.Office.Interop.PowerPoint
             windows.Remove(window);
             application.Closed(window);
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return windows.GetEnumerator();
-        }
     }
 
     public class ProtectedViewWindow
@@ -327,20 +304,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         public Presentation Presentation { get; private set; }
-
-        public string Caption
-        {
-            get { return Presentation.Name + " [Protected View]"; }
-        }
-
-        /// <summary>
-        /// Leaves protected view: the window closes and the file opens for editing.
-        /// </summary>
-        public Presentation Edit()
-        {
-            Close();
-            return Presentation.Application.Presentations.Open(Presentation.FullName);
-        }
 
         public void Close()
         {

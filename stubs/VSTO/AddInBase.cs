@@ -26,10 +26,7 @@ namespace Microsoft.Office.Tools
         {
             this.factory = factory;
             this.serviceProvider = serviceProvider;
-            Identifier = identifier;
         }
-
-        public string Identifier { get; private set; }
 
         /// <summary>
         /// The ribbons Office shows for this add-in.

@@ -13,12 +13,6 @@ namespace Microsoft.Office.Tools.Ribbon
 
     public class RibbonControlEventArgs : EventArgs
     {
-        public RibbonControlEventArgs(RibbonControl control)
-        {
-            Control = control;
-        }
-
-        public RibbonControl Control { get; private set; }
     }
 
     public enum RibbonControlIdType
@@ -30,8 +24,6 @@ namespace Microsoft.Office.Tools.Ribbon
     public class RibbonControlId
     {
         public RibbonControlIdType ControlIdType { get; set; }
-
-        public string OfficeId { get; set; }
     }
 
     public abstract class RibbonComponent : Component
@@ -75,14 +67,11 @@ namespace Microsoft.Office.Tools.Ribbon
         {
             ControlId = new RibbonControlId();
             Groups = new List<RibbonGroup>();
-            Visible = true;
         }
 
         public RibbonControlId ControlId { get; private set; }
 
         public IList<RibbonGroup> Groups { get; private set; }
-
-        public bool Visible { get; set; }
     }
 
     public class RibbonGroup : RibbonControl
@@ -97,11 +86,6 @@ namespace Microsoft.Office.Tools.Ribbon
         public RibbonDialogLauncher DialogLauncher { get; set; }
 
         public event RibbonControlEventHandler DialogLauncherClick;
-
-        public void PerformDialogLauncherClick()
-        {
-            DialogLauncherClick?.Invoke(this, new RibbonControlEventArgs(this));
-        }
     }
 
     public class RibbonDialogLauncher : RibbonComponent
@@ -129,7 +113,7 @@ namespace Microsoft.Office.Tools.Ribbon
 
         public void PerformClick()
         {
-            Click?.Invoke(this, new RibbonControlEventArgs(this));
+            Click?.Invoke(this, new RibbonControlEventArgs());
         }
     }
 
@@ -203,7 +187,7 @@ namespace Microsoft.Office.Tools.Ribbon
         }
     }
 
-    public class RibbonCollectionBase : IEnumerable<RibbonBase>
+    public class RibbonCollectionBase
     {
         private readonly RibbonFactory factory;
 
@@ -215,16 +199,6 @@ namespace Microsoft.Office.Tools.Ribbon
         protected T GetRibbon<T>() where T : RibbonBase
         {
             return factory.Ribbons.OfType<T>().FirstOrDefault();
-        }
-
-        public IEnumerator<RibbonBase> GetEnumerator()
-        {
-            return factory.Ribbons.GetEnumerator();
-        }
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

@@ -36,14 +36,9 @@ namespace Fenvirex.Office.AddIn.Tests
 
             public IFile File { get { return Service.Field<IFile>(Vm); } }
 
-            /// <summary>
-            /// Signed in, the document opened from the service as FileOpDialog(Open) does it.
-            /// </summary>
             public async Task<Workbook> OpenDocument(string documentId)
             {
-                await Service.Started(Vm);
-                await Service.SignIn(Vm);
-                Service.OnUiThread(() => new FileOpDialog(Vm, FileOpType.Open, null, new Uri(Service.Url(documentId))).ShowDialog());
+                await Service.OpenDocument(Vm, documentId);
                 return App.ActiveWorkbook;
             }
 
@@ -98,7 +93,7 @@ namespace Fenvirex.Office.AddIn.Tests
         }
 
         [Fact]
-        public async Task RibbonSaveUploadsTheWorkbookToItsDocument()
+        public async Task RibbonSaveAndSaveInExcelUploadTheWorkbookToItsDocument()
         {
             using (var excel = new Excel())
             {
@@ -109,6 +104,11 @@ namespace Fenvirex.Office.AddIn.Tests
 
                 Assert.Equal("v2", System.Text.Encoding.UTF8.GetString(excel.Service.Server.DocumentContent(excel.Service.DocumentId)));
                 Assert.Contains(excel.Service.Url(excel.Service.DocumentId), File.ReadAllText(excel.File.FilePath + ".asmeta"));
+
+                // A save made in Excel itself is uploaded once Excel has written the file.
+                wb.Content = Service.Bytes("v3");
+                Service.OnUiThread(() => wb.Save());
+                Assert.Equal("v3", System.Text.Encoding.UTF8.GetString(excel.Service.Server.DocumentContent(excel.Service.DocumentId)));
             }
         }
 

@@ -59,6 +59,16 @@ namespace Fenvirex.Office.AddIn.Tests
         }
 
         /// <summary>
+        /// Signed in, the document opened from the service as FileOpDialog(Open) does it.
+        /// </summary>
+        public async Task OpenDocument(FenvirexRibbonViewModel vm, string documentId)
+        {
+            await Started(vm);
+            await SignIn(vm);
+            OnUiThread(() => new FileOpDialog(vm, FileOpType.Open, null, new Uri(Url(documentId))).ShowDialog());
+        }
+
+        /// <summary>
         /// Puts a token of the stand-in in the add-in's token store, as a sign-in does, and loads
         /// the user and settings.
         /// </summary>

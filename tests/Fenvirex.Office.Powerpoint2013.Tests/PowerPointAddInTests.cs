@@ -36,14 +36,9 @@ namespace Fenvirex.Office.AddIn.Tests
 
             public PowerPointPresentation File { get { return (PowerPointPresentation)Service.Field<IFile>(Vm); } }
 
-            /// <summary>
-            /// Signed in, the document opened from the service as FileOpDialog(Open) does it.
-            /// </summary>
             public async Task<Presentation> OpenDocument()
             {
-                await Service.Started(Vm);
-                await Service.SignIn(Vm);
-                Service.OnUiThread(() => new FileOpDialog(Vm, FileOpType.Open, null, new Uri(Service.Url(Service.DocumentId))).ShowDialog());
+                await Service.OpenDocument(Vm, Service.DocumentId);
                 return App.ActivePresentation;
             }
 
@@ -104,7 +99,7 @@ namespace Fenvirex.Office.AddIn.Tests
         }
 
         [Fact]
-        public async Task SaveAsAnotherTypeWritesItsFormatDeletesTheOldCopyAndUploads()
+        public async Task SaveAsNewDocumentMovesThePresentationDeletesTheOldCopyAndUploads()
         {
             using (var ppt = new PowerPoint())
             {
