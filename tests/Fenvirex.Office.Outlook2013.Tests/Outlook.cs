@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -20,28 +19,18 @@ namespace Fenvirex.Office.Outlook2013.Tests
 {
     /// <summary>
     /// The stand-in Outlook with the add-in loaded as VSTO loads it, against the service stand-in
-    /// (a user of organisation o1 and an action), in a new ApplicationData per test, with the
-    /// add-in's version file served here (Version: the current and required version it names).
+    /// (a user of organisation o1 and an action), in a new ApplicationData per test.
     /// </summary>
     class Outlook : IDisposable
     {
         public readonly ApiServer Server = new ApiServer();
+        /// <summary>The current and required version the add-in's version file names.</summary>
         public static string Version = "1.0.0.0";
-        readonly HttpListener versionFile = new HttpListener();
         public readonly OutlookApplication App = new OutlookApplication("ann@lee.example");
         public readonly string ActionId;
-        public FenvirexRibbon Ribbon;
 
         public Outlook(bool signedIn = true)
         {
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            versionFile.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            versionFile.Start();
-            versionFile.BeginGetContext(ServeVersion, null);
-            Environment.SetEnvironmentVariable(VersionCheck.VersionUrlSetting, "http://127.0.0.1:" + port + "/version.json");
             var appData = Path.Combine(Path.GetTempPath(), "fenvirex-outlook-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
             // The add-in's user settings too (Mono keeps them under XDG_DATA_HOME), from their defaults.
@@ -51,7 +40,11 @@ namespace Fenvirex.Office.Outlook2013.Tests
             var division = Server.Add("divisions", new { participant = Server.Add("participants", new { displayName = "Lee Legal" }) });
             Server.Add("users", new { orgKey = "o1", participant, division });
             ActionId = Server.Add("actions", new { name = "Smith v Jones", status = "Active" });
+            // The add-in's version file, served as a document's content.
+            var versionFile = Server.Add("actiondocuments", new { name = "versionInfo", extension = ".json" });
+            Server.SetDocumentContent(versionFile, Encoding.UTF8.GetBytes("{\"currentVersion\":{\"number\":\"" + Version + "\"},\"requiredVersion\":{\"number\":\"" + Version + "\"}}"));
             Server.Start();
+            Environment.SetEnvironmentVariable(VersionCheck.VersionUrlSetting, (string)Server.Find("actiondocuments", versionFile)["sharepointUrl"]);
             Environment.SetEnvironmentVariable(ApiClient.OAuthUrlSetting, Server.OAuthUrl);
             if (signedIn)
             {
@@ -72,26 +65,19 @@ namespace Fenvirex.Office.Outlook2013.Tests
             foreach (var field in typeof(Globals).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 field.SetValue(null, null);
             App.LoadAddIn(typeof(ThisAddIn));
-            Ribbon = Globals.Ribbons.FenvirexRibbon;
+        }
+
+        /// <summary>Which of the ribbon's sign-in, assign and settings groups, and settings and update buttons show.</summary>
+        public bool[] Ribbon
+        {
+            get
+            {
+                var r = Globals.Ribbons.FenvirexRibbon;
+                return new[] { r.groupAuth.Visible, r.groupAssign.Visible, r.groupSettings.Visible, r.buttonSettings.Visible, r.buttonUpdate.Visible };
+            }
         }
 
         public FenvirexApi Api { get { return Globals.ThisAddIn.LayoutViewModelFactory.Api; } }
-
-        void ServeVersion(IAsyncResult result)
-        {
-            try
-            {
-                var context = versionFile.EndGetContext(result);
-                versionFile.BeginGetContext(ServeVersion, null);
-                var body = Encoding.UTF8.GetBytes("{\"currentVersion\":{\"number\":\"" + Version + "\"},\"requiredVersion\":{\"number\":\"" + Version + "\"}}");
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
-            }
-            catch (Exception)
-            {
-                // Stopped.
-            }
-        }
 
         /// <summary>The add-in's panel shown for a mail, as its form region builds it.</summary>
         public async Task<LayoutViewModel> Panel(MailItem mail)
@@ -103,7 +89,7 @@ namespace Fenvirex.Office.Outlook2013.Tests
             return panel;
         }
 
-        /// <summary>Picks the action in the list the panel's search gives, as the user does, and waits for the link.</summary>
+        /// <summary>Picks the action in the panel's list, as the user does, and waits for the link.</summary>
         public async Task Link(LayoutViewModel panel)
         {
             var listed = await Api.Resources.Actions.Search("Smith", 1, System.Threading.CancellationToken.None);
@@ -117,6 +103,16 @@ namespace Fenvirex.Office.Outlook2013.Tests
         {
             for (var end = DateTime.Now.AddSeconds(20); !done() && DateTime.Now < end;)
                 await Task.Delay(50);
+        }
+
+        /// <summary>Runs the dispatcher (the searches run on it after a pause in typing) until done.</summary>
+        public static void Pump(Func<bool> done)
+        {
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            var end = DateTime.Now.AddSeconds(20);
+            new System.Windows.Threading.DispatcherTimer(TimeSpan.FromMilliseconds(50), System.Windows.Threading.DispatcherPriority.Normal,
+                (s, e) => frame.Continue = !done() && DateTime.Now < end, System.Windows.Threading.Dispatcher.CurrentDispatcher).Start();
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
         }
 
         /// <summary>A mail sent from Outlook before the add-in knew of it.</summary>
@@ -136,7 +132,6 @@ namespace Fenvirex.Office.Outlook2013.Tests
         {
             App.Quit();
             Server.Dispose();
-            versionFile.Close();
             Version = "1.0.0.0";
         }
     }

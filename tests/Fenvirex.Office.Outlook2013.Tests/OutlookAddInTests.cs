@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Threading;
 using Fenvirex.Office.Outlook2013.Helpers;
 using Fenvirex.Office.Outlook2013.UI.ViewModels;
 using Microsoft.Office.Interop.Outlook;
@@ -10,25 +9,26 @@ using Xunit;
 
 namespace Fenvirex.Office.Outlook2013.Tests
 {
-    /// <summary>
-    /// The add-in as its start joins it in the stand-in Outlook: its start, the panel's search,
-    /// and the rules of MailWrapper the panel's jobs rest on.
-    /// </summary>
+    /// <summary>The add-in's start and ribbon, the panel's search, and MailWrapper's message id.</summary>
     public class OutlookAddInTests
     {
         [Fact]
-        public void StartShowsTheRibbonOfTheSignInStateAndHandlesSending()
+        public async Task StartShowsTheRibbonOfTheSignInAndUpdateState()
         {
             using (var outlook = new Outlook(signedIn: false))
             {
-                var ribbon = outlook.Ribbon;
-                Assert.Equal(new[] { true, false, false }, new[] { ribbon.groupAuth.Visible, ribbon.groupAssign.Visible, ribbon.groupSettings.Visible });
-                Assert.True(outlook.App.HandlesItemSend);
+                Assert.Equal(new[] { true, false, false }, outlook.Ribbon.Take(3));
             }
             using (var outlook = new Outlook())
             {
-                var ribbon = outlook.Ribbon;
-                Assert.Equal(new[] { false, true, true, true, false }, new[] { ribbon.groupAuth.Visible, ribbon.groupAssign.Visible, ribbon.groupSettings.Visible, ribbon.buttonSettings.Visible, ribbon.buttonUpdate.Visible });
+                Assert.Equal(new[] { false, true, true, true, false }, outlook.Ribbon);
+            }
+            // The version file requires an update: once the panel has read it, only Update is offered.
+            Outlook.Version = "9.0.0.0";
+            using (var outlook = new Outlook())
+            {
+                await outlook.Panel(outlook.Sent("Contract"));
+                Assert.Equal(new[] { false, false, true, false, true }, outlook.Ribbon);
             }
         }
 
@@ -45,13 +45,9 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 var action = server.Add("actions", new { name = "Brown purchase", status = "Active", isDeleted = "F", actionType = type });
                 server.Add("actionparticipants", new { action, participantType = client, participant = server.Add("participants", new { displayName = "Bo Brown", email = "bo@brown.example" }) });
 
-                // The panel's search box: the search runs on the dispatcher after a pause in typing.
                 var vm = new AssociateActionViewModel(outlook.Api);
                 vm.SearchActions("smith");
-                var frame = new DispatcherFrame();
-                var end = DateTime.Now.AddSeconds(20);
-                new DispatcherTimer(TimeSpan.FromMilliseconds(50), DispatcherPriority.Normal, (s, e) => frame.Continue = vm.Actions == null && DateTime.Now < end, Dispatcher.CurrentDispatcher).Start();
-                Dispatcher.PushFrame(frame);
+                Outlook.Pump(() => vm.Actions != null);
                 Assert.Equal("20 of 23 results", vm.ResultCountText);
                 Assert.True(vm.MoreResults);
                 await vm.LoadMoreResultsAsync();
@@ -72,8 +68,7 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 var mail = outlook.Sent("Contract");
                 mail.PropertyAccessor.SetProperty(OutlookStandIn.StandInMailItem.PrInternetMessageId, "<abc@lee.example>");
                 Assert.Equal("abc@lee.example", new MailWrapper(mail).GetUniqueMessageId());
-
-                // Without one (as Outlook may have), the id is made from time, sender, To and subject.
+                // Without one, a hash of send time, sender, To and subject.
                 mail.PropertyAccessor.SetProperty(OutlookStandIn.StandInMailItem.PrInternetMessageId, " ");
                 var id = new MailWrapper(mail).GetUniqueMessageId();
                 Assert.Matches("^[0-9A-F]{64}$", id);

@@ -8,14 +8,11 @@ using Xunit;
 
 namespace Fenvirex.Office.Outlook2013.Tests
 {
-    /// <summary>
-    /// The panel beside a mail (LayoutViewModel, as the form region builds it), the send handler
-    /// and the ribbon, each from its start or handler to the service stand-in.
-    /// </summary>
+    /// <summary>The panel beside a mail, as its form region builds it, and the send handler.</summary>
     public class OutlookPanelTests
     {
         [Fact]
-        public async Task PanelShowsTheActionOfAFiledMailOrATaggedDraftAndOffersTheSearchOtherwise()
+        public async Task PanelShowsTheActionOfAFiledMailAndOffersTheSearchOtherwise()
         {
             using (var outlook = new Outlook())
             {
@@ -25,11 +22,6 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 var panel = await outlook.Panel(filed);
                 Assert.True(panel.Associated);
                 Assert.Equal("Smith v Jones", panel.ActionViewModel.ActionName);
-
-                var draft = outlook.App.NewMail();
-                draft.Display();
-                new MailWrapper(draft).SetAssociation(outlook.ActionId, "Smith v Jones", "o1");
-                Assert.True((await outlook.Panel(draft)).Associated);
 
                 panel = await outlook.Panel(outlook.Sent("Invoice"));
                 Assert.False(panel.Associated);
@@ -95,7 +87,10 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 draft.To = "client@example.com";
                 draft.Subject = "Signed contract";
                 draft.Display();
-                await outlook.Link(await outlook.Panel(draft));
+                var panel = await outlook.Panel(draft);
+                await outlook.Link(panel);
+                // Only tagged (the panel shows the tag's action) until it is sent.
+                Assert.True(panel.Associated);
                 Assert.Equal(outlook.ActionId, MailHelper.GetMailProperty("ActionId", draft));
                 Assert.Empty(outlook.Server.All("emails"));
 
@@ -104,27 +99,6 @@ namespace Fenvirex.Office.Outlook2013.Tests
 
                 Assert.Equal("Signed contract id=o1:a" + outlook.ActionId, (string)outlook.Server.All("emails").Single()["subject"]);
                 Assert.Equal(outlook.ActionId, (string)outlook.Server.All("emailassociations").Single()["links"]["action"]);
-            }
-        }
-
-        [Fact]
-        public async Task RibbonShowsOnlyUpdateWhenTheVersionFileRequiresOneAndSignInWhenSignedOut()
-        {
-            Outlook.Version = "9.0.0.0";
-            using (var outlook = new Outlook())
-            {
-                var ribbon = outlook.Ribbon;
-                await outlook.Panel(outlook.Sent("Contract"));
-                Assert.Equal(new[] { false, false, true, false, true }, new[] { ribbon.groupAuth.Visible, ribbon.groupAssign.Visible, ribbon.groupSettings.Visible, ribbon.buttonSettings.Visible, ribbon.buttonUpdate.Visible });
-            }
-            using (var outlook = new Outlook())
-            {
-                // Signing out (as Settings does) reaches the ribbon and an open panel.
-                var panel = await outlook.Panel(outlook.Sent("Contract"));
-                await outlook.Api.ResetAuth();
-                Assert.Equal(new[] { true, false }, new[] { outlook.Ribbon.groupAuth.Visible, outlook.Ribbon.groupAssign.Visible });
-                await Outlook.Until(() => !panel.Authorized);
-                Assert.False(panel.Authorized);
             }
         }
     }

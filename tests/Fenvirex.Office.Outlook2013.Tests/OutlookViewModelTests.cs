@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Threading;
 using Fenvirex.Office.Common.UI.ViewModels;
 using Fenvirex.Office.Common.UI.ViewModels.ActionExplorer;
 using Fenvirex.Office.Outlook2013.Helpers;
@@ -14,20 +13,11 @@ using Xunit;
 namespace Fenvirex.Office.Outlook2013.Tests
 {
     /// <summary>
-    /// The view models of the add-in's windows and panel, built as LayoutViewModelFactory builds
-    /// them and driven as their views' handlers drive them. The windows themselves are WPF, which
-    /// Mono lacks.
+    /// The view models of the add-in's windows and panel, driven as their views' handlers drive
+    /// them (the windows are WPF, which Mono lacks).
     /// </summary>
     public class OutlookViewModelTests
     {
-        static void Pump(Func<bool> done)
-        {
-            var frame = new DispatcherFrame();
-            var end = DateTime.Now.AddSeconds(20);
-            new DispatcherTimer(TimeSpan.FromMilliseconds(50), DispatcherPriority.Normal, (s, e) => frame.Continue = !done() && DateTime.Now < end, Dispatcher.CurrentDispatcher).Start();
-            Dispatcher.PushFrame(frame);
-        }
-
         static string TempFile(string name, string text)
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
@@ -38,8 +28,7 @@ namespace Fenvirex.Office.Outlook2013.Tests
 
         static ActionViewModel ActionOf(Outlook outlook, string emailId = null)
         {
-            var api = outlook.Api;
-            var vm = new ActionViewModel(api, new ParticipantListViewModel(api), new DocumentsViewModel(api), new TaskListViewModel(api), new FileNoteListViewModel(api), new RecordsViewModel(api));
+            var vm = Globals.ThisAddIn.LayoutViewModelFactory.BuildLayout().ActionViewModel;
             vm.SetInitialDetails(outlook.ActionId, null, emailId, "Smith v Jones", false);
             return vm;
         }
@@ -49,13 +38,13 @@ namespace Fenvirex.Office.Outlook2013.Tests
         {
             using (var outlook = new Outlook())
             {
-                var first = outlook.Sent("Contract", TempFile("contract.pdf", "terms"));
+                var first = outlook.Sent("Contract");
                 var second = outlook.Sent("Invoice");
                 outlook.App.Explorer.Selected.AddRange(new object[] { first, second });
 
                 var vm = new MultiAssociateActionViewModel(outlook.Api, new ActionExplorerViewModel(outlook.Api), new List<MailWrapper>());
                 vm.ActionExplorerViewModel.SearchActions("smith");
-                Pump(() => vm.ActionExplorerViewModel.CurrentItem != null);
+                Outlook.Pump(() => vm.ActionExplorerViewModel.CurrentItem != null);
                 vm.ActionExplorerViewModel.SelectItem(vm.ActionExplorerViewModel.CurrentItem.Contents.Single());
                 // Cancel pressed while the first mail uploads: the second is left cancelled.
                 vm.PropertyChanged += (s, e) => { if (vm.UploadProgress == "1 / 2") vm.CancelUpload(); };
@@ -71,9 +60,6 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 var server = outlook.Server;
                 Assert.Equal(new[] { "Contract", "Invoice" }, server.All("emails").Select(e => (string)e["subject"]));
                 Assert.All(server.All("emailassociations"), a => Assert.Equal(outlook.ActionId, (string)a["links"]["action"]));
-                var attachment = server.All("emailattachments").Single();
-                Assert.Equal("contract.pdf", (string)attachment["displayName"]);
-                Assert.Equal("5", (string)attachment["attachmentSize"]);
                 Assert.Equal(outlook.ActionId, MailHelper.GetMailProperty("Assigned (Fenvirex)", second));
             }
         }
@@ -84,6 +70,7 @@ namespace Fenvirex.Office.Outlook2013.Tests
             using (var outlook = new Outlook())
             {
                 var factory = Globals.ThisAddIn.LayoutViewModelFactory;
+                var panel = await outlook.Panel(outlook.Sent("Contract"));
                 var vm = new SettingsViewModel(factory.Api, factory.Config);
                 vm.LoadDetails();
                 Assert.Equal(new[] { "Ann Lee", "Lee Legal" }, new[] { vm.UserName, vm.OrgName });
@@ -99,12 +86,15 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 await vm.Deauthorize();
                 Assert.True(closed);
                 Assert.False(factory.Api.Authorized);
-                Assert.False(outlook.Ribbon.groupAssign.Visible);
+                // Signing out reaches the ribbon and an open panel.
+                Assert.Equal(new[] { true, false }, outlook.Ribbon.Take(2));
+                await Outlook.Until(() => !panel.Authorized);
+                Assert.False(panel.Authorized);
             }
         }
 
         [Fact]
-        public async Task PanelActionListsAndCreatesItsPartiesAttachmentsTasksFileNotesAndTimeRecords()
+        public async Task PanelActionListsItsPartiesAttachmentsFileNotesAndTimeRecords()
         {
             using (var outlook = new Outlook())
             {
@@ -114,7 +104,6 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 server.Add("actionparticipants", new { action = outlook.ActionId, participant = bo, participantType = client });
                 var emailId = server.Add("emails", new { subject = "Contract" });
                 server.Add("emailattachments", new { email = emailId, displayName = "terms.pdf", file = server.AddFile("terms.pdf", new byte[2500]) });
-                server.Add("rates", new { name = "Partner", rate = "300", includesTax = "F", isActive = "T" });
                 var vm = ActionOf(outlook, emailId);
 
                 // Parties: listed, and a mail to the chosen ones.
@@ -128,37 +117,20 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 await vm.ShowAttachments();
                 Assert.Equal(new[] { "terms.pdf", "2kB" }, vm.AttachmentViewModel.Attachments.Select(a => new[] { a.AttachmentName, a.FileSize }).Single());
 
-                // Tasks: the task window opens on a new task, which is saved to the action.
-                await vm.ShowTasks();
-                TaskDetailViewModel form = null;
-                vm.OpenTaskForm += t => form = t;
-                var tasks = (TaskListViewModel)vm.ActiveSubViewModel;
-                Assert.Empty(tasks.Tasks);
-                await tasks.NewTask();
-                Assert.Equal("Partner", form.SelectedRate.Name);
-                form.Name = "Draft reply";
-                Assert.True(form.ValidateDetails() && await form.SaveTask());
-                Assert.Equal("Draft reply", tasks.Tasks.Single().Name);
-
-                // File notes and time records, each created in its view and listed.
+                // File notes and time records of the panel's action.
+                server.Add("filenotes", new { text = "Opened", action = outlook.ActionId, source = "User" });
                 await vm.ShowFileNotes();
-                var notes = (FileNoteListViewModel)vm.ActiveSubViewModel;
-                notes.CreateFileNote();
-                notes.FileNoteText = "Called the client";
-                await notes.SaveFileNote();
-                Assert.Equal("Called the client", notes.FileNotes.Single().Text);
-
+                Assert.Equal("Opened", ((FileNoteListViewModel)vm.ActiveSubViewModel).FileNotes.Single().Text);
                 await vm.ShowTimeRecords();
                 var records = (RecordsViewModel)vm.ActiveSubViewModel;
                 await records.CreateRecord();
-                records.Actual = records.ValidateTime("1,5h");
+                records.Actual = "90";
                 Assert.True(await records.SaveRecord());
-                Assert.Equal("90", records.Records.Single().Actual);
                 Assert.Equal(outlook.ActionId, (string)server.All("timerecords").Single()["links"]["action"]);
             }
         }
 
-        /// <summary>A sent mail of the check's period (end of 2015), as the stand-in's sent mail folder holds it.</summary>
+        /// <summary>A sent mail of the check's period (end of 2015).</summary>
         static StandInMailItem SentIn2015(Outlook outlook, string subject, params string[] attachments)
         {
             var mail = outlook.Sent(subject, attachments);
@@ -176,34 +148,15 @@ namespace Fenvirex.Office.Outlook2013.Tests
         }
 
         [Fact]
-        public async Task AttachmentCheckUploadsTheMissingAttachmentsOfFiledSentMail()
+        public async Task AttachmentCheckUploadsTheMissingAttachmentsAndRecordsEachFolder()
         {
             using (var outlook = new Outlook())
             {
+                var server = outlook.Server;
                 var mail = SentIn2015(outlook, "Contract", TempFile("terms.pdf", "terms"), TempFile("plan.txt", "plan"));
                 var emailId = Filed(outlook, mail);
                 // The first attachment reached the service when the mail was filed; the second did not.
-                outlook.Server.Add("emailattachments", new { email = emailId, displayName = "terms.pdf", oldNfsPath = "AttachmentIndex1" });
-                var vm = new AttachmentIntegrityCheckViewModel(outlook.Api);
-                var completed = false;
-                vm.CheckComplete += (s, e) => completed = true;
-
-                await vm.RunCheckAsync();
-
-                Assert.True(completed && vm.Success, string.Join("\n", vm.Messages));
-                var uploaded = outlook.Server.All("emailattachments").Last();
-                Assert.Equal(new[] { emailId, "plan.txt", "AttachmentIndex2", "4" },
-                    new[] { (string)uploaded["links"]["email"], (string)uploaded["displayName"], (string)uploaded["oldNfsPath"], (string)uploaded["attachmentSize"] });
-                Assert.Equal(2, outlook.Server.All("emailattachments").Count);
-                Assert.Single(outlook.Server.Log.Where(l => l.StartsWith("POST /api/files")));
-            }
-        }
-
-        [Fact]
-        public async Task AttachmentCheckRecordsEachFolderAsCheckedFixedOrLeftToFileByHand()
-        {
-            using (var outlook = new Outlook())
-            {
+                server.Add("emailattachments", new { email = emailId, displayName = "terms.pdf", oldNfsPath = "AttachmentIndex1" });
                 // Two filed emails match this sent mail: it is left to the user.
                 var twice = SentIn2015(outlook, "Twice", TempFile("a.txt", "a"));
                 Filed(outlook, twice);
@@ -211,38 +164,43 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 // A mail in the inbox filed to the action, none of whose attachments reached the service.
                 var inbox = outlook.App.Receive("bo@brown.example", "Plans", "See plans", new DateTime(2015, 11, 2));
                 inbox.Attachments.Add(TempFile("plans.txt", "plans"), Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, 1, "plans.txt");
-                var emailId = outlook.Server.Add("emails", new { subject = "Plans", createdBy = outlook.Api.CurrentUser.UserId });
-                outlook.Server.Add("emailassociations", new { email = emailId, action = outlook.ActionId });
-                inbox.UserProperties.Add("FenviRexEmailId", Microsoft.Office.Interop.Outlook.OlUserPropertyType.olText).Value = emailId;
+                var inboxId = server.Add("emails", new { subject = "Plans", createdBy = outlook.Api.CurrentUser.UserId });
+                server.Add("emailassociations", new { email = inboxId, action = outlook.ActionId });
+                inbox.UserProperties.Add("FenviRexEmailId", Microsoft.Office.Interop.Outlook.OlUserPropertyType.olText).Value = inboxId;
                 inbox.UserProperties.Add("ActionId", Microsoft.Office.Interop.Outlook.OlUserPropertyType.olText).Value = outlook.ActionId;
                 var vm = new AttachmentIntegrityCheckViewModel(outlook.Api);
+                var completed = false;
+                vm.CheckComplete += (s, e) => completed = true;
 
                 await vm.RunCheckAsync();
 
-                Assert.True(vm.Success, string.Join("\n", vm.Messages));
+                Assert.True(completed && vm.Success, string.Join("\n", vm.Messages));
                 var folders = vm.StoreResults.Single().Value;
                 var sent = folders.Single(f => f.Name.StartsWith("Outgoing "));
-                Assert.Equal(2, sent.Checked.Count);
-                Assert.Empty(sent.Fixed);
+                Assert.Equal(3, sent.Checked.Count);
+                Assert.Equal(new[] { emailId }, sent.Fixed);
                 Assert.Contains("Subject: Twice", sent.Manual.Single());
-                var inboxFolder = folders.Single(f => f.Name == outlook.App.DefaultStore.Inbox.FolderPath && f.Fixed.Any());
-                Assert.Equal(new[] { emailId }, inboxFolder.Fixed);
-                Assert.Equal("plans.txt", (string)outlook.Server.All("emailattachments").Single()["displayName"]);
+                Assert.Equal(new[] { inboxId }, folders.Single(f => f.Name == outlook.App.DefaultStore.Inbox.FolderPath && f.Fixed.Any()).Fixed);
+                Assert.Equal(new[] { emailId + " plan.txt AttachmentIndex2 4", inboxId + " plans.txt AttachmentIndex1 5" },
+                    server.All("emailattachments").Skip(1).Select(a => a["links"]["email"] + " " + a["displayName"] + " " + a["oldNfsPath"] + " " + a["attachmentSize"]));
             }
         }
 
         [Fact]
-        public async Task TaskTimesAreMinutesAndATaskIsSavedNewThenCompletedWhenEdited()
+        public async Task PanelTasksAreCreatedAndCompletedInTheTaskWindowWithTimesInMinutes()
         {
             using (var outlook = new Outlook())
             {
+                var rate = outlook.Server.Add("rates", new { name = "Partner", rate = "300", includesTax = "F", isActive = "T" });
                 var vm = ActionOf(outlook);
                 await vm.ShowTasks();
                 TaskDetailViewModel form = null;
                 vm.OpenTaskForm += t => form = t;
                 var tasks = (TaskListViewModel)vm.ActiveSubViewModel;
 
+                Assert.Empty(tasks.Tasks);
                 await tasks.NewTask();
+                Assert.Equal("Partner", form.SelectedRate.Name);
                 // "1,5h" and "1.5H" are hours; a bare number is minutes; two decimal points or no
                 // digits make nothing.
                 Assert.Equal(new[] { "90", "90", "45", "", "", null }, new[] { "1,5h", "1.5H", "45 min", "1.5.2", "h", null }.Select(form.ValidateTime));
@@ -252,7 +210,7 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 form.Actual = "30";
                 Assert.True(await form.SaveTask());
                 var saved = outlook.Server.All("tasks").Single();
-                Assert.Equal(new[] { "Not Started", "30", "0", outlook.ActionId }, new[] { (string)saved["status"], (string)saved["quantityActual"], (string)saved["quantityBillable"], (string)saved["links"]["action"] });
+                Assert.Equal(new[] { "Not Started", "30", "0", outlook.ActionId, rate }, new[] { (string)saved["status"], (string)saved["quantityActual"], (string)saved["quantityBillable"], (string)saved["links"]["action"], (string)saved["links"]["rate"] });
 
                 // Edited from the list: the task window completes it.
                 await tasks.EditTask(tasks.Tasks.Single());

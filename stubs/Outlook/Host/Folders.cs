@@ -63,7 +63,6 @@ namespace OutlookStandIn
         {
             DisplayName = displayName;
             StoreID = Guid.NewGuid().ToString("N").ToUpperInvariant();
-            IsOpen = true;
             Root = new StandInFolder(this, null, displayName);
             Inbox = Root.AddFolder("Inbox");
             Drafts = Root.AddFolder("Drafts");
@@ -72,7 +71,7 @@ namespace OutlookStandIn
 
         public string DisplayName { get; }
         public string StoreID { get; }
-        public bool IsOpen { get; set; }
+        public bool IsOpen { get { return true; } }
         public StandInFolder Root { get; }
         public StandInFolder Inbox { get; }
         public StandInFolder Drafts { get; }
@@ -85,12 +84,7 @@ namespace OutlookStandIn
 
         public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType)
         {
-            switch (FolderType)
-            {
-                case OlDefaultFolders.olFolderSentMail: return SentMail;
-                case OlDefaultFolders.olFolderDrafts: return Drafts;
-                default: return Inbox;
-            }
+            return FolderType == OlDefaultFolders.olFolderSentMail ? SentMail : Inbox;
         }
     }
 
@@ -119,7 +113,7 @@ namespace OutlookStandIn
         public readonly List<object> Selected = new List<object>();
 
         public Selection Selection { get { return this; } }
-        public object ActiveInlineResponse { get; set; }
+        public object ActiveInlineResponse { get; }
         public int Count { get { return Selected.Count; } }
         public object this[object Index] { get { return Selected[Convert.ToInt32(Index) - 1]; } }
     }

@@ -59,9 +59,6 @@ namespace OutlookStandIn
         /// <summary>The folder the mail is filed in; null until it is saved.</summary>
         public StandInFolder Folder { get; internal set; }
 
-        /// <summary>How many times the mail was shown in its own window.</summary>
-        public int DisplayCount { get; private set; }
-
         public string To
         {
             get { return string.Join(";", recipients.OfType(OlMailRecipientType.olTo).Select(r => r.Address)); }
@@ -69,18 +66,12 @@ namespace OutlookStandIn
             {
                 recipients.RemoveType(OlMailRecipientType.olTo);
                 foreach (var address in (value ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-                    recipients.Add(address.Trim(), address.Trim(), OlMailRecipientType.olTo);
+                    recipients.Add(address.Trim(), OlMailRecipientType.olTo);
             }
-        }
-
-        public StandInRecipient AddRecipient(string address, string name = null, OlMailRecipientType type = OlMailRecipientType.olTo)
-        {
-            return recipients.Add(address, name ?? address, type);
         }
 
         public void Display(object Modal = null)
         {
-            DisplayCount++;
             application.ActiveWindowObject = new StandInInspector(this);
         }
 
@@ -144,7 +135,7 @@ namespace OutlookStandIn
 
         public UserProperty this[object Index]
         {
-            get { return Index is string ? Find((string)Index) : list[Convert.ToInt32(Index) - 1]; }
+            get { return list[Convert.ToInt32(Index) - 1]; }
         }
 
         public UserProperty Add(string Name, OlUserPropertyType Type, object AddToFolderFields = null, object DisplayFormat = null)
@@ -254,17 +245,15 @@ namespace OutlookStandIn
 
         public Recipient this[object Index] { get { return list[Convert.ToInt32(Index) - 1]; } }
 
-        public StandInRecipient Add(string address, string name, OlMailRecipientType type)
+        internal void Add(string address, OlMailRecipientType type)
         {
-            var recipient = new StandInRecipient
+            list.Add(new StandInRecipient
             {
                 AddressEntry = new StandInAddressEntry { Address = address, Type = "SMTP", AddressEntryUserType = OlAddressEntryUserType.olSmtpAddressEntry },
                 EntryID = Guid.NewGuid().ToString("N"),
-                Name = name,
+                Name = address,
                 Type = (int)type
-            };
-            list.Add(recipient);
-            return recipient;
+            });
         }
 
         internal IEnumerable<StandInRecipient> OfType(OlMailRecipientType type)

@@ -34,12 +34,9 @@ namespace OutlookStandIn
         public object ActiveWindowObject { get; set; }
 
         /// <summary>The add-in Outlook has loaded.</summary>
-        public OutlookAddInBase AddIn { get; private set; }
+        private OutlookAddInBase addIn;
 
         public event ApplicationEvents_11_ItemSendEventHandler ItemSend;
-
-        /// <summary>Whether anything (the add-in) handles ItemSend.</summary>
-        public bool HandlesItemSend { get { return ItemSend != null; } }
 
         public Explorer ActiveExplorer()
         {
@@ -73,7 +70,7 @@ namespace OutlookStandIn
             mail.SenderEmailAddress = from;
             mail.Subject = subject;
             mail.Body = body;
-            mail.AddRecipient(UserAddress);
+            mail.To = UserAddress;
             mail.Sent = true;
             mail.SentOn = mail.ReceivedTime = sentOn;
             mail.PropertyAccessor.SetProperty(StandInMailItem.PrInternetMessageId, "<" + Guid.NewGuid().ToString("N") + "@" + from.Substring(from.IndexOf('@') + 1) + ">");
@@ -93,15 +90,15 @@ namespace OutlookStandIn
         /// <summary>Loads and starts the add-in, as Outlook does at its start.</summary>
         public OutlookAddInBase LoadAddIn(Type addInType)
         {
-            AddIn = OutlookAddInRuntime.Load(addInType, this);
-            return AddIn;
+            addIn = OutlookAddInRuntime.Load(addInType, this);
+            return addIn;
         }
 
         public void Quit()
         {
-            if (AddIn != null)
-                OutlookAddInRuntime.Unload(AddIn);
-            AddIn = null;
+            if (addIn != null)
+                OutlookAddInRuntime.Unload(addIn);
+            addIn = null;
         }
 
         /// <summary>
@@ -110,17 +107,11 @@ namespace OutlookStandIn
         /// </summary>
         public IList<IFormRegion> ShowInReadingPane(MailItem mail)
         {
-            AddIn.CloseFormRegions(Explorer);
+            addIn.CloseFormRegions(Explorer);
             Explorer.Selected.Clear();
             Explorer.Selected.Add(mail);
             ActiveWindowObject = Explorer;
-            return AddIn.ShowFormRegions(Explorer, new StandInFormRegion(mail));
-        }
-
-        /// <summary>Closes the regions of the reading pane, as when the selection moves on.</summary>
-        public void CloseReadingPane()
-        {
-            AddIn.CloseFormRegions(Explorer);
+            return addIn.ShowFormRegions(Explorer, new StandInFormRegion(mail));
         }
     }
 }

@@ -6,7 +6,6 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlAddressEntryUserType
     {
         olExchangeUserAddressEntry = 0,
-        olExchangeDistributionListAddressEntry = 1,
         olExchangeRemoteUserAddressEntry = 5,
         olSmtpAddressEntry = 30
     }
@@ -18,8 +17,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public enum OlDefaultFolders
     {
-        olFolderSentMail = 5,
-        olFolderInbox = 6,
-        olFolderDrafts = 16
+        olFolderSentMail = 5
     }
 }

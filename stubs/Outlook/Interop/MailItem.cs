@@ -7,22 +7,22 @@ namespace Microsoft.Office.Interop.Outlook
     {
         Attachments Attachments { get; }
         string Body { get; set; }
-        OlBodyFormat BodyFormat { get; set; }
+        OlBodyFormat BodyFormat { get; }
         string ConversationID { get; }
         string EntryID { get; }
-        string HTMLBody { get; set; }
-        OlImportance Importance { get; set; }
+        string HTMLBody { get; }
+        OlImportance Importance { get; }
         object Parent { get; }
         PropertyAccessor PropertyAccessor { get; }
         string ReceivedByEntryID { get; }
         System.DateTime ReceivedTime { get; }
         Recipients Recipients { get; }
         Recipients ReplyRecipients { get; }
-        Account SendUsingAccount { get; set; }
-        AddressEntry Sender { get; set; }
+        Account SendUsingAccount { get; }
+        AddressEntry Sender { get; }
         string SenderEmailAddress { get; }
         string SenderEmailType { get; }
-        OlSensitivity Sensitivity { get; set; }
+        OlSensitivity Sensitivity { get; }
         bool Sent { get; }
         System.DateTime SentOn { get; }
         string Subject { get; set; }
@@ -31,6 +31,5 @@ namespace Microsoft.Office.Interop.Outlook
         UserProperties UserProperties { get; }
         void Display(object Modal = null);
         void Save();
-        void Send();
     }
 }

@@ -10,9 +10,6 @@ namespace Microsoft.Office.Tools.Outlook
 {
     public enum FormRegionType
     {
-        Separate,
-        Replacement,
-        ReplaceAll,
         Adjoining
     }
 
@@ -27,7 +24,6 @@ namespace Microsoft.Office.Tools.Outlook
 
     public interface IFormRegion : IDisposable
     {
-        object OutlookItem { get; }
     }
 
     /// <summary>
@@ -43,18 +39,18 @@ namespace Microsoft.Office.Tools.Outlook
 
     public class FormRegionBase : System.Windows.Forms.UserControl, IFormRegion
     {
+        /// <summary>Outlook's FormRegion object the region is shown in.</summary>
+        private readonly object formRegion;
+
         public FormRegionBase(Factory factory, object formRegion)
         {
-            OutlookFormRegion = formRegion;
+            this.formRegion = formRegion;
         }
-
-        /// <summary>Outlook's FormRegion object the region is shown in.</summary>
-        public object OutlookFormRegion { get; private set; }
 
         /// <summary>The Outlook item the region is shown for (the FormRegion's Item).</summary>
         public object OutlookItem
         {
-            get { return OutlookFormRegion.GetType().GetProperty("Item").GetValue(OutlookFormRegion, null); }
+            get { return formRegion.GetType().GetProperty("Item").GetValue(formRegion, null); }
         }
 
         public event EventHandler FormRegionShowing;

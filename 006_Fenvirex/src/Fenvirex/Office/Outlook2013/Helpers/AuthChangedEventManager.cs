@@ -2,86 +2,67 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 {
     using System;
     using System.Collections.Generic;
+    using System.Reflection;
     using System.Runtime.CompilerServices;
 
     using Common.Api;
 
     /// <summary>
-    /// Weak subscription to FenvirexApi.AuthChanged, in the form of a WeakEventManager: the
-    /// long-lived api holds only the manager's handler, and each subscriber is held weakly, so a
+    /// Weak subscription to FenvirexApi.AuthChanged, as WPF's WeakEventManager gives it: the
+    /// long-lived api holds only this manager's handler and each subscriber is held weakly, so a
     /// panel's view model that is not cleaned up can still be collected.
     /// </summary>
     public static class AuthChangedEventManager
     {
-        private class Listener
-        {
-            public WeakReference Target;
-            public System.Reflection.MethodInfo Method;
-        }
-
-        private static readonly ConditionalWeakTable<FenvirexApi, List<Listener>> Sources = new ConditionalWeakTable<FenvirexApi, List<Listener>>();
+        private static readonly ConditionalWeakTable<FenvirexApi, List<KeyValuePair<WeakReference, MethodInfo>>> Sources =
+            new ConditionalWeakTable<FenvirexApi, List<KeyValuePair<WeakReference, MethodInfo>>>();
 
         public static void AddHandler(FenvirexApi source, EventHandler<EventArgs> handler)
         {
-            List<Listener> listeners;
             lock (Sources)
             {
+                List<KeyValuePair<WeakReference, MethodInfo>> listeners;
                 if (!Sources.TryGetValue(source, out listeners))
                 {
-                    listeners = new List<Listener>();
+                    listeners = new List<KeyValuePair<WeakReference, MethodInfo>>();
                     Sources.Add(source, listeners);
-                    StartListening(source);
+                    source.AuthChanged += DeliverEvent;
                 }
-                listeners.Add(new Listener { Target = new WeakReference(handler.Target), Method = handler.Method });
+                listeners.Add(new KeyValuePair<WeakReference, MethodInfo>(new WeakReference(handler.Target), handler.Method));
             }
         }
 
         public static void RemoveHandler(FenvirexApi source, EventHandler<EventArgs> handler)
         {
-            List<Listener> listeners;
             lock (Sources)
             {
+                List<KeyValuePair<WeakReference, MethodInfo>> listeners;
                 if (Sources.TryGetValue(source, out listeners))
                 {
-                    listeners.RemoveAll(l => l.Method == handler.Method && (l.Target.Target == handler.Target || !l.Target.IsAlive));
-                    if (listeners.Count == 0)
-                    {
-                        StopListening(source);
-                        Sources.Remove(source);
-                    }
+                    listeners.RemoveAll(l => l.Value == handler.Method && l.Key.Target == handler.Target);
                 }
             }
-        }
-
-        private static void StartListening(FenvirexApi source)
-        {
-            source.AuthChanged += DeliverEvent;
-        }
-
-        private static void StopListening(FenvirexApi source)
-        {
-            source.AuthChanged -= DeliverEvent;
         }
 
         private static void DeliverEvent(object sender, EventArgs e)
         {
-            List<Listener> listeners;
-            Listener[] live;
+            KeyValuePair<WeakReference, MethodInfo>[] live;
             lock (Sources)
             {
+                List<KeyValuePair<WeakReference, MethodInfo>> listeners;
                 if (!Sources.TryGetValue((FenvirexApi)sender, out listeners))
                 {
                     return;
                 }
-                listeners.RemoveAll(l => !l.Target.IsAlive);
+                listeners.RemoveAll(l => !l.Key.IsAlive);
                 live = listeners.ToArray();
             }
             foreach (var listener in live)
             {
-                var target = listener.Target.Target;
+                var target = listener.Key.Target;
                 if (target != null)
                 {
-                    listener.Method.Invoke(target, new[] { sender, e });
+                    listener.Value.Invoke(target, new[] { sender, e });
                 }
             }
         }

@@ -18,12 +18,12 @@ namespace Fenvirex.Office.Outlook2013.Helpers.Converters
 
         public T False { get; set; }
 
-        public virtual object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             return value is bool && (bool)value ? True : False;
         }
 
-        public virtual object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             return value is T && Equals((T)value, True);
         }

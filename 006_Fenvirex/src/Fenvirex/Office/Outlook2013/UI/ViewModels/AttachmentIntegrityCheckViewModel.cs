@@ -61,13 +61,6 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 
         public bool Cancelled { get; private set; }
 
-        private bool running;
-        public bool Running
-        {
-            get { return running; }
-            set { if (value != running) { running = value; OnPropertyChanged("Running"); } }
-        }
-
         private bool success;
         public bool Success
         {
@@ -120,14 +113,12 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
         public async Task RunCheckAsync()
         {
             Cancelled = false;
-            Running = true;
             Messages.Clear();
             Errors.Clear();
             StoreResults.Clear();
 
             Success = await MailHelper.AttachmentIntegrityCheck(this, api);
 
-            Running = false;
             var handler = CheckComplete;
             if (handler != null)
             {

@@ -65,6 +65,25 @@ namespace Fenvirex.Office.Outlook2013.UI.Views
 			}
 		}
 
+		private async void ButtonMoreResultsClick(object sender, RoutedEventArgs e)
+		{
+			var vm = this.DataContext as LayoutViewModel;
+			if (vm != null)
+			{
+				await vm.AssociateActionViewModel.LoadMoreResultsAsync();
+			}
+		}
+
+		private void ListBoxActionsDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+		{
+			var vm = this.DataContext as LayoutViewModel;
+			var action = ((ListBox)sender).SelectedItem as Common.UI.ViewModels.ActionListViewModel;
+			if (vm != null && action != null)
+			{
+				vm.AssociateActionViewModel.LinkAction(action);
+			}
+		}
+
 		private void ButtonCloseActionSubVieweClick(object sender, RoutedEventArgs e)
 		{
 			var vm = this.DataContext as LayoutViewModel;
