@@ -41,6 +41,7 @@ namespace Fenvirex.Office.Excel2013
             Application.NewWorkbook += Application_WorkbookActivate;
             Application.WorkbookOpen += Application_WorkbookActivate;
             Application.WorkbookActivate += Application_WorkbookActivate;
+            Application.WorkbookDeactivate += Application_WorkbookDeactivate;
             Application.WorkbookAfterSave += Application_WorkbookAfterSave;
             Application.WorkbookBeforeClose += Application_WorkbookBeforeClose;
 
@@ -66,6 +67,14 @@ namespace Fenvirex.Office.Excel2013
         {
             workbook.SetWorkbook(Wb);
             Globals.Ribbons.FenvirexRibbon.SetState();
+        }
+
+        /// <summary>
+        /// Also raised when the active workbook closes: with none left the ribbon acts on no file.
+        /// </summary>
+        private void Application_WorkbookDeactivate(Workbook Wb)
+        {
+            Application_WorkbookActivate(null);
         }
 
         /// <summary>

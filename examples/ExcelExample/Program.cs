@@ -1,6 +1,6 @@
 // Example: does Excel's part and no more. It builds the stand-in Excel, loads the Excel add-in as
 // VSTO would and starts it, opens a workbook (the file given, or a new one in the temp folder), and
-// prints the state of the add-in's ribbon.
+// prints the state of the add-in's ribbon; then closes it and prints the ribbon with no workbook.
 using System;
 using System.IO;
 using System.Threading;
@@ -36,6 +36,8 @@ namespace Fenvirex.Examples
             }
             excel.Workbooks.Open(path);
             Print(ribbon, "Opened " + excel.ActiveWorkbook.FullName);
+            excel.ActiveWorkbook.Close();
+            Print(ribbon, "Closed, no workbook open");
 
             AddInRuntime.Unload(addIn);
         }

@@ -13,6 +13,8 @@ namespace Microsoft.Office.Interop.Excel
 
     public delegate void AppEvents_WorkbookActivateEventHandler(Workbook Wb);
 
+    public delegate void AppEvents_WorkbookDeactivateEventHandler(Workbook Wb);
+
     public delegate void AppEvents_WorkbookAfterSaveEventHandler(Workbook Wb, bool Success);
 
     public delegate void AppEvents_WorkbookBeforeCloseEventHandler(Workbook Wb, ref bool Cancel);
@@ -51,6 +53,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public event AppEvents_WorkbookActivateEventHandler WorkbookActivate;
 
+        public event AppEvents_WorkbookDeactivateEventHandler WorkbookDeactivate;
+
         public event AppEvents_WorkbookAfterSaveEventHandler WorkbookAfterSave;
 
         public event AppEvents_WorkbookBeforeCloseEventHandler WorkbookBeforeClose;
@@ -68,9 +72,17 @@ namespace Microsoft.Office.Interop.Excel
             Activate(wb);
         }
 
+        /// <summary>
+        /// The workbook that loses focus, to another or by closing, is deactivated first.
+        /// </summary>
         internal void Activate(Workbook wb)
         {
+            var previous = ActiveWorkbook;
             ActiveWorkbook = wb;
+            if (previous != null && previous != wb)
+            {
+                WorkbookDeactivate?.Invoke(previous);
+            }
             if (wb != null)
             {
                 WorkbookActivate?.Invoke(wb);

@@ -113,6 +113,24 @@ namespace Fenvirex.Office.AddIn.Tests
         }
 
         [Fact]
+        public async Task ClosingTheLastWorkbookLeavesTheRibbonWithNoDocument()
+        {
+            using (var excel = new Excel())
+            {
+                var wb = await excel.OpenDocument(excel.Service.DocumentId);
+                wb.Content = Service.Bytes("v2");
+
+                Service.OnUiThread(() => wb.Close());
+
+                Assert.Null(excel.App.ActiveWorkbook);
+                Assert.False(excel.File.IsAsFile || excel.Ribbon.buttonSaveAs.Visible || excel.Ribbon.buttonDetails.Visible);
+                // With no document, Save offers the explorer's save dialog (WPF, which Mono can't load).
+                Assert.ThrowsAny<Exception>(() => Service.OnUiThread(() => excel.Ribbon.buttonSave.PerformClick()));
+                Assert.Equal("v1", System.Text.Encoding.UTF8.GetString(excel.Service.Server.DocumentContent(excel.Service.DocumentId)));
+            }
+        }
+
+        [Fact]
         public async Task SaveAsNewDocumentMovesTheWorkbookToItAndUploadsIt()
         {
             using (var excel = new Excel())

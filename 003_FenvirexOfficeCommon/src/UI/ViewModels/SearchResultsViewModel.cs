@@ -21,7 +21,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels {
         /// Holds the search that produced these results, as passed in, so that later pages can be
         /// requested for the same search.
         /// </summary>
-        public Tuple<string, ApiResourceResponse<object>, int> Search;
+        public Tuple<string, ApiResourceResponse<object>, int> Search { get; set; }
         private readonly FenvirexApi api;
 
         #region Public Properties
