@@ -54,9 +54,13 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 Assert.Equal(23, vm.Actions.Count);
                 Assert.False(vm.MoreResults);
 
-                // Suggested actions of a draft: its sender and recipients, as the panel passes them.
-                await vm.GetSuggestedActionsAsync("ann@lee.example", new List<string> { "bo@brown.example" }, "conversation", null);
-                Assert.Equal(new[] { "Brown purchase" }, vm.Actions.Select(a => a.ActionName));
+                // The panel's suggestions for a draft to a participant: the action they take part in.
+                var draft = outlook.App.NewMail();
+                draft.To = "bo@brown.example";
+                draft.Display();
+                var panel = await outlook.Panel(draft);
+                await panel.ShowSuggestedActions();
+                Assert.Equal(new[] { "Brown purchase" }, panel.AssociateActionViewModel.Actions.Select(a => a.ActionName));
             }
         }
 

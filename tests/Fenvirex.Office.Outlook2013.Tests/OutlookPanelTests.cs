@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 using Fenvirex.Office.Outlook2013.Helpers;
 using Microsoft.Office.Interop.Outlook;
@@ -94,11 +96,36 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 Assert.Equal(outlook.ActionId, MailHelper.GetMailProperty("ActionId", draft));
                 Assert.Empty(outlook.Server.All("emails"));
 
+                var sending = DateTime.UtcNow.AddSeconds(-1);
                 draft.Send();
                 await Outlook.Until(() => outlook.Server.Log.Any(l => l.StartsWith("PUT /api/emails/")));
 
-                Assert.Equal("Signed contract id=o1:a" + outlook.ActionId, (string)outlook.Server.All("emails").Single()["subject"]);
+                var email = outlook.Server.All("emails").Single();
+                Assert.Equal("Signed contract id=o1:a" + outlook.ActionId, (string)email["subject"]);
+                Assert.InRange(DateTime.Parse((string)email["sentTimestamp"]).ToUniversalTime(), sending, DateTime.UtcNow);
                 Assert.Equal(outlook.ActionId, (string)outlook.Server.All("emailassociations").Single()["links"]["action"]);
+            }
+        }
+
+        [Fact]
+        public async Task DocumentPickedInThePanelIsAttachedToTheDraft()
+        {
+            using (var outlook = new Outlook())
+            {
+                var file = outlook.Server.AddFile("terms.pdf", Encoding.UTF8.GetBytes("terms"));
+                var draft = outlook.App.NewMail();
+                draft.Display();
+                var panel = await outlook.Panel(draft);
+                await outlook.Link(panel);
+
+                // What the document explorer hands the panel's documents view once one is picked.
+                var documents = panel.ActionViewModel.AttachmentViewModel;
+                documents.GetType().GetMethod("OpenFromFenvirex", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(documents, new object[] { "d1", null, file, "terms.pdf" });
+                await Outlook.Until(() => draft.Attachments.Count > 0);
+
+                var saved = Path.GetTempFileName();
+                draft.Attachments[1].SaveAsFile(saved);
+                Assert.Equal(new[] { "terms.pdf", "terms" }, new[] { draft.Attachments[1].FileName, File.ReadAllText(saved) });
             }
         }
     }

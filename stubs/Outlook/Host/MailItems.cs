@@ -30,6 +30,8 @@ namespace OutlookStandIn
             Importance = OlImportance.olImportanceNormal;
             SenderEmailType = "SMTP";
             UnRead = true;
+            // Outlook's date for "none" until the mail is received or sent.
+            SentOn = ReceivedTime = new DateTime(4501, 1, 1);
         }
 
         public Attachments Attachments { get; }

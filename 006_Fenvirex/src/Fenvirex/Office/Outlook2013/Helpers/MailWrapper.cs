@@ -1166,7 +1166,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
             catch (System.Exception e)
             {
                 ErrorHelper.LogException(e, "Error in AddAttachment");
-                MessageBox.Show("Error adding attachment " + fileName);
+                ShowMessage("Error adding attachment " + fileName);
             }
             return result;
         }

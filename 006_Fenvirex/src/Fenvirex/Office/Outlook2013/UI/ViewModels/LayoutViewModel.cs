@@ -432,7 +432,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                 {
                     SaveMail();
 
-                    List<string> recipients = mail.GetRecipientAddressList();
+                    List<string> recipients = mail.GetRecipientAddressList(false);
                     string sender = mail.GetSenderSmtpAddress();
                     await this.associateActionViewModel.GetSuggestedActionsAsync(sender, recipients, mail.ConversationId, null);
                 }
@@ -565,7 +565,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                             // conversation and message id so suggestions can be offered.
                             if (mail.Sent)
                             {
-                                List<string> recipients = mail.GetRecipientAddressList();
+                                List<string> recipients = mail.GetRecipientAddressList(false);
                                 string sender = mail.GetSenderSmtpAddress();
                                 associateActionViewModel.SetInitialDetails(sender,
                                                                            recipients,

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using Fenvirex.Office.Common.Api;
 using Fenvirex.Office.Common.Helpers;
@@ -57,15 +58,16 @@ namespace Fenvirex.Office.Outlook2013.UI.Views
                 string body =
                     $"{message + eol + eol}System Info{eol}Org key: {api.CurrentUser?.OrgKey}{eol}Plugin: {plugin}{eol}Application: {applicationName}{eol}Operating system: {operatingSystem}";
 
-                // The argument 7 is passed straight to ZipLogs; its meaning is defined there.
-                string attachment1 = Globals.ThisAddIn.Logger.ZipLogs(7);
+                // The logs are zipped only where Trace is on, which makes the logger; 7 is passed
+                // straight to ZipLogs, which defines its meaning.
+                string attachment1 = Globals.ThisAddIn.Logger?.ZipLogs(7);
                 string attachment2 = FileHelper.CreateTempFile("data.json", jsonData);
 
                 // The window closes before the mail is created, so a failure in CreateMail leaves
                 // nothing open to retry from.
                 Close();
 
-                MailHelper.CreateMail("support@helpdesk.example;", reportSubject, body, new[] { attachment1, attachment2 });
+                MailHelper.CreateMail("support@helpdesk.example;", reportSubject, body, new[] { attachment1, attachment2 }.Where(a => a != null).ToArray());
             }
             catch (Exception ex)
             {
