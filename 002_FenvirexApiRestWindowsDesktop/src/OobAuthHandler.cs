@@ -30,7 +30,7 @@ namespace Fenvirex.Api.Rest.Windows.Desktop
 
             // The field is replaced by a fresh listener so Cancel can stop the one currently
             // awaited.
-            using (listener = new HttpListener())
+            using (var current = listener = new HttpListener())
             {
                 listener.Prefixes.Add("http://localhost:62420/fenvirexApiToken/");
                 listener.Start();
@@ -78,6 +78,12 @@ namespace Fenvirex.Api.Rest.Windows.Desktop
                     Trace.WriteLine(ex.StackTrace);
                 }
 
+                // A later call has taken over the field and the reservation; only this listener
+                // is closed, as the using ends.
+                if (listener != current)
+                {
+                    return code;
+                }
                 if (listener != null && listener.IsListening)
                 {
                     listener.Stop();
@@ -85,7 +91,15 @@ namespace Fenvirex.Api.Rest.Windows.Desktop
                 listener.Close();
 
                 // Removes the URL reservation again; this call does not wait for netsh to finish.
-                DisableListener();
+                // A declined elevation prompt leaves the reservation and keeps the code.
+                try
+                {
+                    DisableListener();
+                }
+                catch(Exception ex)
+                {
+                    Trace.WriteLine(ex.Message);
+                }
 
                 return code;
             }
@@ -102,12 +116,12 @@ namespace Fenvirex.Api.Rest.Windows.Desktop
         private void EnableListener()
         {
             // Waits for netsh so the reservation exists before the listener starts.
-            SetListenerPermissions(@"http add urlacl http://localhost:62420/fenvirexApiToken user=Everyone listen=yes", true);
+            SetListenerPermissions(@"http add urlacl url=http://localhost:62420/fenvirexApiToken/ user=Everyone listen=yes", true);
         }
 
         private void DisableListener()
         {
-            SetListenerPermissions(@"http delete urlacl http://localhost:62420/fenvirexApiToken", false);
+            SetListenerPermissions(@"http delete urlacl url=http://localhost:62420/fenvirexApiToken/", false);
         }
 
         /// <summary>
