@@ -100,13 +100,18 @@ namespace Fenvirex.Office.Common.Ribbon
 
             if (OpenFromFenvirex && !saving)
             {
-                // The flag is cleared only on the normal path. SaveToAs catches its own
-                // exceptions, so an exception here could only come from currentFile.Save(), and it
-                // would leave saving set and block every later save.
+                // SaveToAs catches its own exceptions, so an exception here comes from
+                // currentFile.Save(); the flag is cleared on that path too.
                 saving = true;
-                currentFile.Save();
-                SaveToAs();
-                saving = false;
+                try
+                {
+                    currentFile.Save();
+                    SaveToAs();
+                }
+                finally
+                {
+                    saving = false;
+                }
             }
         }
 

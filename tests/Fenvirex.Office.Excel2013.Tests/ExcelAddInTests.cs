@@ -109,6 +109,15 @@ namespace Fenvirex.Office.AddIn.Tests
                 wb.Content = Service.Bytes("v3");
                 Service.OnUiThread(() => wb.Save());
                 Assert.Equal("v3", System.Text.Encoding.UTF8.GetString(excel.Service.Server.DocumentContent(excel.Service.DocumentId)));
+
+                // A save that fails to write the file leaves later saves working.
+                File.Delete(excel.File.FilePath);
+                Directory.CreateDirectory(excel.File.FilePath);
+                Assert.ThrowsAny<Exception>(() => Service.OnUiThread(() => excel.Ribbon.buttonSave.PerformClick()));
+                Directory.Delete(excel.File.FilePath);
+                wb.Content = Service.Bytes("v4");
+                Service.OnUiThread(() => excel.Ribbon.buttonSave.PerformClick());
+                Assert.Equal("v4", System.Text.Encoding.UTF8.GetString(excel.Service.Server.DocumentContent(excel.Service.DocumentId)));
             }
         }
 
