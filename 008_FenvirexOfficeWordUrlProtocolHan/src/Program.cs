@@ -203,7 +203,7 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
             {
                 using (var client = new NamedPipeClientStream("Fenvirex.Api.OauthCodePipe"))
                 {
-                    client.Connect();
+                    client.Connect(10000);
 
                     using (var writer = new StreamWriter(client))
                     {
