@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 using Fenvirex.Api.Rest.Core;
 using Fenvirex.Api.Rest.Core.Interfaces;
 using Fenvirex.Api.Rest.Windows.Desktop;
@@ -13,6 +15,7 @@ using Fenvirex.Office.Common.Helpers;
 using Fenvirex.Office.Common.Models;
 using Fenvirex.Office.Common.UI.Interfaces;
 using Fenvirex.Office.Common.UI.ViewModels;
+using Fenvirex.Office.Common.UI.ViewModels.ActionExplorer;
 using Xunit;
 
 namespace Fenvirex.Office.Common.Tests
@@ -37,6 +40,48 @@ namespace Fenvirex.Office.Common.Tests
 
             public void Cancel()
             {
+            }
+        }
+
+        /// <summary>
+        /// Hands out its token for one request only, as when another program signs out meanwhile.
+        /// </summary>
+        class OneRequestTokenStore : ITokenStore
+        {
+            ApiToken token;
+            public ApiToken Token { get { var t = token; token = null; return t; } set { token = value; } }
+            public bool CreateLock() { return true; }
+            public bool ReleaseLock() { return true; }
+        }
+
+        /// <summary>
+        /// What WPF sets on its UI thread: posts, such as an async void handler's exception, run
+        /// on the dispatcher.
+        /// </summary>
+        class DispatcherContext : SynchronizationContext
+        {
+            readonly Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            public override void Post(SendOrPostCallback d, object state) { dispatcher.BeginInvoke(DispatcherPriority.Normal, d, state); }
+        }
+
+        /// <summary>
+        /// Runs the dispatcher, as the host does, until done or the seconds are up.
+        /// </summary>
+        static void Pump(Func<bool> done, int seconds = 20)
+        {
+            var frame = new DispatcherFrame();
+            var end = DateTime.Now.AddSeconds(seconds);
+            new DispatcherTimer(TimeSpan.FromMilliseconds(50), DispatcherPriority.Normal,
+                (o, e) => frame.Continue = !done() && DateTime.Now < end, Dispatcher.CurrentDispatcher).Start();
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
+            try
+            {
+                Dispatcher.PushFrame(frame);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
             }
         }
 
@@ -101,6 +146,39 @@ namespace Fenvirex.Office.Common.Tests
                 Assert.Equal(AsFileType.Document, cached.Type);
                 Assert.Equal(new[] { "o1", s.ActionId, docId }, new[] { cached.OrgKey, cached.ActionId, cached.DocumentId });
             }
+        }
+
+        [Fact]
+        public async Task ASplitDownloadIsWholeOrNothing()
+        {
+            using (var s = new Service())
+            {
+                s.Server.PartSize = 2;
+                var file = s.Server.AddFile("big.bin", new byte[] { 1, 2, 3, 4, 5 });
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, File.ReadAllBytes(await (await s.SignedIn()).Resources.Files.DownloadFileAsync(file, "big.bin")));
+
+                // Parts after the first are refused when the token is gone.
+                var issued = s.Server.IssueToken();
+                var store = new OneRequestTokenStore { Token = new ApiToken { AccessToken = issued.AccessToken, Expiry = issued.ExpiresIn, Endpoint = issued.Endpoint, Issued = DateTime.Now, Valid = true } };
+                var files = new Api.Resources.Resources(new ApiClient("client", "secret", store, null, null)).Files;
+                Assert.Null(await files.DownloadFileAsync(file, "big.bin"));
+            }
+        }
+
+        [Fact]
+        public void LoggingGoesOnWhenZippingTheLogsFails()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "fenvirex-common-" + Guid.NewGuid().ToString("N")));
+            var office = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "/Fenvirex/Office/";
+            var logger = new TraceLogger("test");
+            // A file where the logs are gathered for the zip.
+            Directory.CreateDirectory(office + "Temp");
+            File.WriteAllText(office + "Temp/LogTemp", "");
+
+            Assert.ThrowsAny<IOException>(() => logger.ZipLogs(7));
+            Trace.WriteLine("after the failed zip");
+
+            Assert.Contains(Directory.GetFiles(office + "Logs/2.0.9.7"), f => File.ReadAllText(f).Contains("after the failed zip"));
         }
 
         [Fact]
@@ -193,6 +271,37 @@ namespace Fenvirex.Office.Common.Tests
                 await vm.LoadMoreResultsAsync();
                 Assert.Equal(25, vm.CurrentItem.Contents.OfType<ActionListViewModel>().Select(a => a.ActionId).Distinct().Count());
                 Assert.Equal("25 of 25 results", vm.ResultCountText);
+            }
+        }
+
+        [Fact]
+        public async Task ActionSearchGoesOnAfterAFailedPageAndStopsOnCleanup()
+        {
+            using (var s = new Service())
+            {
+                for (int i = 0; i < 25; i++)
+                {
+                    s.AddAction("Case " + i);
+                }
+                var vm = new ActionExplorerViewModel(await s.SignedIn());
+                vm.SearchActions("case");
+                Pump(() => vm.CurrentItem != null);
+                Assert.Equal("20 of 25 results", vm.ResultCountText);
+
+                // The service is out of reach for one page, then back.
+                s.Server.Dispose();
+                await vm.LoadMoreResultsAsync();
+                Assert.Equal("20 of 25 results", vm.ResultCountText);
+                s.Server.Start();
+                await vm.LoadMoreResultsAsync();
+                Assert.Equal("25 of 25 results", vm.ResultCountText);
+
+                // Closed within the half second after typing: the search does not run.
+                var closed = new ActionExplorerViewModel(s.Api);
+                closed.SearchActions("case");
+                closed.Cleanup();
+                Pump(() => false, 1);
+                Assert.Null(closed.CurrentItem);
             }
         }
 

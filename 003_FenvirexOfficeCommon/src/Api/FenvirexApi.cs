@@ -189,7 +189,7 @@ namespace Fenvirex.Office.Common.Api
 			}
 
 			// Get addresses from recipients until hit length limit of 260 characters
-			participantEmails.AddRange(recipientAddresses.TakeWhile(a => ((addressLength + a.Length) <= 260)));
+			participantEmails.AddRange(recipientAddresses.TakeWhile(a => ((addressLength += a.Length) <= 260)));
 
 			// Build OData string
 			var searchTerm = "action.isDeleted = 'F' AND action.status in ('Active','Inactive')";

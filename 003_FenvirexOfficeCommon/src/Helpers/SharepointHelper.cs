@@ -200,6 +200,10 @@ namespace Fenvirex.Office.Common.Helpers
                         MessageBox.Show("SaveToFenvirexAsync error: " + ex.Message);
                         return false;
                     }
+                    finally
+                    {
+                        file.Dispose();
+                    }
                 }
             }
             catch (Exception ex)

@@ -62,39 +62,46 @@ namespace Fenvirex.Office.Common.Helpers
             // is read. Clear removes every Trace listener, not only this one.
             listener.Close();
             Trace.Listeners.Clear();
-            // Zero packs the whole log folder; any other value packs only files written on or
-            // after today minus that many days.
-            if (daysPrevious == 0)
+            try
             {
-                ZipFile.CreateFromDirectory(logDirectoryPath, zipPath);
-            }
-            else
-            {
-                string tempTracePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\Temp\LogTemp\";
-
-                // Leftovers from an earlier run are removed so they are not packed again.
-                if (Directory.Exists(tempTracePath))
-                    Directory.Delete(tempTracePath, true);
-
-                Directory.CreateDirectory(tempTracePath);
-
-                DirectoryInfo di = new DirectoryInfo(logDirectoryPath);
-                CopyFiles(di, tempTracePath, daysPrevious);
-
-                // Only one level of subfolders is copied; deeper folders are skipped.
-                foreach (DirectoryInfo directoryInfo in di.GetDirectories())
+                // Zero packs the whole log folder; any other value packs only files written on or
+                // after today minus that many days.
+                if (daysPrevious == 0)
                 {
-                    var innerDi = Directory.CreateDirectory(Path.Combine(tempTracePath, directoryInfo.Name + @"\"));
-                    CopyFiles(directoryInfo, innerDi.FullName, daysPrevious);
+                    ZipFile.CreateFromDirectory(logDirectoryPath, zipPath);
                 }
+                else
+                {
+                    string tempTracePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\Temp\LogTemp\";
 
-                ZipFile.CreateFromDirectory(tempTracePath, zipPath);
+                    // Leftovers from an earlier run are removed so they are not packed again.
+                    if (Directory.Exists(tempTracePath))
+                        Directory.Delete(tempTracePath, true);
 
-                Directory.Delete(tempTracePath, true);
+                    Directory.CreateDirectory(tempTracePath);
+
+                    DirectoryInfo di = new DirectoryInfo(logDirectoryPath);
+                    CopyFiles(di, tempTracePath, daysPrevious);
+
+                    // Only one level of subfolders is copied; deeper folders are skipped.
+                    foreach (DirectoryInfo directoryInfo in di.GetDirectories())
+                    {
+                        var innerDi = Directory.CreateDirectory(Path.Combine(tempTracePath, directoryInfo.Name + @"\"));
+                        CopyFiles(directoryInfo, innerDi.FullName, daysPrevious);
+                    }
+
+                    ZipFile.CreateFromDirectory(tempTracePath, zipPath);
+
+                    Directory.Delete(tempTracePath, true);
+                }
+            }
+            finally
+            {
+                // Logging resumes in a new file with a fresh timestamp, not the one closed above,
+                // also when packing failed.
+                AddTraceListener();
             }
 
-            // Logging resumes in a new file with a fresh timestamp, not the one closed above.
-            AddTraceListener();
             return zipPath;
         }
 
@@ -144,7 +151,7 @@ namespace Fenvirex.Office.Common.Helpers
                 sfd.FileName = path.Split('\\').LastOrDefault();
                 if (sfd.ShowDialog() == true)
                 {
-                    File.Copy(path, sfd.FileName);
+                    File.Copy(path, sfd.FileName, true);
                 }
                 // The zip is deleted whether or not the user saved a copy.
                 File.Delete(path);

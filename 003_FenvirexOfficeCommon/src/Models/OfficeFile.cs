@@ -47,11 +47,15 @@ namespace Fenvirex.Office.Common.Models
             Path = path;
             FilePath = path + @"\" + name;
             IsAsFile = IsFenvirexPath(path);
-            // A cache path that fits neither layout keeps its earlier Type and ids and gets OrgKey
+            // A cache path that fits neither layout is of type None with no ids and gets OrgKey
             // from the template offset.
             if (IsAsFile)
             {
                 var splitPath = path.Split("\\".ToCharArray());
+                TemplateId = null;
+                DocumentId = null;
+                ActionId = null;
+                Type = AsFileType.None;
                 if (IsDocument(splitPath))
                 {
                     Type = AsFileType.Document;

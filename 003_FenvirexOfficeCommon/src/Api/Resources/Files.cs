@@ -33,7 +33,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             int maxPartSize = 5 * 1024 * 1024;
 
             // calculate number of parts
-            int partCount = (int)(file.Length / maxPartSize) + 1;
+            int partCount = (int)((file.Length - 1) / maxPartSize) + 1;
             if (partCount < 1)
             {
                 throw new ArgumentException("File argument invalid, part count less than 1");
@@ -106,6 +106,7 @@ namespace Fenvirex.Office.Common.Api.Resources
 
                     // move on to the next part
                     partNumber++;
+                    retryPart = false;
                 } else
                 {
                     // do one more attempt after the first failed attempt

@@ -213,13 +213,17 @@ namespace Fenvirex.Office.Common.Api.Resources
                     {
                         // Part 1 is the body already written, so the loop asks for parts 2 through
                         // partCount; with X-Part-Count of 3 it requests part_number 2 and then 3,
-                        // appending each in order to the same stream.
+                        // appending each in order to the same stream. A part that fails gives null.
                         for (var index = 1; index < partCount; index++)
                         {
                             var filePartRequestParameters = new Dictionary<string, string>() {
                             {"part_number", (index + 1).ToString()}
                         };
                             var filePartResponse = await api.GetFile(ResourceName, id, filePartRequestParameters);
+                            if (filePartResponse == null || !filePartResponse.IsSuccessStatusCode)
+                            {
+                                return null;
+                            }
                             response = filePartResponse;
                             content = response.Content;
                             await content.CopyToAsync(fileStream);

@@ -344,10 +344,11 @@ namespace Fenvirex.Office.Common.UI.ViewModels.ActionExplorer
 
                         Paging paging = currentSearch.Item2.Paging;
                         // Page counts run from 1, so on page 3 of 3 nothing more is requested.
-                        if (paging.Page < paging.PageCount)
+                        if (paging != null && paging.Page < paging.PageCount)
                         {
                             ApiResourceResponse<object> nextResults = await currentSearch.Item2.GetNextPage();
-                            if (IsSearchCurrent(id))
+                            // A failed page keeps the current search as it was, so it can be asked again.
+                            if (IsSearchCurrent(id) && nextResults.Success)
                             {
                                 currentSearch = new Tuple<string, ApiResourceResponse<object>, int>(this.currentSearch.Item1, nextResults, id);
                                 ((SearchResultsViewModel)CurrentItem).Search = currentSearch;
@@ -427,7 +428,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels.ActionExplorer
                 ResultCountText = CurrentItem.Contents.Count + " result";
                 // One item reads "1 result", while zero or several read "0 results" or "7
                 // results".
-                if (CurrentItem.Contents.Count > 1)
+                if (CurrentItem.Contents.Count != 1)
                 {
                     ResultCountText += "s";
                 }
@@ -483,6 +484,9 @@ namespace Fenvirex.Office.Common.UI.ViewModels.ActionExplorer
 
         public override void Cleanup()
         {
+            // A pending tick would otherwise still run the search with the timer gone.
+            searchTimer.Stop();
+            searchTimer.Tick -= DelayedGetActionsAsync;
             searchTimer = null;
             NavigationViewModel.NavigationItemChanged -= NavigationViewModel_NavigationItemChanged;
         }
