@@ -178,8 +178,9 @@ namespace Fenvirex.Office.Outlook2013
         {
             // Get the attachment content id for the mime_content_id field in the model
             var contentUid = mailAttachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001F") as string;
-            long attachmentMethod = (long)mailAttachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37050003");
-            long renderingPosition = (long)mailAttachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
+            // Both are 32-bit properties, so they come back as boxed ints and are converted, not unboxed.
+            long attachmentMethod = Convert.ToInt64(mailAttachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37050003"));
+            long renderingPosition = Convert.ToInt64(mailAttachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003"));
 
             var isInline = false;
             // Whether an attachment is inline depends on the body format. Rich text checks the
@@ -457,8 +458,6 @@ namespace Fenvirex.Office.Outlook2013
             // letter case, is treated as outbound. Everything else is inbound.
             var direction = !mail.Sent || sentFolderNames.Contains(folderName) ? Direction.Outbound : Direction.Inbound;
 
-            var email = BuildEmail(mail, direction, actionId);
-
             // Get Attachment objects
             var attachments = mail.Attachments;
             var count = attachments.Count;
@@ -466,6 +465,10 @@ namespace Fenvirex.Office.Outlook2013
             string newEmailId = null;
             try
             {
+                // Built inside the try: reading a property the mail lacks throws, and that ends in
+                // the failure message below.
+                var email = BuildEmail(mail, direction, actionId);
+
                 // Attachment contains the data for the api and the filepath for the binary data
                 var binaryAttachments = new Dictionary<string, byte[]>();
                 var attachmentModels = new List<Attachment>();
@@ -528,8 +531,9 @@ namespace Fenvirex.Office.Outlook2013
                 {
                     isSuccessful = true;
 
-                    // Successfully uploaded email, save the properties and continue on to upload the attachments
-                    MailHelper.SetMailProperty("FenviRexEmailId", newEmailId, mail);
+                    // Successfully uploaded email, save the properties and continue on to upload the attachments.
+                    // An id that could not be saved on the mail fails the upload.
+                    isSuccessful = MailHelper.SetMailProperty("FenviRexEmailId", newEmailId, mail);
 
                     if (attachmentModels.Count > 0)
                     {

@@ -130,8 +130,8 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                     // CreateAsObjectToEmail reports back through callbacks, and
                                     // this TaskCompletionSource turns them into something that can
                                     // be awaited. Both success and failure complete it, so the
-                                    // await returns either way. A failed link is not treated as an
-                                    // error: Confirmed is still set to true.
+                                    // await returns either way. Confirmed takes its result, so a
+                                    // failed link leaves the attachment unconfirmed.
                                     var task =
                                         new TaskCompletionSource<bool>();
 
@@ -141,13 +141,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                             {
                                                 task.SetResult(true);
                                             }, s => task.SetResult(false));
-                                    var ignore2 = await task.Task;
+                                    var linked = await task.Task;
 
                                     // When the upload or the link throws, the catch is reached
                                     // before this line runs, so the temp file stays on disk.
                                     File.Delete(fileName);
 
-                                    attachmentViewModel.Confirmed = true;
+                                    attachmentViewModel.Confirmed = linked;
                                 }
                             }
                             else
@@ -209,12 +209,12 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                             {
                                                 task.SetResult(true);
                                             }, s => task.SetResult(false));
-                                    var ignore2 = await task.Task;
+                                    var linked = await task.Task;
 
                                     File.Delete(FenvirexFile.GetTempPath() +
                                                 fileName);
 
-                                    attachmentViewModel.Confirmed = true;
+                                    attachmentViewModel.Confirmed = linked;
                                 }
                                 else
                                 {
@@ -250,11 +250,11 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                             {
                                                 task.SetResult(true);
                                             }, s => task.SetResult(false));
-                                    var ignore2 = await task.Task;
+                                    var linked = await task.Task;
 
                                     File.Delete(FenvirexFile.GetTempPath() +
                                                 fileName);
-                                    attachmentViewModel.Confirmed = true;
+                                    attachmentViewModel.Confirmed = linked;
                                 }
                             }
                         }
@@ -336,11 +336,11 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                                 {
                                                     task.SetResult(true);
                                                 }, s => task.SetResult(false));
-                                        var ignore2 = await task.Task;
+                                        var linked = await task.Task;
 
                                         File.Delete(fileName);
 
-                                        attachmentViewModel.Confirmed = true;
+                                        attachmentViewModel.Confirmed = linked;
                                     }
                                 }
                                 else
@@ -391,13 +391,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                                 {
                                                     task.SetResult(true);
                                                 }, s => task.SetResult(false));
-                                        var ignore2 = await task.Task;
+                                        var linked = await task.Task;
 
                                         File.Delete(
                                             FenvirexFile.GetTempPath() +
                                             fileName);
 
-                                        attachmentViewModel.Confirmed = true;
+                                        attachmentViewModel.Confirmed = linked;
                                     }
                                     else
                                     {
@@ -431,12 +431,12 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                                 {
                                                     task.SetResult(true);
                                                 }, s => task.SetResult(false));
-                                        var ignore2 = await task.Task;
+                                        var linked = await task.Task;
 
                                         File.Delete(
                                             FenvirexFile.GetTempPath() +
                                             fileName);
-                                        attachmentViewModel.Confirmed = true;
+                                        attachmentViewModel.Confirmed = linked;
                                     }
                                 }
                             }

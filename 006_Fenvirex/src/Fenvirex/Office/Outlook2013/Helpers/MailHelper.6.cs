@@ -184,10 +184,9 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                 break;
                             }
 
-                            // This walks every association gathered so far, not just this batch,
-                            // so associations from earlier batches are paired again on each pass
-                            // and can appear more than once in attachmentAssociations.
-                            foreach (var em in allAssociations)
+                            // Only this batch's associations are paired, so each one is added
+                            // once; its email's attachments came in the same batch.
+                            foreach (var em in emailActions)
                             {
                                 var emailId = em.email.id;
                                 var actionId = em.links.action;

@@ -56,13 +56,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     var tempFolder = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Office\15.0\Outlook\Security", "OutlookSecureTempFolder", null) as string;
                     // Clears files whose names contain the attachment's base name from Outlook's
                     // secure temp folder before saving. For "report.v2.pdf" the base is
-                    // "report.v2"; a name with no dot is used whole.
+                    // "report.v2"; a name with no dot, or only a leading one, is used whole.
                     if (tempFolder != null && Directory.Exists(tempFolder))
                     {
                         var outlookTempFolder = new DirectoryInfo(tempFolder);
 
                         var lastIndexOfDot = fileName.LastIndexOf(".");
-                        var partialName = lastIndexOfDot != -1 ? fileName.Substring(0, lastIndexOfDot): fileName;
+                        var partialName = lastIndexOfDot > 0 ? fileName.Substring(0, lastIndexOfDot): fileName;
 
                         // A delete that fails is only logged, so one locked file never stops the
                         // upload.
@@ -80,13 +80,16 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     }
 
                     attachment.SaveAsFile(path);
-                    var ff = new FileStream(path, FileMode.Open);
-                    byte[] fileBytes = new byte[ff.Length];
+                    byte[] fileBytes;
+                    using (var ff = new FileStream(path, FileMode.Open))
+                    {
+                        fileBytes = new byte[ff.Length];
 
-                    // The whole file is read in one call with the length cast to int, so this
-                    // assumes an attachment under 2 GB.
-                    ff.Read(fileBytes, 0, (int)ff.Length);
-                    ff.Close();
+                        // The whole file is read in one call with the length cast to int, so this
+                        // assumes an attachment under 2 GB.
+                        ff.Read(fileBytes, 0, (int)ff.Length);
+                        ff.Close();
+                    }
                     // The temp copy is deleted once its bytes are held in memory; the second loop
                     // uploads from the dictionary only.
                     File.Delete(path);

@@ -49,9 +49,9 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                 var existingRetainedMailIds = vm.RetainedEmailAttachmentsToIntegrityDictonary.Keys.ToArray();
                 foreach (var eid in existingRetainedMailIds)
                 {
-                    // Only the text before the first '-' is compared. A retained entry can
-                    // therefore match even when its modification time differs.
-                    if (emailId.Split('-')[0] != eid.Split('-')[0]) continue;
+                    // The whole key is compared with the mail as it is now, modification time
+                    // included, so a mail changed since its entry was retained is checked again.
+                    if (eid != mail.GetFolderPath() + ":" + mail.EntryID + "-" + mail.LastModificationTime) continue;
                     hasEmailRetainedEntry = true;
                     break;
                 }
@@ -80,9 +80,9 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     try
                     {
                         pa = at.PropertyAccessor;
-                        // If the property is missing or is not a bool, the cast throws and the
-                        // attachment goes to the error path below.
-                        var f = (bool)pa.GetProperty(flag);
+                        // A new attachment does not carry the marker yet; a missing property
+                        // reads as null, which counts as not handled.
+                        var f = (bool?)GetPropertyOrNull(pa, flag) == true;
                         // True means an earlier pass already handled this attachment, because the
                         // marker is set on line 101.
                         if (f)
@@ -100,8 +100,8 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                         // hold: an existing attachment has the same display name and oldNfsPath
                         // "AttachmentIndex" plus the index (for example "AttachmentIndex3"), and
                         // the system NFS path property is non-null.
-                        if (!(pa.GetProperty(flagName) == null && (!existingAttachments.Any((dynamic ex) => ex.displayName == fileName && ex.oldNfsPath == "AttachmentIndex" + index) ||
-                            (bool?)pa.GetProperty(systemNfsPathProp) == null)))
+                        if (!(GetPropertyOrNull(pa, flagName) == null && (!existingAttachments.Any((dynamic ex) => ex.displayName == fileName && ex.oldNfsPath == "AttachmentIndex" + index) ||
+                            GetPropertyOrNull(pa, systemNfsPathProp) == null)))
                         {
                             // Dictionary.Add throws on a second attachment with the same file
                             // name. That attachment is then recorded as errored and logged.
@@ -166,6 +166,22 @@ namespace Fenvirex.Office.Outlook2013.Helpers
             // add to the viewmodel
             vm.RetainedEmailAttachmentsToIntegrityDictonary.Add(localMailId, attachmentsToProcess);
             return true;
+        }
+
+        /// <summary>
+        /// The value of an attachment's property, or null when the attachment does not carry it
+        /// (Outlook throws on reading a missing property).
+        /// </summary>
+        private static object GetPropertyOrNull(PropertyAccessor pa, string name)
+        {
+            try
+            {
+                return pa.GetProperty(name);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
     }
 }

@@ -786,11 +786,12 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                     {
                                         var file = files.ElementAt(index - 1);
                                         var name = file.Item1;
-                                        // The index here counts positions in the filtered list,
-                                        // while the stored "AttachmentIndex" tag was built from
-                                        // the attachment's position in Outlook. The two only match
-                                        // when no attachment was skipped before it.
-                                        if (attachments.Any((a) => a.displayName == name && a.oldNfsPath == "AttachmentIndex" + index) == false)
+                                        // The stored "AttachmentIndex" tag was built from the
+                                        // attachment's position in Outlook, which the file's own
+                                        // detail carries; the index here counts positions in the
+                                        // filtered list.
+                                        string tag = ((dynamic)file.Item3).oldNfsPath;
+                                        if (attachments.Any((a) => a.displayName == name && a.oldNfsPath == tag) == false)
                                         {
                                             bool result = await UploadAttachment(api, index, file.Item2, name, emailId, file.Item3);
                                             resultMailSuccess = resultMailSuccess && result;
@@ -1098,10 +1099,10 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 						var secureFolder = new DirectoryInfo(outlookSecureFolderPath);
 						var displayName = attachmentFileName;
 						var lastIndexOfPeriod = displayName.LastIndexOf(".");
-						var partialName = (lastIndexOfPeriod != -1) ? displayName.Substring(0,lastIndexOfPeriod) : displayName;
+						var partialName = (lastIndexOfPeriod > 0) ? displayName.Substring(0,lastIndexOfPeriod) : displayName;
 						// Any file in Outlook's secure temp folder whose name contains the
-						// attachment name without its extension is deleted. A failure to delete is
-						// only logged.
+						// attachment name without its extension (the whole name when it only has a
+						// leading dot) is deleted. A failure to delete is only logged.
 						var secureFiles = secureFolder.GetFiles().Where((f) => f.Name.Contains(partialName));
 						foreach (var secureFile in secureFiles)
 						{

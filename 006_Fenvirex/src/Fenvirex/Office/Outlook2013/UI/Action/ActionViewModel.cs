@@ -246,7 +246,21 @@ namespace Fenvirex.Office.Outlook2013.UI.Action
             detailsTimer.Stop();
             // Uses the id passed to SetInitialDetails, not the ActionId read from the mail; the
             // server values then replace the mail-stored ones.
-            action = await api.GetActionByIdAsync(currentActionId);
+            var requestedMail = mail;
+            try
+            {
+                action = await api.GetActionByIdAsync(currentActionId);
+            }
+            catch (System.Exception ex)
+            {
+                // A failed fetch is traced and keeps the mail-stored details.
+                System.Diagnostics.Trace.WriteLine(ex.Message);
+                System.Diagnostics.Trace.WriteLine(ex.StackTrace);
+                action = null;
+            }
+            // A reply for a mail that is no longer shown is dropped; the newer fetch fills the
+            // details.
+            if (requestedMail != mail) return;
             if (action != null)
             {
                 ActionId = action.action_id;

@@ -156,23 +156,40 @@ namespace Fenvirex.Office.Outlook2013.UI.Associate
             // would repeat it every half second.
             this.searchTimer.Stop();
 
-            List<ActionListResult> actionList;
-            // An empty term asks for suggestions built from the sender, every recipient address,
-            // the conversation ID and the entry ID, not for a text search.
-            if (string.IsNullOrEmpty(this.searchTerm))
+            List<ActionListResult> actionList = null;
+            var term = this.searchTerm;
+            try
             {
-                List<string> recipients = new List<string>();
-                Recipients mailRecipients = this.mail.Recipients;
-                foreach (Recipient recipient in mailRecipients)
+                // An empty term asks for suggestions built from the sender, every recipient address,
+                // the conversation ID and the entry ID, not for a text search.
+                if (string.IsNullOrEmpty(this.searchTerm))
                 {
-                    recipients.Add(recipient.Address);
+                    List<string> recipients = new List<string>();
+                    Recipients mailRecipients = this.mail.Recipients;
+                    foreach (Recipient recipient in mailRecipients)
+                    {
+                        recipients.Add(recipient.Address);
+                    }
+
+                    actionList = await this.api.GetRelatedActionListAsync(this.mail.SenderEmailAddress, recipients, this.mail.ConversationID, this.mail.EntryID);
                 }
-                
-                actionList = await this.api.GetRelatedActionListAsync(this.mail.SenderEmailAddress, recipients, this.mail.ConversationID, this.mail.EntryID);
+                else
+                {
+                    actionList = await this.api.GetActionListAsync(this.searchTerm);
+                }
             }
-            else
+            catch (System.Exception ex)
             {
-                actionList = await this.api.GetActionListAsync(this.searchTerm);
+                // A failed query is traced and ends like a null result.
+                System.Diagnostics.Trace.WriteLine(ex.Message);
+                System.Diagnostics.Trace.WriteLine(ex.StackTrace);
+            }
+
+            // A reply for a term the user has since changed is dropped; the newer query sets the
+            // list and ends the loading state.
+            if (term != this.searchTerm)
+            {
+                return;
             }
 
             // A null result leaves Actions cleared, but the loading state still ends.

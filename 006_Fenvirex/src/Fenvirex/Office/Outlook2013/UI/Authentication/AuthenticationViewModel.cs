@@ -102,10 +102,21 @@ using System;
             // The previous error is hidden so that only the outcome of this attempt is shown.
             this.DisplayError = false;
             this.Authorizing = true;
-            bool success = await this.api.AuthorizeSessionAsync(code);
-            // A false result means the code was not accepted; Authorizing is still cleared below.
-            if (!success)
+            try
             {
+                bool success = await this.api.AuthorizeSessionAsync(code);
+                // A false result means the code was not accepted; Authorizing is still cleared below.
+                if (!success)
+                {
+                    this.DisplayError = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                // A failed exchange is traced and shown as an error instead of leaving this async
+                // void method.
+                Trace.WriteLine(ex.Message);
+                Trace.WriteLine(ex.StackTrace);
                 this.DisplayError = true;
             }
 

@@ -85,6 +85,15 @@ namespace Fenvirex.Office.Outlook2013.UI.Layout
             SetActiveViewModel();
         }
 
+        /// <summary>
+        /// Stops reacting to credential changes once the panel is closed, since the API client is
+        /// shared by every layout.
+        /// </summary>
+        public void Cleanup()
+        {
+            api.CredentialsChanged -= CredentialsChanged;
+        }
+
         private void SetActiveViewModel()
         {
             // Authorisation is checked first, so a linked message still shows sign-in while signed

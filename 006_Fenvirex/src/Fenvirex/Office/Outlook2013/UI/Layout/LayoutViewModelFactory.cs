@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Reflection;
 using Fenvirex.Api;
 using Fenvirex.Office.Common;
@@ -55,6 +56,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Layout
 
         public void CleanLayout(LayoutViewModel layoutViewModel)
         {
+            layoutViewModel.Cleanup();
         }
 
         public TaskDetailViewWindow BuildTaskDetailWindow(TaskDetailViewModel vm)
@@ -70,34 +72,53 @@ namespace Fenvirex.Office.Outlook2013.UI.Layout
             if(!api.Authorized)
                 return;
 
-            var alias = await api.GetActionAliasAsync();
-            
-            if (!string.IsNullOrEmpty(alias))
+            try
             {
-                config.ActionAlias = alias;
+                var alias = await api.GetActionAliasAsync();
+
+                if (!string.IsNullOrEmpty(alias))
+                {
+                    config.ActionAlias = alias;
+                }
+            }
+            catch (Exception ex)
+            {
+                // A failed request keeps the current alias instead of leaving this async void
+                // method.
+                Trace.WriteLine(ex.Message);
+                Trace.WriteLine(ex.StackTrace);
             }
         }
 
         private async void CheckVersionAsync()
         {
-            var version = await api.GetCurrentVersionAsync();
-
-            if (version != null)
+            try
             {
-                var assembly = Assembly.GetExecutingAssembly();
-                var thisVersion = AssemblyName.GetAssemblyName(assembly.Location).Version;
+                var version = await api.GetCurrentVersionAsync();
 
-                var apiVersion = new Version(version);
-
-                if (thisVersion.CompareTo(apiVersion) < 0)
+                if (version != null)
                 {
-                    config.ShowUpdate = true;
-                    return;
+                    var assembly = Assembly.GetExecutingAssembly();
+                    var thisVersion = AssemblyName.GetAssemblyName(assembly.Location).Version;
+
+                    var apiVersion = new Version(version);
+
+                    if (thisVersion.CompareTo(apiVersion) < 0)
+                    {
+                        config.ShowUpdate = true;
+                        return;
+                    }
                 }
+
+                config.ShowUpdate = false;
             }
-
-            config.ShowUpdate = false;
-
+            catch (Exception ex)
+            {
+                // A failed request or a version that does not parse is traced instead of leaving
+                // this async void method; ShowUpdate keeps its value.
+                Trace.WriteLine(ex.Message);
+                Trace.WriteLine(ex.StackTrace);
+            }
         }
     }
 }

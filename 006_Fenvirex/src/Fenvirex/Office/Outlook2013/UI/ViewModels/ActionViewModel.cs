@@ -261,8 +261,11 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
             // every half second.
             detailsTimer.Stop();
 
-            var apiResponse = await api.Resources.Actions.Get(new[] { ActionId });
-
+            var actionId = ActionId;
+            var apiResponse = await api.Resources.Actions.Get(new[] { actionId });
+            // A reply for an action no longer shown is dropped; the newer fetch sets the name and
+            // input.
+            if (actionId != ActionId) return;
 
             // Only an exact single match updates the name and enables input; any other result
             // leaves input disabled, as set when details were set.

@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using Fenvirex.Api.Rest.Core.Helpers;
 using Fenvirex.Api.Rest.Core.Messages.Responses;
 using Fenvirex.Office.Common.Api;
+using Fenvirex.Office.Common.Helpers;
 using Fenvirex.Office.Common.UI.ViewModels;
 
 namespace Fenvirex.Office.Outlook2013.UI.ViewModels
@@ -291,15 +292,28 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
             {
                 if (IsSearchCurrent(id))
                 {
-                    var response = await api.Resources.Actions.Search(searchTerm, id, cts.Token);
-
-                    // Checked again after the await. A search that was superseded during the
-                    // request must not overwrite currentSearch or add its results to the list.
-                    if (IsSearchCurrent(id))
+                    try
                     {
-                        currentSearch = response;
+                        var response = await api.Resources.Actions.Search(searchTerm, id, cts.Token);
 
-                        AddActions(response.Item2.Resources);
+                        // Checked again after the await. A search that was superseded during the
+                        // request must not overwrite currentSearch or add its results to the list.
+                        if (IsSearchCurrent(id))
+                        {
+                            currentSearch = response;
+
+                            AddActions(response.Item2.Resources);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed or cancelled request is logged instead of leaving this tick
+                        // handler; the loading state ends unless a newer search now owns it.
+                        ErrorHelper.LogException(ex, "Error searching actions");
+                        if (IsSearchCurrent(id))
+                        {
+                            LoadingSearchResults = false;
+                        }
                     }
                 }
             }
@@ -318,33 +332,42 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 
             LoadingMoreResults = true;
 
-            if (currentSearch != null)
+            try
             {
-                int id = currentSearch.Item3;
-
-                using (await requestLock.LockAsync())
+                if (currentSearch != null)
                 {
-                    if (IsSearchCurrent(id))
+                    int id = currentSearch.Item3;
+
+                    using (await requestLock.LockAsync())
                     {
-                        var paging = currentSearch.Item2.Paging;
-
-                        // Page is compared with PageCount. For example, page 2 of 3 fetches one
-                        // more page, while page 3 of 3 fetches nothing.
-                        if (paging.Page < paging.PageCount)
+                        if (IsSearchCurrent(id))
                         {
-                            var response = await currentSearch.Item2.GetNextPage();
+                            var paging = currentSearch.Item2.Paging;
 
-                            if (IsSearchCurrent(id))
+                            // Page is compared with PageCount. For example, page 2 of 3 fetches one
+                            // more page, while page 3 of 3 fetches nothing.
+                            if (paging.Page < paging.PageCount)
                             {
-                                // The new page's response replaces the stored one, so its Paging
-                                // drives the next request and the result count text.
-                                currentSearch = new Tuple<string, ApiResourceResponse<object>, int>(currentSearch.Item1, response, id);
+                                var response = await currentSearch.Item2.GetNextPage();
 
-                                AddActions(response.Resources);
+                                if (IsSearchCurrent(id))
+                                {
+                                    // The new page's response replaces the stored one, so its Paging
+                                    // drives the next request and the result count text.
+                                    currentSearch = new Tuple<string, ApiResourceResponse<object>, int>(currentSearch.Item1, response, id);
+
+                                    AddActions(response.Resources);
+                                }
                             }
                         }
                     }
                 }
+            }
+            catch (Exception e)
+            {
+                // A failed page is logged; LoadingMoreResults is still cleared below, so the next
+                // call can try again.
+                ErrorHelper.LogException(e, "Error loading more actions");
             }
 
             LoadingMoreResults = false;

@@ -90,12 +90,11 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 
         public async Task<bool> LoadAttachments()
         {
-            // Fetches only once until Reset; the repeat call returns true without checking whether
-            // the earlier load succeeded.
+            // Fetches only once until Reset; a load that failed is tried again on the next call.
             if (initialLoad == false)
             {
                 initialLoad = true;
-               return await LoadAttachmentsAsync();
+               return initialLoad = await LoadAttachmentsAsync();
             }
             return true;
         }
@@ -119,20 +118,28 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
             // Attachments as it was.
             if (String.IsNullOrEmpty(emailId) == false)
             {
-                // Only the first 50 attachments of the email are listed.
-                var att = await api.Resources.Attachments.GetAll(new Dictionary<string, string>()
-                                                         {
-                                                             {"email", emailId},
-                                                             {"pageSize", "50"}
-                                                         });
-                
-                // On a null result Attachments keeps its previous list, and false is returned.
-                if (att != null)
+                try
                 {
-                    Attachments = att.Select(a => new AttachmentViewModel(a)).ToList();
-                    success = true;
-                }
+                    // Only the first 50 attachments of the email are listed.
+                    var att = await api.Resources.Attachments.GetAll(new Dictionary<string, string>()
+                                                             {
+                                                                 {"email", emailId},
+                                                                 {"pageSize", "50"}
+                                                             });
 
+                    // On a null result Attachments keeps its previous list, and false is returned.
+                    if (att != null)
+                    {
+                        Attachments = att.Select(a => new AttachmentViewModel(a)).ToList();
+                        success = true;
+                    }
+                }
+                catch (Exception e)
+                {
+                    // A failed request is logged and returns false like a null result, so Loading
+                    // is still cleared below.
+                    ErrorHelper.LogException(e, "Error loading attachments");
+                }
             }
 
             Loading = false;
@@ -175,14 +182,21 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
         }
 
         /// <summary>
-        /// async void because it is an event handler; an exception thrown by the download is not
-        /// caught here.
+        /// async void because it is an event handler; a failed download is logged here, as the
+        /// window handlers above do, instead of leaving the method.
         /// </summary>
         private async void OpenFromFenvirex(string documentid, string url, string file, string fileName)
         {
-            string filepath = await api.Resources.Files.DownloadFileAsync(file, fileName);
-            // The attachment is added only after the file has been downloaded to a local path.
-            OnAddAttachment(filepath, fileName);
+            try
+            {
+                string filepath = await api.Resources.Files.DownloadFileAsync(file, fileName);
+                // The attachment is added only after the file has been downloaded to a local path.
+                OnAddAttachment(filepath, fileName);
+            }
+            catch (Exception e)
+            {
+                ErrorHelper.LogException(e, "Error downloading document");
+            }
         }
 
 

@@ -179,13 +179,13 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 
             if (String.IsNullOrEmpty(to) == false)
             {
-                // "To:" and "From:" are joined with no separator between them.
                 FullDescription += "To: " + to;
             }
 
             if (String.IsNullOrEmpty(from) == false)
             {
-                FullDescription += "From: " + from;
+                // "From:" goes on its own line after any "To:" line.
+                FullDescription += (String.IsNullOrEmpty(FullDescription) ? "" : Environment.NewLine) + "From: " + from;
             }
 
             if (String.IsNullOrEmpty(FullDescription) == false)
@@ -229,6 +229,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                     }
                     else
                     {
+                        Success = false;
                         Status = "Failed";
                         Failed = true;
                     }
@@ -251,7 +252,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                 Status = "Failed";
             }
             Uploading = false;
-            // Success is never reset here, so after an earlier success this returns true again.
+            // Success is cleared by a failed upload, so this returns the latest upload's result.
             return Success;
         }
     }

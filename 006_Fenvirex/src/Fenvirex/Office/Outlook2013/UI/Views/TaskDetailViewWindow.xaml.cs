@@ -84,9 +84,9 @@ namespace Fenvirex.Office.Outlook2013.UI.Views
 			// If the user hasn't entered anything in the Billable field then copy the actual over
 			if (string.IsNullOrEmpty(this.TextBoxBillable.Text))
 			{
-				// The raw Actual text is copied rather than the validated value; the Billable
-				// box's LostFocus validates it later.
-				vm.Billable = this.TextBoxActual.Text;
+				// The validated Actual value is copied, so Billable holds minutes even if its box
+				// never gets focus.
+				vm.Billable = vm.Actual;
 			}
 		}
 

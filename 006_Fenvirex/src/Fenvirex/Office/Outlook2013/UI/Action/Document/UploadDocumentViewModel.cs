@@ -153,9 +153,20 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Document
             // Kick off an async job to get the list of document folders.
             LoadingFolders = true;
             // The folder list depends on the ActionId stored on the mail; LoadingFolders stays
-            // true until the call returns.
+            // true until the call returns. A failed call leaves no folders.
             string actionId = MailHelper.GetMailProperty("ActionId", mail);
-            Folders = await api.GetActionFoldersAsync(actionId);
+            List<DocumentFolder> actionFolders = null;
+            try {
+                actionFolders = await api.GetActionFoldersAsync(actionId);
+            }
+            catch (System.Exception ex) {
+                Trace.WriteLine(ex.Message);
+                Trace.WriteLine(ex.StackTrace);
+            }
+            // A reply for a mail that is no longer shown is dropped; the request for the current
+            // mail sets the folders and clears LoadingFolders.
+            if (mail != this.mail) return;
+            Folders = actionFolders;
             LoadingFolders = false;
         }
 
@@ -184,18 +195,25 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Document
                     // same key prefixes the stored log id.
                     string index = "AttachmentIndex" + attachment.Index;
 
-                    CopyAttachmentToFolderResponse response = await api
-                        .UploadAttachmentsToDocumentFolderAsync(
-                            MailHelper.GetMailProperty("ActionId", mail),
-                            index,
-                            MailHelper.GetMailProperty("FenviRexEmailId", mail),
-                            folder.folder_id);
-                    
-                    // Only a success marks the attachment and records its log id on the mail; any
-                    // other status leaves it unmarked and the loop carries on.
-                    if (response.status == "Success") {
-                        MailHelper.SetMailProperty(index + "LogId", response.results.log_id, mail);
-                        attachment.Uploaded = true;
+                    try {
+                        CopyAttachmentToFolderResponse response = await api
+                            .UploadAttachmentsToDocumentFolderAsync(
+                                MailHelper.GetMailProperty("ActionId", mail),
+                                index,
+                                MailHelper.GetMailProperty("FenviRexEmailId", mail),
+                                folder.folder_id);
+
+                        // Only a success marks the attachment and records its log id on the mail; any
+                        // other status leaves it unmarked and the loop carries on.
+                        if (response.status == "Success") {
+                            MailHelper.SetMailProperty(index + "LogId", response.results.log_id, mail);
+                            attachment.Uploaded = true;
+                        }
+                    }
+                    catch (System.Exception ex) {
+                        // A failed request leaves this attachment unmarked, like a failed status.
+                        Trace.WriteLine(ex.Message);
+                        Trace.WriteLine(ex.StackTrace);
                     }
                 }
             }

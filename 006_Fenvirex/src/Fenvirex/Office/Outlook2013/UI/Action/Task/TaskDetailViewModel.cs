@@ -253,12 +253,12 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Task
 
         /// <summary>
         /// Hours text to whole minutes, e.g. "0.25" gives "15"; text that does not parse gives an
-        /// empty string.
+        /// empty string. Hours are stored with a dot (ToHours), so they are read invariantly.
         /// </summary>
         private string ToMinutes(string hoursText)
         {
             double hours;
-            if (double.TryParse(hoursText, out hours)) {
+            if (double.TryParse(hoursText, NumberStyles.Float, CultureInfo.InvariantCulture, out hours)) {
                 double mins = hours * 60;
                 return Math.Round(mins, 0).ToString(CultureInfo.InvariantCulture);
             }
@@ -292,11 +292,18 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Task
             // The completed date starts at the current local time.
             CompletedDate = DateTime.Now;
 
-            var response = await api.GetRateListAsync();
-          
-            // Setting Rates also chooses SelectedRate, so LoadingRates clears only after a rate
-            // has been picked.
-            Rates = response.rate_sheets;
+            try {
+                var response = await api.GetRateListAsync();
+
+                // Setting Rates also chooses SelectedRate, so LoadingRates clears only after a rate
+                // has been picked.
+                Rates = response.rate_sheets;
+            }
+            catch (Exception ex) {
+                // A failed request leaves no rates, and LoadingRates still clears.
+                System.Diagnostics.Trace.WriteLine(ex.Message);
+                System.Diagnostics.Trace.WriteLine(ex.StackTrace);
+            }
 
             LoadingRates = false;
         }
@@ -381,7 +388,8 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Task
             }
 
             double minutesOutput;
-            if (double.TryParse(output, out minutesOutput)) {
+            // Commas are dots by now, so the number is read invariantly, whatever the culture.
+            if (double.TryParse(output, NumberStyles.Float, CultureInfo.InvariantCulture, out minutesOutput)) {
                 if (minutes) {
                     minutesOutput = minutesOutput * 60;
                 }
