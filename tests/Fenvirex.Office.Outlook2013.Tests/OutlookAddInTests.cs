@@ -49,6 +49,11 @@ namespace Fenvirex.Office.Outlook2013.Tests
                 Outlook.Pump(() => vm.Actions != null);
                 Assert.Equal("20 of 23 results", vm.ResultCountText);
                 Assert.True(vm.MoreResults);
+                // A page that fails while the service is out of reach is asked for again later.
+                server.Dispose();
+                await vm.LoadMoreResultsAsync();
+                Assert.Equal("20 of 23 results", vm.ResultCountText);
+                server.Start();
                 await vm.LoadMoreResultsAsync();
                 Assert.Equal(23, vm.Actions.Count);
                 Assert.False(vm.MoreResults);

@@ -332,42 +332,34 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 
             LoadingMoreResults = true;
 
-            try
+            if (currentSearch != null)
             {
-                if (currentSearch != null)
+                int id = currentSearch.Item3;
+
+                using (await requestLock.LockAsync())
                 {
-                    int id = currentSearch.Item3;
-
-                    using (await requestLock.LockAsync())
+                    if (IsSearchCurrent(id))
                     {
-                        if (IsSearchCurrent(id))
+                        var paging = currentSearch.Item2.Paging;
+
+                        // Page is compared with PageCount. For example, page 2 of 3 fetches one
+                        // more page, while page 3 of 3 fetches nothing.
+                        if (paging != null && paging.Page < paging.PageCount)
                         {
-                            var paging = currentSearch.Item2.Paging;
+                            var response = await currentSearch.Item2.GetNextPage();
 
-                            // Page is compared with PageCount. For example, page 2 of 3 fetches one
-                            // more page, while page 3 of 3 fetches nothing.
-                            if (paging.Page < paging.PageCount)
+                            // A failed page keeps the stored search, so it can be asked for again.
+                            if (IsSearchCurrent(id) && response.Success)
                             {
-                                var response = await currentSearch.Item2.GetNextPage();
+                                // The new page's response replaces the stored one, so its Paging
+                                // drives the next request and the result count text.
+                                currentSearch = new Tuple<string, ApiResourceResponse<object>, int>(currentSearch.Item1, response, id);
 
-                                if (IsSearchCurrent(id))
-                                {
-                                    // The new page's response replaces the stored one, so its Paging
-                                    // drives the next request and the result count text.
-                                    currentSearch = new Tuple<string, ApiResourceResponse<object>, int>(currentSearch.Item1, response, id);
-
-                                    AddActions(response.Resources);
-                                }
+                                AddActions(response.Resources);
                             }
                         }
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                // A failed page is logged; LoadingMoreResults is still cleared below, so the next
-                // call can try again.
-                ErrorHelper.LogException(e, "Error loading more actions");
             }
 
             LoadingMoreResults = false;
