@@ -34,9 +34,9 @@ namespace Fenvirex.Office.Powerpoint2013
         /// </summary>
         private void InitializeComponent()
         {
-            Microsoft.Office.Tools.Ribbon.RibbonDialogLauncher officeLauncher = this.Factory.CreateRibbonDialogLauncher();
+            Microsoft.Office.Tools.Ribbon.RibbonDialogLauncher authDialogLauncher = this.Factory.CreateRibbonDialogLauncher();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FenvirexRibbon));
-            Microsoft.Office.Tools.Ribbon.RibbonDialogLauncher officeLauncher1 = this.Factory.CreateRibbonDialogLauncher();
+            Microsoft.Office.Tools.Ribbon.RibbonDialogLauncher saveDialogLauncher = this.Factory.CreateRibbonDialogLauncher();
             this.tabFenvirex = this.Factory.CreateRibbonTab();
             this.groupLoading = this.Factory.CreateRibbonGroup();
             this.labelLoading = this.Factory.CreateRibbonLabel();
@@ -79,8 +79,8 @@ namespace Fenvirex.Office.Powerpoint2013
             // 
             // groupAuth
             // 
-            officeLauncher.ScreenTip = "Version";
-            this.groupAuth.DialogLauncher = officeLauncher;
+            authDialogLauncher.ScreenTip = "Version";
+            this.groupAuth.DialogLauncher = authDialogLauncher;
             this.groupAuth.Items.Add(this.buttonAuthorize);
             this.groupAuth.Name = "groupAuth";
             this.groupAuth.Visible = false;
@@ -97,8 +97,8 @@ namespace Fenvirex.Office.Powerpoint2013
             // 
             // groupSave
             // 
-            officeLauncher1.ScreenTip = "Version";
-            this.groupSave.DialogLauncher = officeLauncher1;
+            saveDialogLauncher.ScreenTip = "Version";
+            this.groupSave.DialogLauncher = saveDialogLauncher;
             this.groupSave.Items.Add(this.buttonOpen);
             this.groupSave.Items.Add(this.buttonSave);
             this.groupSave.Items.Add(this.buttonSaveAs);
