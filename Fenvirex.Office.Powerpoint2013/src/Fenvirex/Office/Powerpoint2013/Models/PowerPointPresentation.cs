@@ -67,26 +67,26 @@ namespace Fenvirex.Office.Powerpoint2013.Models
             return false;
         }
 
-        public void SaveAs(string url, ISaveFileType saveFileType)
+        public void SaveAs(string path, ISaveFileType saveFileType)
         {
             // Save types other than PowerPointSaveFileType are ignored without any message.
             if (saveFileType is PowerPointSaveFileType powerPointSaveFileType)
             {
-                SavePresentation(url, powerPointSaveFileType.Format);
+                SavePresentation(path, powerPointSaveFileType.Format);
             }
         }
 
-        private void SavePresentation(string url, PpSaveAsFileType format)
+        private void SavePresentation(string path, PpSaveAsFileType format)
         {
             try
             {
-                // The paths are read before SaveAs, because saving under a new url can change what
+                // The paths are read before SaveAs, because saving under a new path can change what
                 // they report.
                 var filePath = FilePath;
                 var localPath = Path;
                 // msoFalse is passed as the third argument, so the file is not saved in the
                 // embedded-fonts form.
-                presentation.SaveAs(url, format, Microsoft.Office.Core.MsoTriState.msoFalse);
+                presentation.SaveAs(path, format, Microsoft.Office.Core.MsoTriState.msoFalse);
                 // The details are read again, so FilePath names the new file the upload sends.
                 SetDetails(presentation.Name, presentation.Path);
                 // Local copies are removed and Saved is raised only if SaveAs does not throw.
