@@ -21,8 +21,8 @@ namespace Fenvirex.Office.Common
             {
                 // Getter and setter must build the same folder and file name, or a saved token
                 // will not be found on later runs.
-                var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\";
-                var tokenPath = path + "token.json";
+                var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Api.Constants.KeyPath;
+                var tokenPath = path + Api.Constants.KeyFileName;
                 if (Directory.Exists(path) && File.Exists(tokenPath))
                 {
                     var str = File.ReadAllText(tokenPath);
@@ -34,8 +34,8 @@ namespace Fenvirex.Office.Common
             set
             {
 
-                var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\";
-                var tokenPath = path + "token.json";
+                var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Api.Constants.KeyPath;
+                var tokenPath = path + Api.Constants.KeyFileName;
                 if (!Directory.Exists(path))
                 {
                     // The folder is created on first save, since WriteAllText does not create

@@ -8,7 +8,7 @@ namespace Fenvirex.Office.Common.Helpers
     {
         public static string CreateTempFile(string fileName, string content) {
 
-            string location = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\Temp\";
+            string location = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Constants.TempFolderPath;
             if (!Directory.Exists(location))
             {
                 Directory.CreateDirectory(location);
@@ -58,13 +58,13 @@ namespace Fenvirex.Office.Common.Helpers
         private static void ClearLogs()
         {
             ErrorHelper.LogMessage("FileHelper.ClearLogs");
-            ClearDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\Logs\", 60, true);
+            ClearDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Constants.LogPath, 60, true);
         }
 
         private static void ClearTempFiles()
         {
             ErrorHelper.LogMessage("FileHelper.ClearTempFiles");
-            ClearDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\Temp\", 7, true);
+            ClearDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Constants.TempFolderPath, 7, true);
         }
 
         private static void ClearDirectory(string path, int numDays = 0, bool recursive = false)

@@ -40,8 +40,8 @@ namespace Fenvirex.Office.Common.Helpers
             // The organisation key is always required; a URI without an "o" segment reads parts[0]
             // because IndexOf returns -1.
             string organisationKey = CheckFolderName(parts[Array.IndexOf(parts, "o") + 1]);
-            string rootPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Fenvirex\\Office\\Documents\\";
-            string documentFolderPath = "\\Fenvirex\\Office\\Documents\\" + organisationKey + actionfolder + "\\";
+            string rootPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Constants.DocumentPath;
+            string documentFolderPath = Constants.DocumentPath + organisationKey + actionfolder + "\\";
             string fullRoot = Path.GetFullPath(rootPath);
             string fullPath = Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + documentFolderPath);
             // Resolves both paths and requires the document folder to lie strictly below the
@@ -253,7 +253,7 @@ namespace Fenvirex.Office.Common.Helpers
             var result = true;
             try
             {
-                var rootPath = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Fenvirex\\Office\\Documents\\");
+                var rootPath = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Constants.DocumentPath);
                 if (rootPath.Exists)
                 {
                     // Loop through each organisation in the documents folder

@@ -31,8 +31,8 @@ namespace Fenvirex.Office.Common.Helpers
         /// <param name="filePrefix"></param>
         public TraceLogger(string filePrefix = "")
         {
-            logDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\Logs\";
-            archivePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\Temp\";
+            logDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Constants.LogPath;
+            archivePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Constants.TempFolderPath;
 
             if (!string.IsNullOrEmpty(filePrefix))
             {
@@ -52,7 +52,7 @@ namespace Fenvirex.Office.Common.Helpers
             // Timestamp parts are joined without zero padding, so names can collide: month 1 day
             // 12 and month 11 day 2 both give "112".
             string zipPath = archivePath + "asLogs" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day +
-                             DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + ".zip";
+                             DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + Constants.LogFileArchiveExt;
             if (!Directory.Exists(archivePath))
                 Directory.CreateDirectory(archivePath);
             if (!Directory.Exists(logDirectoryPath))
@@ -72,7 +72,7 @@ namespace Fenvirex.Office.Common.Helpers
                 }
                 else
                 {
-                    string tempTracePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\Temp\LogTemp\";
+                    string tempTracePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Constants.TempLogZipPath;
 
                     // Leftovers from an earlier run are removed so they are not packed again.
                     if (Directory.Exists(tempTracePath))
@@ -125,14 +125,14 @@ namespace Fenvirex.Office.Common.Helpers
 
         private void AddTraceListener()
         {
-            string logFilePath = logDirectoryPath + @"2.0.9.7\" + filePrefix + DateTime.Now.Year +
+            string logFilePath = logDirectoryPath + Constants.VersionPath + filePrefix + DateTime.Now.Year +
                                  DateTime.Now.Month + DateTime.Now.Day +
-                                 DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + ".txt";
+                                 DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + Constants.LogFileName;
             if (!Directory.Exists(logDirectoryPath))
                 Directory.CreateDirectory(logDirectoryPath);
 
-            if (!Directory.Exists(logDirectoryPath + @"2.0.9.7\"))
-                Directory.CreateDirectory(logDirectoryPath + @"2.0.9.7\");
+            if (!Directory.Exists(logDirectoryPath + Constants.VersionPath))
+                Directory.CreateDirectory(logDirectoryPath + Constants.VersionPath);
             listener = new TextWriterTraceListener(logFilePath);
 
             // AutoFlush makes every write reach the file at once.
