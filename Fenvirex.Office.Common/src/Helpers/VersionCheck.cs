@@ -125,7 +125,7 @@ namespace Fenvirex.Office.Common.Helpers
 		{
 			try
 			{
-				Process.Start("http://www.vendor.example/officeplugin");
+				Process.Start(Constants.UpdateDownloadUrl);
 			}
 			catch (Exception e)
 			{

@@ -30,7 +30,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             string contentType = "multipart/form-data; boundary=" + boundary;
 
             // max part size: a multiple of 1 Mb
-            int maxPartSize = 5 * 1024 * 1024;
+            int maxPartSize = Constants.MaxFilePartSize;
 
             // calculate number of parts
             int partCount = (int)((file.Length - 1) / maxPartSize) + 1;
