@@ -33,7 +33,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             int maxPartSize = Constants.MaxFilePartSize;
 
             // calculate number of parts
-            int partCount = (int)((file.Length - 1) / maxPartSize) + 1;
+            int partCount = (file.Length - 1) / maxPartSize + 1;
             if (partCount < 1)
             {
                 throw new ArgumentException("File argument invalid, part count less than 1");
