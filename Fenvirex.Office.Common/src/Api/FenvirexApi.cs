@@ -208,9 +208,7 @@ namespace Fenvirex.Office.Common.Api
 			// Duplicates are removed before the cap of 50, so the cap counts distinct actions.
 			var actionIds = GetCompleteActionlist(queryResults).Take(50).ToList(); // limit to 50 actions
 
-			var actionList = await GetActionListAsync(actionIds, cancellationToken); // this will grab attached participants and then format
-
-			return actionList;
+			return await GetActionListAsync(actionIds, cancellationToken); // this will grab attached participants and then format
 		}
 
 		/// <summary>

@@ -39,8 +39,7 @@ namespace Fenvirex.Office.Common.Api
             string folderPath = appDataFolder + "\\Fenvirex\\Api\\Rest\\" + applicationId + "\\";
             var settings = new Settings(folderPath);
 
-            var api = new FenvirexApi(apiClient, resources, settings, userAgent);
-            return api;
+            return new FenvirexApi(apiClient, resources, settings, userAgent);
         }
     }
 }

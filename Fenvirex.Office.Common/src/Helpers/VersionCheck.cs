@@ -152,8 +152,7 @@ namespace Fenvirex.Office.Common.Helpers
 					{
 						try
 						{
-							dynamic version = JSON.ToDynamic(content);
-							return version;
+							return JSON.ToDynamic(content);
 						}
 						catch (Exception e)
 						{

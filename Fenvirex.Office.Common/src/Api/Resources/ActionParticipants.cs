@@ -40,8 +40,7 @@ namespace Fenvirex.Office.Common.Api.Resources
                 json = JSON.ToJSON(new { actionparticipants = associations });
             }
 
-            var response = await InsertAsync(json);
-            return response;
+            return await InsertAsync(json);
         }
     }
 }

@@ -29,8 +29,7 @@ namespace Fenvirex.Office.Common.Api.Resources
 
             // The original search term and searchId come back with the response so the caller can
             // match results to the request that produced them.
-            var returnValue = new Tuple<string, ApiResourceResponse<dynamic>, int>(searchTerm, response, searchId);
-            return returnValue;
+            return new Tuple<string, ApiResourceResponse<dynamic>, int>(searchTerm, response, searchId);
         }
 
         /// <summary>

@@ -25,8 +25,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             documentRequestQuery.Add("fields", "id,folder,action,name,modifiedTimestamp,sharepointUrl");
             documentRequestQuery.Add("include", "action,folder");
 
-            var response = await Get(new string[] { id }, documentRequestQuery);
-            return response;
+            return await Get(new string[] { id }, documentRequestQuery);
         }
 
         public async Task<ApiResourceResponse<dynamic>> GetDocumentByNameActionFolder(string documentName, string extension, string folderId, string actionId)
@@ -45,8 +44,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             if (folderId != null)
                 documentRequestQuery.Add("folder", folderId);
 
-            var response = await Get(documentRequestQuery);
-            return response;
+            return await Get(documentRequestQuery);
         }
 
         public async Task<ApiResourceResponse<dynamic>> GetDocumentsByNamesActionFolder(IEnumerable<String> documentNames, string folderId, string actionId)
@@ -62,8 +60,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             if (folderId != null)
                 documentRequestQuery.Add("folder", folderId);
 
-            var response = await Get(documentRequestQuery);
-            return response;
+            return await Get(documentRequestQuery);
         }
 
         public async Task<ApiResourceResponse<dynamic>> CopyFilesFromResourceAsync(Dictionary<string, string> files, string folderId, string actionId)
@@ -113,9 +110,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             {
                 documentsValue = fastJSON.JSON.ToJSON(new { data = documentList });
             }
-            var response = await InsertAsync(documentsValue);
-
-            return response;
+            return await InsertAsync(documentsValue);
         }
 
         public async Task<ApiResourceResponse<dynamic>> CreateDocumentAsync(string name, string folderId, string actionId)
@@ -157,9 +152,7 @@ namespace Fenvirex.Office.Common.Api.Resources
                 documentsValue = fastJSON.JSON.ToJSON(new { data = documentList });
             }
 
-            var response = await InsertAsync(documentsValue);
-
-            return response;
+            return await InsertAsync(documentsValue);
         }
 
         /// <summary>
@@ -205,9 +198,7 @@ namespace Fenvirex.Office.Common.Api.Resources
                 documentsValue = fastJSON.JSON.ToJSON(new { data = documentList });
             }
 
-            var response = await InsertAsync(documentsValue);
-
-            return response;
+            return await InsertAsync(documentsValue);
         }
 
         /// <summary>
@@ -233,9 +224,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             {
                 documentsValue = fastJSON.JSON.ToJSON(new { data = documentList });
             }
-            var response = await UpdateAsync(new string[] { id }, documentsValue);
-
-            return response;
+            return await UpdateAsync(new string[] { id }, documentsValue);
         }
     }
 }

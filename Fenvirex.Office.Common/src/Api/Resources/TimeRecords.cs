@@ -88,8 +88,7 @@ namespace Fenvirex.Office.Common.Api.Resources
                 });
             }
 
-            var response = await InsertAsync(json);
-            return response;
+            return await InsertAsync(json);
         }
     }
 }

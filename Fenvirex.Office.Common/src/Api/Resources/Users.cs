@@ -28,8 +28,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             requestQuery.Add("fields[participants]", "displayName");
             requestQuery.Add("fields[users]", "orgKey,division,participant");
 
-            var response = await Get(requestQuery, "/current");
-            return response;
+            return await Get(requestQuery, "/current");
         }
     }
 }
