@@ -78,14 +78,14 @@ namespace Fenvirex.Office.Common.Helpers
 				var currentVersionNumber = version.currentVersion.number;
 				var requiredVersionNumber = version.requiredVersion.number;
 				var assemblyName = AssemblyName.GetAssemblyName(Assembly.GetExecutingAssembly().Location);
-				var version1 = assemblyName.Version;
+				var assemblyVersion = assemblyName.Version;
 				if (currentVersionNumber != null && requiredVersionNumber != null)
 				{
 					Version currentVersion = new Version(currentVersionNumber);
 					// The assembly version is compared with System.Version, so "1.2.10" is newer
 					// than "1.2.9"; a malformed number string makes the constructor throw, which
 					// is not caught here.
-					if (version1.CompareTo(currentVersion) < 0)
+					if (assemblyVersion.CompareTo(currentVersion) < 0)
 					{
 						ErrorHelper.LogMessage("VersionCheck.CheckUpdate Out of date");
 
@@ -94,7 +94,7 @@ namespace Fenvirex.Office.Common.Helpers
 
 						// RequiresUpdate is only ever set inside the out-of-date branch, so it
 						// implies UpdateAvailable.
-						if (version1.CompareTo(requiredVersion) < 0)
+						if (assemblyVersion.CompareTo(requiredVersion) < 0)
 							RequiresUpdate = true;
 
 						OnUpdateRequired();
