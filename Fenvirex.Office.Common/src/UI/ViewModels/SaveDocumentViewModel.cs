@@ -189,24 +189,24 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                 if (Replace)
                 {
                     // The payload is the document's file value and Name joined by a semicolon.
-                    var ret = await api.Resources.Documents.UpdateDocumentAsync(Id, Document.file + ";" + Name);
+                    var response = await api.Resources.Documents.UpdateDocumentAsync(Id, Document.file + ";" + Name);
                     // A reply that reports success but carries no resources still counts as a
                     // failure.
-                    Success = ret.Success && ret.Resources != null;
+                    Success = response.Success && response.Resources != null;
                 }
                 else
                 {
-                    var ret =
+                    var response =
                         await
                             api.Resources.Documents.CreateDocumentAsync(Name,
                                 Document.file + ";" + Name, currentItem.FolderId,
                                 currentItem.ActionId);
-                    Success = ret.Success && ret.Resources != null;
+                    Success = response.Success && response.Resources != null;
                 }
             }
-            catch (Exception r)
+            catch (Exception ex)
             {
-                ErrorHelper.LogException(r, "Error saving document");
+                ErrorHelper.LogException(ex, "Error saving document");
                 Success = false;
             }
 
