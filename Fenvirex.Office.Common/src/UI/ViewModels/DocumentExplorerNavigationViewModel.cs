@@ -123,40 +123,40 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         private void Debug(string method)
         {
             
-            bool hasIssues = false;
-            bool hasIssues2 = false;
+            bool forwardHistoryOutOfSync = false;
+            bool backHistoryOutOfSync = false;
 
             // Each history list is expected to hold every item at most once; a repeat only
             // triggers logging and never changes the lists.
             if (this.ForwardHistory.GroupBy(x => x).Select(g => new { g, count = g.Count() }).OrderByDescending(a=>a.count).Select(a => new { a.g.Key, Count = a.count }).Any(v => v.Count > 1))
             {
-                hasIssues = true;
+                forwardHistoryOutOfSync = true;
             }
 
             if (this.BackHistory.GroupBy(x => x).Select(g => new { g, count = g.Count() }).OrderByDescending(a => a.count).Select(a => new { a.g.Key, Count = a.count }).Any(v => v.Count > 1))
             {
-                hasIssues2 = true;
+                backHistoryOutOfSync = true;
             }
 
-            if (hasIssues || hasIssues2)
+            if (forwardHistoryOutOfSync || backHistoryOutOfSync)
             {
                 ErrorHelper.LogMessage("Debug:" + method);
-                if (hasIssues)
+                if (forwardHistoryOutOfSync)
                 {
                     ErrorHelper.LogMessage("ForwardHistory out of sync");
-                    foreach (var a in this.ForwardHistory)
+                    foreach (var item in this.ForwardHistory)
                     {
                         // A document entry is logged by its DocumentId, and a folder entry, which
                         // has no DocumentId, by its FolderId.
-                        ErrorHelper.LogMessage("a" + a.ActionId + " " + (string.IsNullOrEmpty(a.DocumentId) ? a.FolderId : a.DocumentId));
+                        ErrorHelper.LogMessage("a" + item.ActionId + " " + (string.IsNullOrEmpty(item.DocumentId) ? item.FolderId : item.DocumentId));
                     }
                 }
-                if (hasIssues2)
+                if (backHistoryOutOfSync)
                 {
                     ErrorHelper.LogMessage("BackHistory out of sync");
-                    foreach (var a in this.BackHistory)
+                    foreach (var item in this.BackHistory)
                     {
-                        ErrorHelper.LogMessage("a" + a.ActionId + " " + (string.IsNullOrEmpty(a.DocumentId) ? a.FolderId : a.DocumentId));
+                        ErrorHelper.LogMessage("a" + item.ActionId + " " + (string.IsNullOrEmpty(item.DocumentId) ? item.FolderId : item.DocumentId));
                     }
 
                 }
