@@ -85,10 +85,10 @@ namespace Fenvirex.Office.Common.Api.Resources
                 // concatenate all package parts
                 var content = new byte[multipartContent.Sum(a => a.Length)];
                 int bytesCopied = 0;
-                foreach (var part2 in multipartContent)
+                foreach (var packagePart in multipartContent)
                 {
-                    System.Buffer.BlockCopy(part2, 0, content, bytesCopied, part2.Length);
-                    bytesCopied += part2.Length;
+                    System.Buffer.BlockCopy(packagePart, 0, content, bytesCopied, packagePart.Length);
+                    bytesCopied += packagePart.Length;
                 }
                 
                 // execute the request
