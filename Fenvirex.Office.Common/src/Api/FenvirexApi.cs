@@ -109,15 +109,15 @@ namespace Fenvirex.Office.Common.Api
 
 			if (Authorized)
 			{
-				var resource = await Resources.Users.GetCurrentUser();
+				var response = await Resources.Users.GetCurrentUser();
 
-				if (resource.Success && resource.Resources != null)
+				if (response.Success && response.Resources != null)
 				{
-					var users = resource.Resources.SingleOrDefault();
+					var user = response.Resources.SingleOrDefault();
 
-					if (users != null)
+					if (user != null)
 					{
-						CurrentUser = new UserInfo(users.division.participant.displayName, users.orgKey, users.participant.displayName, users.participant.id.ToString());
+						CurrentUser = new UserInfo(user.division.participant.displayName, user.orgKey, user.participant.displayName, user.participant.id.ToString());
 						return true;
 					}
 				}
@@ -152,12 +152,12 @@ namespace Fenvirex.Office.Common.Api
 						ActionAlias = actionAlias.value;
 					}
 
-					var utbmsAlias = allAppSettings.FirstOrDefault(s => s.id == "time_billing_utbms_ledes_codes_enabled");
+					var utbmsSetting = allAppSettings.FirstOrDefault(s => s.id == "time_billing_utbms_ledes_codes_enabled");
 
-					if (utbmsAlias != null)
+					if (utbmsSetting != null)
 					{
 						// Only the exact value "T" turns the option on.
-						UseUtbms = utbmsAlias.value == "T";
+						UseUtbms = utbmsSetting.value == "T";
 					}
 
 					return true;
