@@ -126,10 +126,10 @@ namespace Fenvirex.Office.Common.Helpers
                 string path = BuildPath(uri);
                 try
                 {
-                    var mem = response.Content;
+                    var content = response.Content;
                     using (var fileStream = File.Create(path))
                     {
-                        await mem.CopyToAsync(fileStream);
+                        await content.CopyToAsync(fileStream);
                     }
                 }
                 catch (Exception ex)
@@ -227,9 +227,9 @@ namespace Fenvirex.Office.Common.Helpers
             if (metadata != null)
             {
                 // Send file to fenvirex
-                var issaved = await SaveToFenvirexAsync(metadata.uri, path);
+                var isSaved = await SaveToFenvirexAsync(metadata.uri, path);
                 // Write the metadata changes
-                if (issaved)
+                if (isSaved)
                 {
                     // The metadata is rewritten only after a successful upload, keeping uri and
                     // created so expiry checks still measure from the original download.
@@ -243,7 +243,7 @@ namespace Fenvirex.Office.Common.Helpers
                     };
                     File.WriteAllText(metapath, meta.ToJSON());
                 }
-                return issaved;
+                return isSaved;
             }
             return false;
         }
