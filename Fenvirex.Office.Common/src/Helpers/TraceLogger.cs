@@ -113,9 +113,9 @@ namespace Fenvirex.Office.Common.Helpers
         /// destDirPath is joined to the file name by plain concatenation, so it must end with a
         /// backslash.
         /// </summary>
-        private void CopyFiles(DirectoryInfo origion, string destDirPath, int daysPrevious)
+        private void CopyFiles(DirectoryInfo origin, string destDirPath, int daysPrevious)
         {
-            foreach (FileInfo fileInfo in origion.GetFiles())
+            foreach (FileInfo fileInfo in origin.GetFiles())
             {
                 // Only dates are compared: with 7, a file from seven days ago at any hour is kept.
                 if (DateTime.Compare(fileInfo.LastWriteTime.Date, DateTime.Today.AddDays(-daysPrevious)) >= 0)
@@ -147,11 +147,11 @@ namespace Fenvirex.Office.Common.Helpers
             try
             {
                 var path = ZipLogs(7);
-                Microsoft.Win32.SaveFileDialog sfd = new Microsoft.Win32.SaveFileDialog();
-                sfd.FileName = path.Split('\\').LastOrDefault();
-                if (sfd.ShowDialog() == true)
+                Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
+                saveFileDialog.FileName = path.Split('\\').LastOrDefault();
+                if (saveFileDialog.ShowDialog() == true)
                 {
-                    File.Copy(path, sfd.FileName, true);
+                    File.Copy(path, saveFileDialog.FileName, true);
                 }
                 // The zip is deleted whether or not the user saved a copy.
                 File.Delete(path);
