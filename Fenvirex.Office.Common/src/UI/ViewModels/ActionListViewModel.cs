@@ -181,7 +181,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
 
                 // This has to run after the tree is complete and before Contents is assigned, so
                 // the first view of the folders already shows their dates.
-                this.UpdateModifiedDateResursively(rootFolder);
+                this.UpdateModifiedDateRecursively(rootFolder);
 
                 // Assigning a new list raises the change notification. Adding to the old list in
                 // place would not.
@@ -195,7 +195,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
         /// Returns the latest modification time in the subtree, or null when no item has a parsable
         /// time. A folder with no dated items keeps its previous DateModified.
         /// </summary>
-        private DateTime? UpdateModifiedDateResursively(List<IDocumentExplorerItem> contents)
+        private DateTime? UpdateModifiedDateRecursively(List<IDocumentExplorerItem> contents)
         {
             var modifyDates = new List<DateTime>();
 
@@ -206,7 +206,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                     var folder = item as DocumentFolderViewModel;
                     // The walk is depth first, so a nested folder's latest date also counts toward
                     // every folder above it.
-                    var modifyDate = this.UpdateModifiedDateResursively(folder.Contents);
+                    var modifyDate = this.UpdateModifiedDateRecursively(folder.Contents);
                     if(modifyDate.HasValue)
                     {
                         // ConvertTimeToUtc treats an unspecified kind as local time, and "u" gives
