@@ -206,13 +206,13 @@ namespace Fenvirex.Office.Common.UI.ViewModels
             var fileNotes = await api.Resources.Filenotes.GetAll(filters);
             // Dynamic lets each item be passed straight to FileNoteViewModel without a typed
             // response class.
-            dynamic d = fileNotes;
-            if (d != null)
+            dynamic notes = fileNotes;
+            if (notes != null)
             {
                 var observable = new ObservableCollection<FileNoteViewModel>();
-                foreach (dynamic fn in d)
+                foreach (dynamic note in notes)
                 {
-                    observable.Add(new FileNoteViewModel(fn));
+                    observable.Add(new FileNoteViewModel(note));
                 }
                 this.FileNotes = observable;
             }
