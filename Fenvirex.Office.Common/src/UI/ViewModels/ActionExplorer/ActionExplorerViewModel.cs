@@ -220,9 +220,9 @@ namespace Fenvirex.Office.Common.UI.ViewModels.ActionExplorer
         {
             // The command parameter is expected to be an object array holding the TextBox at index
             // 0 and a bool at index 2; any other shape throws here.
-            object[] arr = parameter as object[];
-            TextBox sender = arr[0] as TextBox;
-            bool autocompleteOpen = (bool)arr[2];
+            object[] parameters = parameter as object[];
+            TextBox sender = parameters[0] as TextBox;
+            bool autocompleteOpen = (bool)parameters[2];
             // A search runs only while the autocomplete list is open, so text changes made with it
             // closed trigger no request.
             if (autocompleteOpen && sender != null)
