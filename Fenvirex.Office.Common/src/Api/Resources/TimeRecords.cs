@@ -17,11 +17,7 @@ namespace Fenvirex.Office.Common.Api.Resources
             string action, string description, string activity, string rate, string actual, string billable, string time)
         {
             // Convert to correct rest api format
-            if (!string.IsNullOrEmpty(description) && !string.IsNullOrWhiteSpace(description))
-            {
-                description = description;
-            }
-            else
+            if (string.IsNullOrEmpty(description) || string.IsNullOrWhiteSpace(description))
             {
                 description = null;
             }
