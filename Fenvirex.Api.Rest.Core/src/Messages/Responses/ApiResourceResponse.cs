@@ -75,24 +75,24 @@ namespace Fenvirex.Api.Rest.Core.Messages.Responses
 
 				// Convert our dictionaries into dynamics.
 				var dynamics = new Dictionary<string, Dictionary<Dictionary<string, dynamic>, dynamic>>();
-				foreach (KeyValuePair<string, List<Dictionary<string, dynamic>>> dict in responseDictionary)
+				foreach (KeyValuePair<string, List<Dictionary<string, dynamic>>> resourceObjects in responseDictionary)
 				{
 					// Each parsed dictionary keys its own dynamic, so the raw "links" entry can
 					// still be read after conversion.
-					var d = dict.Value.ToDictionary(resourceObject => resourceObject, resourceObject => DynamicHelpers.ToDynamic(resourceObject));
-					dynamics.Add(dict.Key, d);
+					var converted = resourceObjects.Value.ToDictionary(resourceObject => resourceObject, resourceObject => DynamicHelpers.ToDynamic(resourceObject));
+					dynamics.Add(resourceObjects.Key, converted);
 				}
 
 				// Next see if we have any links associated to our dictionaries.
 				if (dictionary.ContainsKey("linked") && dictionary.ContainsKey("links")) 
 				{
-					Dictionary<string, Dictionary<string, dynamic>> d = ((Dictionary<string, dynamic>)dictionary["links"]).ToDictionary (k => k.Key, v => (Dictionary<string, dynamic>)v.Value);
+					Dictionary<string, Dictionary<string, dynamic>> linkDefinitions = ((Dictionary<string, dynamic>)dictionary["links"]).ToDictionary (k => k.Key, v => (Dictionary<string, dynamic>)v.Value);
 
 					// Loop our dynamics.
-					foreach (KeyValuePair<string, Dictionary<Dictionary<string, dynamic>, dynamic>> dyns in dynamics) 
+					foreach (KeyValuePair<string, Dictionary<Dictionary<string, dynamic>, dynamic>> resourceDynamics in dynamics) 
 					{
 						// Loop our resource objects inside each dynamic in search of our links.
-						foreach (KeyValuePair<Dictionary<string, dynamic>, dynamic> resourceObject in dyns.Value) 
+						foreach (KeyValuePair<Dictionary<string, dynamic>, dynamic> resourceObject in resourceDynamics.Value) 
 						{
 							// Check for any links entries.
 							if (resourceObject.Key.ContainsKey ("links")) 
@@ -104,10 +104,10 @@ namespace Fenvirex.Api.Rest.Core.Messages.Responses
 									foreach (var link in links) 
 									{
 										// Retrieve the details of the link in question.
-										if (d != null) 
+										if (linkDefinitions != null) 
 										{
 											// Find the resource type that the link refers to.
-											string linkType = d[dyns.Key + "." + link.Key]["type"] as string;
+											string linkType = linkDefinitions[resourceDynamics.Key + "." + link.Key]["type"] as string;
 
 											// A link to a type not present in this response is
 											// still added, with null, so the member always exists.
