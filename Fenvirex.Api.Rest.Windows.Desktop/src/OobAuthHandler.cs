@@ -130,9 +130,9 @@ namespace Fenvirex.Api.Rest.Windows.Desktop
         /// </summary>
         private void SetListenerPermissions(string arguments, bool wait)
         {
-            using (var jsonWriter = new System.Diagnostics.Process())
+            using (var netsh = new System.Diagnostics.Process())
             {
-                jsonWriter.StartInfo = new System.Diagnostics.ProcessStartInfo
+                netsh.StartInfo = new System.Diagnostics.ProcessStartInfo
                 {
                     FileName = "netsh.exe",
                     Arguments = arguments,
@@ -141,10 +141,10 @@ namespace Fenvirex.Api.Rest.Windows.Desktop
                     Verb = "runas"
                 };
 
-                jsonWriter.Start();
+                netsh.Start();
                 if (wait)
                 {
-                    jsonWriter.WaitForExit();
+                    netsh.WaitForExit();
                 }
 
             }
