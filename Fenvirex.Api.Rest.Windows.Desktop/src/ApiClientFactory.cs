@@ -25,9 +25,8 @@ namespace Fenvirex.Api.Rest.Windows.Desktop
 
             // Must match the prefix OobAuthHandler listens on, minus the trailing slash.
             var redirectUri = "http://localhost:62420/fenvirexApiToken";
-            var client = new ApiClient(clientId, clientSecret, tokenStore, authHandler, redirectUri,
+            return new ApiClient(clientId, clientSecret, tokenStore, authHandler, redirectUri,
                 defaultRequestHeaders, scope, logger);
-            return client;
         }
     }
 }
