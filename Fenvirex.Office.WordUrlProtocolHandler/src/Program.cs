@@ -70,8 +70,8 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
                 if (domain == "fenvirex.com" || domain == "fenvirexlabs.com")
                 {
                     var absoluteUrl = uriResult.GetLeftPart(UriPartial.Path);
-                    int length = absoluteUrl.LastIndexOf(".") + 1;
-                    string extension = absoluteUrl.Length > length ? absoluteUrl.Substring(length) : "";
+                    int extensionStart = absoluteUrl.LastIndexOf(".") + 1;
+                    string extension = absoluteUrl.Length > extensionStart ? absoluteUrl.Substring(extensionStart) : "";
 
                     var wordExtensions = new string[]
                     {
@@ -222,8 +222,8 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
         private static async Task PrintFile(Uri uriResult)
         {
             var absoluteUri = uriResult.GetLeftPart(UriPartial.Path);
-            int length = absoluteUri.LastIndexOf(".") + 1;
-            string extension = absoluteUri.Length > length ? absoluteUri.Substring(length) : "";
+            int extensionStart = absoluteUri.LastIndexOf(".") + 1;
+            string extension = absoluteUri.Length > extensionStart ? absoluteUri.Substring(extensionStart) : "";
 
             string path;
             try
@@ -278,8 +278,8 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
         {
             Log("OpenInOffice()");
             var absoluteUri = uriResult.GetLeftPart(UriPartial.Path);
-            int length = absoluteUri.LastIndexOf(".") + 1;
-            string extension = absoluteUri.Length > length ? absoluteUri.Substring(length) : "";
+            int extensionStart = absoluteUri.LastIndexOf(".") + 1;
+            string extension = absoluteUri.Length > extensionStart ? absoluteUri.Substring(extensionStart) : "";
 
             var authorized = await CheckAuthorization();
             if (!authorized)
@@ -420,16 +420,16 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
                     var folderInfo = new DirectoryInfo(folderPath);
                 }
 
-                string fileName = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
-                var directoryPath = folderPath + fileName + @"\";
+                string folderName = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
+                var directoryPath = folderPath + folderName + @"\";
                 Directory.CreateDirectory(directoryPath);
                 var filePath = BuildFilePath(uri, directoryPath);
                 try
                 {
-                    var stream = fileResponse.Content;
+                    var content = fileResponse.Content;
                     using (var fileStream = File.Create(filePath))
                     {
-                        await stream.CopyToAsync(fileStream);
+                        await content.CopyToAsync(fileStream);
                     }
                 }
                 catch (Exception ex)
