@@ -415,10 +415,6 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
                 {
                     Directory.CreateDirectory(folderPath);
                 }
-                else
-                {
-                    var folderInfo = new DirectoryInfo(folderPath);
-                }
 
                 string folderName = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
                 var directoryPath = folderPath + folderName + @"\";
