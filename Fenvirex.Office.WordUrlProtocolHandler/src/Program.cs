@@ -45,7 +45,7 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
         };
         static void Main(string[] args)
         {
-            if (Fenvirex.Office.WordUrlProtocolHandler.Properties.Settings.Default.Trace)
+            if (Settings.Default.Trace)
             {
                 InitTraceLogger();
             }
@@ -538,7 +538,7 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
         {
             string localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + LogPath;
             string applicationName = "asup-";
-            string fileName = localAppDataPath + @applicationName + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + ".txt";
+            string fileName = localAppDataPath + applicationName + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + ".txt";
 
             if (!Directory.Exists(localAppDataPath))
             {
