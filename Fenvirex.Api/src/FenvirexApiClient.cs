@@ -142,8 +142,7 @@ namespace Fenvirex.Api
             string response = api.IndependentGetRequestText(@"https://api.fenvirex.com/frontend/api/current-user");
             if (response != null)
             {
-                CurrentUserResponse currentUserResponse = JSON.Instance.ToObject<CurrentUserResponse>(response);
-                return currentUserResponse;
+                return JSON.Instance.ToObject<CurrentUserResponse>(response);
             }
             return null;
         }
@@ -178,8 +177,7 @@ namespace Fenvirex.Api
             string response = api.PostRequestText("https://api.fenvirex.com/frontend/api/task", json);
             if (response != null)
             {
-                SaveTaskResponse saveTaskResponse = JSON.Instance.ToObject<SaveTaskResponse>(response);
-                return saveTaskResponse;
+                return JSON.Instance.ToObject<SaveTaskResponse>(response);
             }
             return null;
         }
@@ -208,8 +206,7 @@ namespace Fenvirex.Api
             string response = api.IndependentGetRequestText(BuildQuery("document-log", Q_Parms));
             if (response != null)
             {
-                GetDocumentResponse getDocumentResponse = JSON.Instance.ToObject<GetDocumentResponse>(response);
-                return getDocumentResponse;
+                return JSON.Instance.ToObject<GetDocumentResponse>(response);
             }
             return null;
         }
@@ -246,8 +243,7 @@ namespace Fenvirex.Api
             string response = api.PostRequestText("https://api.fenvirex.com/frontend/api/document-log", json);
             if (response != null)
             {
-                CreateDocumentResponse uploadDocumentResponse = JSON.Instance.ToObject<CreateDocumentResponse>(response);
-                return uploadDocumentResponse;
+                return JSON.Instance.ToObject<CreateDocumentResponse>(response);
             }
             return null;
         }
@@ -300,8 +296,7 @@ namespace Fenvirex.Api
             string response = api.IndependentGetRequestText(BuildQuery("document-log-sharepoint", Q_Parms));
             if (response != null)
             {
-                GetDocumentUrlResponse urlResponse = JSON.Instance.ToObject<GetDocumentUrlResponse>(response);
-                return urlResponse;
+                return JSON.Instance.ToObject<GetDocumentUrlResponse>(response);
             }
             return null;
         }
@@ -326,8 +321,7 @@ namespace Fenvirex.Api
             string response = api.IndependentGetRequestText(BuildQuery("document-log", Q_Parms));
             if (response != null)
             {
-                GetDocumentResponse getDocumentResponse = JSON.Instance.ToObject<GetDocumentResponse>(response);
-                return getDocumentResponse;
+                return JSON.Instance.ToObject<GetDocumentResponse>(response);
             }
             return null;
         }
@@ -355,8 +349,7 @@ namespace Fenvirex.Api
             string response = api.IndependentGetRequestText(BuildQuery("rate-sheet", (Dictionary<string, string>)null));
             if (response != null)
             {
-                RateListResponse rateListResponse = JSON.Instance.ToObject<RateListResponse>(response);
-                return rateListResponse;
+                return JSON.Instance.ToObject<RateListResponse>(response);
             }
             return null;
         }
@@ -387,8 +380,7 @@ namespace Fenvirex.Api
             string response = api.IndependentGetRequestText(BuildQuery("task", "action_id_eq", actionId, true, true, 1000));
             if (response != null)
             {
-                TaskListResponse taskResponse = JSON.Instance.ToObject<TaskListResponse>(response);
-                return taskResponse;
+                return JSON.Instance.ToObject<TaskListResponse>(response);
             }
             return null;
         }
@@ -428,8 +420,7 @@ namespace Fenvirex.Api
             string response = api.PostRequestText(BuildQuery("outlook-plugin-copy-email-attachment-to-action-folder", Q_Parms));
             if (response != null)
             {
-                CopyAttachmentToFolderResponse getFoldersResponse = JSON.Instance.ToObject<CopyAttachmentToFolderResponse>(response);
-                return getFoldersResponse;
+                return JSON.Instance.ToObject<CopyAttachmentToFolderResponse>(response);
             }
             return null;
         }
@@ -637,9 +628,7 @@ namespace Fenvirex.Api
             if (response != null)
             {
                 ActionDetailResponse actionResponse = JSON.Instance.ToObject<ActionDetailResponse>(response);
-                Fenvirex.Api.Models.Action action = actionResponse.actions.FirstOrDefault();
-
-                return action;
+                return actionResponse.actions.FirstOrDefault();
             }
             return null;
         }
@@ -678,8 +667,7 @@ namespace Fenvirex.Api
             string response = api.PostRequestText("https://api.fenvirex.com/frontend/api/email", json);
             if (response != null)
             {
-                EmailUploadResponse saveEmailResponse = JSON.Instance.ToObject<EmailUploadResponse>(response);
-                return saveEmailResponse;
+                return JSON.Instance.ToObject<EmailUploadResponse>(response);
             }
             return null;
         }
@@ -721,8 +709,7 @@ namespace Fenvirex.Api
             string response = api.PostRequestText("https://api.fenvirex.com/frontend/api/email-attachment", json, files);
             if (response != null)
             {
-                AttachmentResponse attachmentResponse = JSON.Instance.ToObject<AttachmentResponse>(response);
-                return attachmentResponse;
+                return JSON.Instance.ToObject<AttachmentResponse>(response);
             }
             return null;
         }
