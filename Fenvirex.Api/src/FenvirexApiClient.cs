@@ -165,14 +165,14 @@ namespace Fenvirex.Api
         public SaveTaskResponse SaveTask(Models.Task task)
         {
             // The API takes a list of tasks, so the single task is wrapped in a one-item list.
-            SaveTaskMessage stm = new SaveTaskMessage
+            SaveTaskMessage message = new SaveTaskMessage
             {
                 tasks = new List<Models.Task>()
                 {
                     task
                 }
             };
-            string json = JSON.Instance.ToJSON(stm);
+            string json = JSON.Instance.ToJSON(message);
 
             string response = api.PostRequestText("https://api.fenvirex.com/frontend/api/task", json);
             if (response != null)
@@ -196,14 +196,14 @@ namespace Fenvirex.Api
 
             // The three filters combine, so only a document with a matching name in this folder of
             // this action is found. The name filter is sent as given, with no wildcards added.
-            Dictionary<string, string> Q_Parms = new Dictionary<string, string>()
+            Dictionary<string, string> parameters = new Dictionary<string, string>()
             {
                 { "document_name_ilike", documentName },
                 { "folder_id_eq", folderId },
                 { "action_id_eq", actionId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("document-log", Q_Parms));
+            string response = api.IndependentGetRequestText(BuildQuery("document-log", parameters));
             if (response != null)
             {
                 return JSON.Instance.ToObject<GetDocumentResponse>(response);
@@ -223,7 +223,7 @@ namespace Fenvirex.Api
         {
             // The API takes a list of documents, so the new document entry is wrapped in a
             // one-item list.
-            CreateDocumentRequest document = new CreateDocumentRequest
+            CreateDocumentRequest request = new CreateDocumentRequest
             {
                 documents = new List<Models.Document>()
                 {
@@ -238,7 +238,7 @@ namespace Fenvirex.Api
                     }
                 }
             };
-            string json = JSON.Instance.ToJSON(document);
+            string json = JSON.Instance.ToJSON(request);
 
             string response = api.PostRequestText("https://api.fenvirex.com/frontend/api/document-log", json);
             if (response != null)
@@ -260,12 +260,12 @@ namespace Fenvirex.Api
         {
             Trace.WriteLine("Get document folders for an action");
 
-            Dictionary<string, string> Q_Parms = new Dictionary<string, string>()
+            Dictionary<string, string> parameters = new Dictionary<string, string>()
             {
                 { "action_id", actionId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("action-documents-and-folders", Q_Parms));
+            string response = api.IndependentGetRequestText(BuildQuery("action-documents-and-folders", parameters));
             if (response != null)
             {
                 GetDocumentFoldersResponse folderResponse = JSON.Instance.ToObject<GetDocumentFoldersResponse>(response);
@@ -288,12 +288,12 @@ namespace Fenvirex.Api
         {
             Trace.WriteLine("Get document url");
 
-            Dictionary<string, string> Q_Parms = new Dictionary<string, string>()
+            Dictionary<string, string> parameters = new Dictionary<string, string>()
             {
                 { "log_id", logId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("document-log-sharepoint", Q_Parms));
+            string response = api.IndependentGetRequestText(BuildQuery("document-log-sharepoint", parameters));
             if (response != null)
             {
                 return JSON.Instance.ToObject<GetDocumentUrlResponse>(response);
@@ -313,12 +313,12 @@ namespace Fenvirex.Api
         {
             Trace.WriteLine("Get document");
 
-            Dictionary<string, string> Q_Parms = new Dictionary<string, string>()
+            Dictionary<string, string> parameters = new Dictionary<string, string>()
             {
                 { "log_id", logId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("document-log", Q_Parms));
+            string response = api.IndependentGetRequestText(BuildQuery("document-log", parameters));
             if (response != null)
             {
                 return JSON.Instance.ToObject<GetDocumentResponse>(response);
@@ -407,7 +407,7 @@ namespace Fenvirex.Api
         {
             Trace.WriteLine("Get move attachment to action folder");
 
-            var Q_Parms = new Dictionary<string, string>()
+            var parameters = new Dictionary<string, string>()
             {
                 { "action_id", actionId },
                 { "old_nfs_path", attachmentId },
@@ -417,7 +417,7 @@ namespace Fenvirex.Api
 
             // The parameters go in the URL query of a POST with no JSON body. The attachment id is
             // sent under the name old_nfs_path.
-            string response = api.PostRequestText(BuildQuery("outlook-plugin-copy-email-attachment-to-action-folder", Q_Parms));
+            string response = api.PostRequestText(BuildQuery("outlook-plugin-copy-email-attachment-to-action-folder", parameters));
             if (response != null)
             {
                 return JSON.Instance.ToObject<CopyAttachmentToFolderResponse>(response);
@@ -448,12 +448,12 @@ namespace Fenvirex.Api
         {
             Trace.WriteLine("Get action folders");
 
-            Dictionary<string, string> Q_Parms = new Dictionary<string, string>()
+            Dictionary<string, string> parameters = new Dictionary<string, string>()
             {
                 { "action_id", actionId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("outlook-plugin-action-folder", Q_Parms));
+            string response = api.IndependentGetRequestText(BuildQuery("outlook-plugin-action-folder", parameters));
             if (response != null)
             {
                 ActionFolderListResponse folderResponse = JSON.Instance.ToObject<ActionFolderListResponse>(response);
@@ -517,7 +517,7 @@ namespace Fenvirex.Api
         {
             Trace.WriteLine("Get action list");
 
-            Dictionary<string, string> Q_Parms = new Dictionary<string, string>()
+            Dictionary<string, string> parameters = new Dictionary<string, string>()
             {
                 { "keywords", searchTerm },
                 { "limit", "101" }
@@ -525,7 +525,7 @@ namespace Fenvirex.Api
 
             // Keyword and email lookups go through GetRequestText, while most other reads use
             // IndependentGetRequestText.
-            string response = api.GetRequestText(BuildQuery("outlook-plugin-lookup-action-by-keyword", Q_Parms));
+            string response = api.GetRequestText(BuildQuery("outlook-plugin-lookup-action-by-keyword", parameters));
             if (response != null)
             {
                 ActionListResponse actionResponse = JSON.Instance.ToObject<ActionListResponse>(response);
@@ -567,10 +567,10 @@ namespace Fenvirex.Api
         {
             Trace.WriteLine("Get related action list");
 
-            var Q_Parms = new Dictionary<string, string>();
+            var parameters = new Dictionary<string, string>();
 
-            Q_Parms.Add("message_id", entryId);
-            Q_Parms.Add("from_address", fromAddress);
+            parameters.Add("message_id", entryId);
+            parameters.Add("from_address", fromAddress);
             StringBuilder sb = new StringBuilder();
             string comma = "";
             // Recipients are joined with commas and no spaces, so ["a@x", "b@y"] becomes
@@ -580,15 +580,15 @@ namespace Fenvirex.Api
                 sb.Append(comma).Append(address);
                 comma = ",";
             }
-            Q_Parms.Add("to_address", sb.ToString());
+            parameters.Add("to_address", sb.ToString());
             // thread_index is added only when a conversation id is given, so the lookup still runs
             // for messages without one.
             if (conversationId != null)
             {
-                Q_Parms.Add("thread_index", conversationId);
+                parameters.Add("thread_index", conversationId);
             }
 
-            string response = api.GetRequestText(BuildQuery("outlook-plugin-lookup-action-by-email", Q_Parms));
+            string response = api.GetRequestText(BuildQuery("outlook-plugin-lookup-action-by-email", parameters));
             if (response != null)
             {
                 ActionListResponse actionResponse = JSON.Instance.ToObject<ActionListResponse>(response);
@@ -658,11 +658,11 @@ namespace Fenvirex.Api
         public EmailUploadResponse UploadEmail(Email email)
         {
             // The API takes a list of emails, so the single email is wrapped in a one-item list.
-            EmailUploadMessage euf = new EmailUploadMessage
+            EmailUploadMessage message = new EmailUploadMessage
             {
                 emails = new List<Email> { email }
             };
-            string json = JSON.Instance.ToJSON(euf);
+            string json = JSON.Instance.ToJSON(message);
 
             string response = api.PostRequestText("https://api.fenvirex.com/frontend/api/email", json);
             if (response != null)
@@ -698,11 +698,11 @@ namespace Fenvirex.Api
         /// <returns>Returns a result message.</returns>
         public AttachmentResponse UploadAttachments(List<Attachment> attachments, List<KeyValuePair<string, byte[]>> files)
         {
-            AttachmentUploadMessage aum = new AttachmentUploadMessage
+            AttachmentUploadMessage message = new AttachmentUploadMessage
             {
                 email_attachments = attachments
             };
-            string json = JSON.Instance.ToJSON(aum);
+            string json = JSON.Instance.ToJSON(message);
 
             // The attachment metadata goes as JSON and the file bytes travel alongside it.
             // Matching each file key to its metadata entry is left to the server.
@@ -785,7 +785,7 @@ namespace Fenvirex.Api
             // https://api.fenvirex.com/frontend/api/?limit=10&detail=T&keywords=bird
 
             StringBuilder sb = new StringBuilder();
-            StringBuilder sb2 = new StringBuilder();
+            StringBuilder searchValue = new StringBuilder();
 
             sb.Append("https://api.fenvirex.com/frontend/api/");
             sb.Append(endPoint).Append("?");
@@ -796,21 +796,21 @@ namespace Fenvirex.Api
 
             if (exactMatch)
             {
-                sb2.Append(searchTerm);
+                searchValue.Append(searchTerm);
             }
             else
             {
                 // Without exactMatch the term is wrapped as a wildcard pattern, so "bird" is sent
                 // as "*bird*" and matches any value containing it. Both stars are URL-encoded
                 // along with the term.
-                sb2.Append("*").Append(searchTerm).Append("*");
+                searchValue.Append("*").Append(searchTerm).Append("*");
             }
 
-            foreach (var qt in queryTerms)
+            foreach (var queryTerm in queryTerms)
             {
                 // Every query term gets the same value, so several terms widen the search over
                 // several fields with one pattern instead of each term having its own value.
-                sb.Append("&").Append(HttpUtility.UrlEncode(qt)).Append("=").Append(HttpUtility.UrlEncode(sb2.ToString()));
+                sb.Append("&").Append(HttpUtility.UrlEncode(queryTerm)).Append("=").Append(HttpUtility.UrlEncode(searchValue.ToString()));
             }
             return sb.ToString();
         }
