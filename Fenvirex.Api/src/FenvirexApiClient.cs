@@ -198,12 +198,12 @@ namespace Fenvirex.Api
             // this action is found. The name filter is sent as given, with no wildcards added.
             Dictionary<string, string> parameters = new Dictionary<string, string>()
             {
-                { "document_name_ilike", documentName },
-                { "folder_id_eq", folderId },
-                { "action_id_eq", actionId }
+                { Constants.DocumentNameEquals, documentName },
+                { Constants.FolderIdEquals, folderId },
+                { Constants.ActionIdEquals, actionId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("document-log", parameters));
+            string response = api.IndependentGetRequestText(BuildQuery(Constants.DocumentEndpoint, parameters));
             if (response != null)
             {
                 return JSON.Instance.ToObject<GetDocumentResponse>(response);
@@ -265,7 +265,7 @@ namespace Fenvirex.Api
                 { "action_id", actionId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("action-documents-and-folders", parameters));
+            string response = api.IndependentGetRequestText(BuildQuery(Constants.ActionDocumentFolders, parameters));
             if (response != null)
             {
                 GetDocumentFoldersResponse folderResponse = JSON.Instance.ToObject<GetDocumentFoldersResponse>(response);
@@ -293,7 +293,7 @@ namespace Fenvirex.Api
                 { "log_id", logId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("document-log-sharepoint", parameters));
+            string response = api.IndependentGetRequestText(BuildQuery(Constants.DocumentUrlEndpoint, parameters));
             if (response != null)
             {
                 return JSON.Instance.ToObject<GetDocumentUrlResponse>(response);
@@ -318,7 +318,7 @@ namespace Fenvirex.Api
                 { "log_id", logId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("document-log", parameters));
+            string response = api.IndependentGetRequestText(BuildQuery(Constants.DocumentEndpoint, parameters));
             if (response != null)
             {
                 return JSON.Instance.ToObject<GetDocumentResponse>(response);
@@ -346,7 +346,7 @@ namespace Fenvirex.Api
 
             // The cast picks the dictionary overload of BuildQuery, because a bare null would be
             // ambiguous with the string-array overload.
-            string response = api.IndependentGetRequestText(BuildQuery("rate-sheet", (Dictionary<string, string>)null));
+            string response = api.IndependentGetRequestText(BuildQuery(Constants.RateSheetEndpoint, (Dictionary<string, string>)null));
             if (response != null)
             {
                 return JSON.Instance.ToObject<RateListResponse>(response);
@@ -377,7 +377,7 @@ namespace Fenvirex.Api
             Trace.WriteLine("Get tasks by action id");
 
             //api/{ResourceName}?limit=10&detail=T&{Parameter1Name}={Parameter1Value}&.
-            string response = api.IndependentGetRequestText(BuildQuery("task", "action_id_eq", actionId, true, true, 1000));
+            string response = api.IndependentGetRequestText(BuildQuery(Constants.TaskEndpoint, Constants.ActionIdEquals, actionId, true, true, 1000));
             if (response != null)
             {
                 return JSON.Instance.ToObject<TaskListResponse>(response);
@@ -417,7 +417,7 @@ namespace Fenvirex.Api
 
             // The parameters go in the URL query of a POST with no JSON body. The attachment id is
             // sent under the name old_nfs_path.
-            string response = api.PostRequestText(BuildQuery("outlook-plugin-copy-email-attachment-to-action-folder", parameters));
+            string response = api.PostRequestText(BuildQuery(Constants.CopyAttachmentToFolderEndpoint, parameters));
             if (response != null)
             {
                 return JSON.Instance.ToObject<CopyAttachmentToFolderResponse>(response);
@@ -453,7 +453,7 @@ namespace Fenvirex.Api
                 { "action_id", actionId }
             };
 
-            string response = api.IndependentGetRequestText(BuildQuery("outlook-plugin-action-folder", parameters));
+            string response = api.IndependentGetRequestText(BuildQuery(Constants.ActionFolderEndpoint, parameters));
             if (response != null)
             {
                 ActionFolderListResponse folderResponse = JSON.Instance.ToObject<ActionFolderListResponse>(response);
@@ -482,7 +482,7 @@ namespace Fenvirex.Api
 
             // The cast picks the dictionary overload of BuildQuery, because a bare null would be
             // ambiguous with the string-array overload.
-            string response = api.IndependentGetRequestText(BuildQuery("organization-aliases", (Dictionary<string, string>)null));
+            string response = api.IndependentGetRequestText(BuildQuery(Constants.OrganistationAliases, (Dictionary<string, string>)null));
             if (response != null)
             {
                 Aliases aliases = JSON.Instance.ToObject<Aliases>(response);
@@ -525,7 +525,7 @@ namespace Fenvirex.Api
 
             // Keyword and email lookups go through GetRequestText, while most other reads use
             // IndependentGetRequestText.
-            string response = api.GetRequestText(BuildQuery("outlook-plugin-lookup-action-by-keyword", parameters));
+            string response = api.GetRequestText(BuildQuery(Constants.KeywordActionsEndpoint, parameters));
             if (response != null)
             {
                 ActionListResponse actionResponse = JSON.Instance.ToObject<ActionListResponse>(response);
@@ -588,7 +588,7 @@ namespace Fenvirex.Api
                 parameters.Add("thread_index", conversationId);
             }
 
-            string response = api.GetRequestText(BuildQuery("outlook-plugin-lookup-action-by-email", parameters));
+            string response = api.GetRequestText(BuildQuery(Constants.RelatedActionsEndpoint, parameters));
             if (response != null)
             {
                 ActionListResponse actionResponse = JSON.Instance.ToObject<ActionListResponse>(response);
@@ -624,7 +624,7 @@ namespace Fenvirex.Api
             Trace.WriteLine("Get action by id");
 
             //api/{ResourceName}?limit=10&detail=T&{Parameter1Name}={Parameter1Value}&.
-            string response = api.GetRequestText(BuildQuery("action", "action_id_eq", id, true, true, 10));
+            string response = api.GetRequestText(BuildQuery(Constants.ActionEndPoint, Constants.ActionIdEquals, id, true, true, 10));
             if (response != null)
             {
                 ActionDetailResponse actionResponse = JSON.Instance.ToObject<ActionDetailResponse>(response);
