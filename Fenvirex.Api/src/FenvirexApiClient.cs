@@ -47,7 +47,7 @@ namespace Fenvirex.Api
         {
             // Authorized follows only whether a token is present. A non-null but expired token
             // still counts as authorized.
-            Authorized = token != null ? true : false;
+            Authorized = token != null;
             // Subscribers are told after Authorized is updated, so a handler that reads it sees
             // the new state.
             OnCredentialsChanged(token);
