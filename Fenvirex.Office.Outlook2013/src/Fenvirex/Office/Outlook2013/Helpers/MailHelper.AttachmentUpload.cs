@@ -81,14 +81,14 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 
                     attachment.SaveAsFile(path);
                     byte[] fileBytes;
-                    using (var ff = new FileStream(path, FileMode.Open))
+                    using (var stream = new FileStream(path, FileMode.Open))
                     {
-                        fileBytes = new byte[ff.Length];
+                        fileBytes = new byte[stream.Length];
 
                         // The whole file is read in one call with the length cast to int, so this
                         // assumes an attachment under 2 GB.
-                        ff.Read(fileBytes, 0, (int)ff.Length);
-                        ff.Close();
+                        stream.Read(fileBytes, 0, (int)stream.Length);
+                        stream.Close();
                     }
                     // The temp copy is deleted once its bytes are held in memory; the second loop
                     // uploads from the dictionary only.
@@ -107,8 +107,8 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     var fileName = attachment.FileName;
                     var index = attachment.Index;
                     var cid = attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001F") as string; //PR_ATTACHMENT_CONTENT_ID
-                    var hidden = (long)attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37050003"); // PR_ATTACHMENT_HIDDEN
-                    var pHidden = (long)attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
+                    var prAttachMethod = (long)attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37050003"); // PR_ATTACH_METHOD
+                    var prAttachFlags = (long)attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
                     
                     // Skips an attachment already on the filed email: one with the same display
                     // name and "AttachmentIndex" tag, as MailWrapper's upload records them.
@@ -116,15 +116,15 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     {
                         await vm.UpdateState("Checking attachments", "Email " + emailId + " Uploading attachment " + j + " / " + attachmentCount);
                         //create the file
-                        var createFileTask = await api.Resources.Files
+                        var createFileResponse = await api.Resources.Files
                             .CreateFileAsync(file.Value, fileName);
-                        if (createFileTask.Success)
+                        if (createFileResponse.Success)
                         {
-                            var fileId = createFileTask.Resources.First().id;
+                            var fileId = createFileResponse.Resources.First().id;
 
                             //add email attachment
                             dynamic result = await api.Resources.Attachments.CreateAttachmentAsync(
-                                BuildAttachment(fileId, emailId, bodyFormat, cid, hidden, pHidden, index.ToString(), fileName));
+                                BuildAttachment(fileId, emailId, bodyFormat, cid, prAttachMethod, prAttachFlags, index.ToString(), fileName));
                             // A call that succeeds but returns no resources is also treated as a
                             // failure.
                             if (!(result.Success && result.Resources.Count > 0))

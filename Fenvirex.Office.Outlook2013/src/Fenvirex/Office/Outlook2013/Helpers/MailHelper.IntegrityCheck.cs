@@ -122,27 +122,27 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                         var hasError = false;
 
                         //we send requests in batches of 15 emails
-                        var increment = emailsSharedList.Count / 15;
+                        var batchCount = emailsSharedList.Count / 15;
 
                         // Rounds the batch count up so a partial final batch is still sent: 31
                         // emails give 31 / 15 = 2 plus 1 for the remainder, so 3 batches of 15, 15
                         // and 1.
                         if (emailsSharedList.Count % 15 > 0)
-                            increment += 1;
+                            batchCount += 1;
                         
                         var filter = "";
-                        for (int j = 0; j < increment; j++)
+                        for (int j = 0; j < batchCount; j++)
                         {
                             if (vm.Cancelled)
                                 break;
                             
                             var skip = j * 15;
                             
-                            var results = emailsSharedList.Skip(skip).Take(15);
+                            var batch = emailsSharedList.Skip(skip).Take(15);
 
                             // Each filter covers one batch of email ids and only emails created by
                             // the current user, which keeps each request small.
-                            filter = $"email.createdBy = '{api.CurrentUser.UserId}' AND email in (" + string.Join(",", results.Select(e => $"'{e.Item1}'")) + ")";
+                            filter = $"email.createdBy = '{api.CurrentUser.UserId}' AND email in (" + string.Join(",", batch.Select(e => $"'{e.Item1}'")) + ")";
                             
                             var attachments = await api.Resources.Attachments.GetAll(
                                 new Dictionary<string, string>()
@@ -186,17 +186,17 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 
                             // Only this batch's associations are paired, so each one is added
                             // once; its email's attachments came in the same batch.
-                            foreach (var em in emailActions)
+                            foreach (var association in emailActions)
                             {
-                                var emailId = em.email.id;
-                                var actionId = em.links.action;
+                                var emailId = association.email.id;
+                                var actionId = association.links.action;
                                 
                                 // Pairs each association with the attachments of the same email.
                                 // An email with no attachments on the server adds nothing.
-                                List<dynamic> actions = allAttachments.Where(a => a.email.id == emailId).ToList();
+                                List<dynamic> emailAttachments = allAttachments.Where(a => a.email.id == emailId).ToList();
                                 
-                                if(actions.Any())
-                                    attachmentAssociations.AddRange(actions.Select(aa => new Tuple<object, string>(aa, actionId)));
+                                if(emailAttachments.Any())
+                                    attachmentAssociations.AddRange(emailAttachments.Select(attachment => new Tuple<object, string>(attachment, actionId)));
                             }
                             filter = null;
                         }

@@ -40,10 +40,10 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 			    }
 
 			    // Ids are joined unquoted into the filter.
-			    var email_strings = emails.Skip(page * 15).Take(15);
-			    var filter = "email in (" + string.Join(",", email_strings) + ")";
+			    var batchIds = emails.Skip(page * 15).Take(15);
+			    var filter = "email in (" + string.Join(",", batchIds) + ")";
 
-			    List<object> json = await api.Resources.Attachments.GetAll(new Dictionary<string, string>()
+			    List<object> attachments = await api.Resources.Attachments.GetAll(new Dictionary<string, string>()
 			    {
 				    {"filter", filter},
 				    {"include", "email"},
@@ -51,13 +51,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 				    {"fields[emails]", "id,to,from,subject,sentTimestamp,createdBy"},
 			    }, null, "");
 
-			    if (json == null)
+			    if (attachments == null)
 			    {
 				    // A failed batch likewise returns null, dropping earlier batches.
 				    return null;
 			    }
 
-			    data.AddRange(json);
+			    data.AddRange(attachments);
 		    }
 
 		    return data;
