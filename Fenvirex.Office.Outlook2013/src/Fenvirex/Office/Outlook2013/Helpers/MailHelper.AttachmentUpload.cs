@@ -35,7 +35,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     var fileResource = "file" + i;
                     // Every attachment is saved to the same folder under its own file name, so two
                     // attachments with the same name reuse one path.
-                    var tempPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Fenvirex\\Office\\Temp\\";
+                    var tempPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Fenvirex.Office.Common.Constants.TempFolderPath;
                     if (!Directory.Exists(tempPath))
                     {
                         Directory.CreateDirectory(tempPath);

@@ -131,7 +131,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                                         // and BCC differences don't prevent a match. An item
                                                         // with no To recipients matches on the other fields
                                                         // alone.
-                                                        if (mailRecipientRecord.Type == 1) //only checking To
+                                                        if (mailRecipientRecord.Type == (int)Outlook.OlMailRecipientType.olTo) //only checking To
                                                         {
                                                             var address = GetSmtpAddress(mailRecipientRecord.AddressEntry);
                                                             // The address entry's SMTP address is preferred.

@@ -1075,7 +1075,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 					ErrorHelper.LogMessage("Skipping linked sharepoint attachment");
 					continue;
 				}
-				var tempFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Fenvirex\Office\Temp\";
+				var tempFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Fenvirex.Office.Common.Constants.TempFolderPath;
 				if (!Directory.Exists(tempFolder))
 				{								
 					Directory.CreateDirectory(tempFolder);

@@ -142,7 +142,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Action
         {
             get
             {
-                return "Fenvirex 1.2.0.0";
+                return Fenvirex.Api.Constants.VersionText;
             }
         }
 

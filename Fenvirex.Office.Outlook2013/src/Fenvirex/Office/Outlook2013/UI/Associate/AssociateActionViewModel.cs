@@ -98,7 +98,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Associate
             }
         }
 
-        public string AddinVersion { get { return "Fenvirex 1.2.0.0"; } }
+        public string AddinVersion { get { return Fenvirex.Api.Constants.VersionText; } }
 
         public event ActionAssociatedEventHandler ActionAssociated;
 

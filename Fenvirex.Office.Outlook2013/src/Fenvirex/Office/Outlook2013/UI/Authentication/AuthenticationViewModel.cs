@@ -90,7 +90,7 @@ using System;
 
         private readonly FenvirexApiClient api;
 
-        public string AddinVersion { get { return "Fenvirex 1.2.0.0"; } }
+        public string AddinVersion { get { return Fenvirex.Api.Constants.VersionText; } }
         
         public AuthenticationViewModel(FenvirexApiClient api)
         {

@@ -204,7 +204,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
         {
             get
             {
-                return "Fenvirex 2.0.9.7";
+                return Common.Constants.VersionText;
             }
         }
 
