@@ -30,7 +30,7 @@ namespace Fenvirex.Office.Outlook2013
         /// <summary>
         /// Reports false when no api was supplied, so the ribbon falls back to the sign-in layout.
         /// </summary>
-        public bool Authorized { get { var returnValue = (api != null && api.Authorized); return returnValue; } }
+        public bool Authorized { get { return api != null && api.Authorized; } }
 
         public FenvirexRibbonViewModel(FenvirexApi api, VersionCheck versionCheck, TraceLogger logger)
         {

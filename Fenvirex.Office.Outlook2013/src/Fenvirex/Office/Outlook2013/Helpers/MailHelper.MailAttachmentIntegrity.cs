@@ -75,14 +75,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     // this flag dictates what happens when we send
                     var at = mail.Attachments[i];
                     PropertyAccessor pa = null;
-                    const string flag = HIDE_ATTACHMENT_MARKER;
 
                     try
                     {
                         pa = at.PropertyAccessor;
                         // A new attachment does not carry the marker yet; a missing property
                         // reads as null, which counts as not handled.
-                        var f = (bool?)GetPropertyOrNull(pa, flag) == true;
+                        var f = (bool?)GetPropertyOrNull(pa, HIDE_ATTACHMENT_MARKER) == true;
                         // True means an earlier pass already handled this attachment, because the
                         // marker is set on line 101.
                         if (f)
@@ -111,7 +110,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                         {
                             // This marks the attachment as handled so later passes skip it, even
                             // when it was not collected. A failure to set it is ignored.
-                            pa.SetProperty(flag, true);
+                            pa.SetProperty(HIDE_ATTACHMENT_MARKER, true);
                         }
                         catch (Exception)
                         { }

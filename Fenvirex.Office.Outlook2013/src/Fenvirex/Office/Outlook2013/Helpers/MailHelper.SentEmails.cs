@@ -54,7 +54,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     folderModel.Checked.AddRange(emailIdsChecked);
 
                     vm.AddMessage(emailIdsChecked.Count + " uploaded sent emails found between " + attachmentCheckBoundary.ToShortDateString() + " and " + attachmentCheckCutOff.ToShortDateString() + " were found.");
-                    var emailAttachments = await GetAttachments(vm, emailIdsChecked, api) as List<object>;
+                    var emailAttachments = await GetAttachments(vm, emailIdsChecked, api);
 
                     if (emailAttachments != null)
                     {
@@ -174,7 +174,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                                 // as fixed.
                                                 if (matchedEmail.Item2.Count() < attachments.Count) //if already all uploaded, no need to complete upload, but still record as Checked
                                                 {
-                                                    emailId = ((dynamic)matchedEmail.Item1).id.ToString();
+                                                    emailId = matchedEmail.Item1.id.ToString();
                                                     var attachmentUploadComplete = await UploadAttachments(mailItem, api, emailId, matchedEmail.Item2, vm);
                                                     if (attachmentUploadComplete)
                                                     {

@@ -440,8 +440,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
             try
             {
                 var mail = Mail;
-                var result = GetSenderSmtpAddress(mail);
-                return result;
+                return GetSenderSmtpAddress(mail);
             }
             catch (System.SystemException e)
             {
@@ -544,15 +543,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
             // only one in a later calendar year is replaced by the current time. The capped or
             // kept local time is then converted to UTC and written in the sortable "u" form, e.g.
             // "2024-03-05 14:07:00Z".
-            var sentTimestamp = TimeZoneInfo.ConvertTimeToUtc(sentOn.Year > DateTime.Now.Year ? DateTime.Now : sentOn).ToString("u");
-            return sentTimestamp;
+            return TimeZoneInfo.ConvertTimeToUtc(sentOn.Year > DateTime.Now.Year ? DateTime.Now : sentOn).ToString("u");
         }
 
         public string GetUniqueMessageId()
         {
             var mail = Mail;
-            var messageId = GetUniqueMessageId(mail);
-            return messageId;
+            return GetUniqueMessageId(mail);
         }
 
         private string GetUniqueMessageId(MailItem mail)
@@ -1007,7 +1004,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 
         private object BuildAttachment(dynamic attachmentDetail,string fileId, String fileName, String emailId)
         {
-            var attachment = new
+            return new
             {
                 contentDisposition = attachmentDetail.contentDisposition,
                 mimeContentId = attachmentDetail.mimeContentId,
@@ -1016,7 +1013,6 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                 file = fileId + ";" + fileName,
                 email = new { id = emailId }
             };
-            return attachment;
         }
 
         private object BuildAttachmentDetail(OlBodyFormat bodyFormat, string prAttachContentId,
@@ -1037,14 +1033,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                 case OlBodyFormat.olFormatPlain:
                 default: break;
             }
-            var attachmentDetail = new
+            return new
             {
                 contentDisposition = isInline ? "inline" : "attachment",
                 mimeContentId = prAttachContentId,
                 displayName = fileName,
                 oldNfsPath = "AttachmentIndex" + index
             };
-            return attachmentDetail;
         }
 
         private List<Tuple<string,byte[],Object>> GetFiles(MailItem mail)

@@ -50,8 +50,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Layout
             var taskListVM = new TaskListViewModel(api);
             var actionVM = new ActionViewModel(api, participantVM, uploadDocumentVM, actionDetailVM, taskListVM);
 
-            var vm = new LayoutViewModel(api, config, actionVM, authViewModel, associateActionViewModel);
-            return vm;
+            return new LayoutViewModel(api, config, actionVM, authViewModel, associateActionViewModel);
         }
 
         public void CleanLayout(LayoutViewModel layoutViewModel)
@@ -61,8 +60,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Layout
 
         public TaskDetailViewWindow BuildTaskDetailWindow(TaskDetailViewModel vm)
         {
-            var wnd = new TaskDetailViewWindow(vm);
-            return wnd;
+            return new TaskDetailViewWindow(vm);
         }
 
         private async void SetActionAliasAsync()

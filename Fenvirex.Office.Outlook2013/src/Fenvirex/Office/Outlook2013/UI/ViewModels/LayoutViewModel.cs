@@ -600,9 +600,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                     {"include", "action,email" },
                     {"filter", "email.uniqueMessageId = '" + Uri.EscapeDataString(messageId) + "' AND action IS NOT NULL" }
                 };
-            var request = api.Resources.EmailAssociations.Get(options);
-            var response = await request;
-            return response;
+            return await api.Resources.EmailAssociations.Get(options);
         }
 
         // WPF's MessageBox is kept out of the methods that call these, so they run where only

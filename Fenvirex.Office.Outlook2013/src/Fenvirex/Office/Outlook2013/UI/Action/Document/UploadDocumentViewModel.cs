@@ -231,8 +231,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Document
             // The email counts as uploaded only when FenviRexEmailId parses as an integer; a missing
             // or non-numeric value means false.
             int emailId;
-            bool emailUploaded = int.TryParse(MailHelper.GetMailProperty("FenviRexEmailId", mail), out emailId);
-            return emailUploaded;
+            return int.TryParse(MailHelper.GetMailProperty("FenviRexEmailId", mail), out emailId);
         }
 
         /**
