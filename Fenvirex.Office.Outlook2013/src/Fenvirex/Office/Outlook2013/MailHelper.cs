@@ -156,11 +156,11 @@ namespace Fenvirex.Office.Outlook2013
         /// <returns></returns>
         public static bool IsActionAssigned(Outlook.MailItem mail)
         {
-            int emailId;
+            int actionId;
 
             // True only when the stored action id parses as an int. The parsed value itself is not
             // used.
-            return int.TryParse(GetMailProperty("ActionId", mail), out emailId);
+            return int.TryParse(GetMailProperty("ActionId", mail), out actionId);
         }
 
 

@@ -73,23 +73,23 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                 {
                     // we need to check each attachment to see if it has our ASAPI flag...
                     // this flag dictates what happens when we send
-                    var at = mail.Attachments[i];
+                    var attachment = mail.Attachments[i];
                     PropertyAccessor pa = null;
 
                     try
                     {
-                        pa = at.PropertyAccessor;
+                        pa = attachment.PropertyAccessor;
                         // A new attachment does not carry the marker yet; a missing property
                         // reads as null, which counts as not handled.
-                        var f = (bool?)GetPropertyOrNull(pa, HIDE_ATTACHMENT_MARKER) == true;
+                        var handled = (bool?)GetPropertyOrNull(pa, HIDE_ATTACHMENT_MARKER) == true;
                         // True means an earlier pass already handled this attachment, because the
                         // marker is set on line 101.
-                        if (f)
+                        if (handled)
                         {
                             continue;
                         }
 
-                        var fileName = at.FileName;
+                        var fileName = attachment.FileName;
                         // This fixes the current index so the lambda below sees this attachment's
                         // position rather than the changing loop variable.
                         var index = i;
@@ -104,7 +104,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                         {
                             // Dictionary.Add throws on a second attachment with the same file
                             // name. That attachment is then recorded as errored and logged.
-                            attachmentsToProcess.Add(at.FileName, (byte[])at.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37010102"));
+                            attachmentsToProcess.Add(attachment.FileName, (byte[])attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37010102"));
                         }
                         try
                         {
@@ -119,7 +119,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     {
                         // The error is recorded for the window and then rethrown, so the outer
                         // handler logs it and the loop continues.
-                        vm.ErroredAttachments.Add(new ErroredAttachmentViewModel { File = at, ErrorMessage = e.Message });
+                        vm.ErroredAttachments.Add(new ErroredAttachmentViewModel { File = attachment, ErrorMessage = e.Message });
 
                         throw;
                     }

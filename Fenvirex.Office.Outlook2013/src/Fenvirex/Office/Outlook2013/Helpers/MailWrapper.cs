@@ -197,15 +197,15 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                 mail.UnRead = false;
                 mail.Save();
                 var userProperties = mail.UserProperties;
-                var actionIdProperty = userProperties.Find(propertyName);
-                if (actionIdProperty == null)
+                var property = userProperties.Find(propertyName);
+                if (property == null)
                 {
                     // Add is followed by Find so the same property object path is used whether the
                     // property was new or already existed.
                     userProperties.Add(propertyName, OlUserPropertyType.olText);
-                    actionIdProperty = userProperties.Find(propertyName);
+                    property = userProperties.Find(propertyName);
                 }
-                actionIdProperty.Value = value;
+                property.Value = value;
                 mail.Save();
                 return true;
             }
@@ -224,15 +224,15 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                 mail.UnRead = false;
                 mail.Save();
                 var userProperties = mail.UserProperties;
-                var actionIdProperty = userProperties.Find(propertyName);
-                if (actionIdProperty == null)
+                var property = userProperties.Find(propertyName);
+                if (property == null)
                 {
                     // The third argument adds the property to the folder as well, so it can be
                     // shown as a column.
                     userProperties.Add(propertyName, OlUserPropertyType.olText, true);
-                    actionIdProperty = userProperties.Find(propertyName);
+                    property = userProperties.Find(propertyName);
                 }
-                actionIdProperty.Value = value;
+                property.Value = value;
                 mail.Save();
                 return true;
             }
@@ -245,10 +245,10 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 
         private void UpdateMailProperty(string property, string newVal, bool display = false)
         {
-            String actionId = GetMailProperty(property);
+            String currentValue = GetMailProperty(property);
             // Nothing is written when the stored value already equals the new one, which avoids a
             // save and marking the mail read.
-            if (actionId != newVal)
+            if (currentValue != newVal)
             {
                 if (display)
                 {
@@ -1116,7 +1116,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 				long prAttachMethod = (long)attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37050003");
 				long prAttachFlags = (long)attachment.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
                 String index = i.ToString();
-                var tempDetails = BuildAttachmentDetail(bodyformat, prAttachContentId, prAttachMethod, prAttachFlags, index, attachmentFileName);
+                var attachmentDetail = BuildAttachmentDetail(bodyformat, prAttachContentId, prAttachMethod, prAttachFlags, index, attachmentFileName);
 				// Each attachment is written to disk, read back in full, and then deleted. A
 				// failed delete only logs and leaves the file behind.
 				attachment.SaveAsFile(tempPath);
@@ -1136,7 +1136,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                 }
 				// Each tuple holds the file name, its bytes, and the detail object later sent as
 				// the attachment's metadata.
-				results.Add(Tuple.Create(attachmentFileName, bytes,tempDetails));
+				results.Add(Tuple.Create(attachmentFileName, bytes,attachmentDetail));
             }
             attachments = null;
             mail = null;

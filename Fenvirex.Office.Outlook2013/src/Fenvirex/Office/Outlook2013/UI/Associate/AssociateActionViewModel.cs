@@ -221,7 +221,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Associate
             this.EmailUploaded = false;
             this.Linking = true;
 
-            var ActionId = avm.ActionId;
+            var actionId = avm.ActionId;
 
             // Upload and assign
             if (!this.mail.Sent && !MailHelper.IsActionAssigned(this.mail))
@@ -231,7 +231,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Associate
             }
             else
             {
-                var result = await MailHelper.UploadEmailAsync(this.mail, ActionId, this.api);
+                var result = await MailHelper.UploadEmailAsync(this.mail, actionId, this.api);
                 if (result)
                 {
                     this.EmailUploaded = true;

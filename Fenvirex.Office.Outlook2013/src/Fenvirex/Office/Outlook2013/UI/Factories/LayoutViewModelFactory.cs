@@ -70,12 +70,11 @@ namespace Fenvirex.Office.Outlook2013.UI.Factories
 
             ParticipantListViewModel participantListViewModel = new ParticipantListViewModel(api);
             DocumentsViewModel documentsVm = new DocumentsViewModel(api);
-            // Despite its name, notesVm holds the task list view model.
-            TaskListViewModel notesVm = new TaskListViewModel(api);
+            TaskListViewModel taskListVm = new TaskListViewModel(api);
             FileNoteListViewModel fileNoteListViewModel = new FileNoteListViewModel(api);
             RecordsViewModel recordsVm = new RecordsViewModel(api);
             
-            ActionViewModel actionVm = new ActionViewModel(api, participantListViewModel, documentsVm, notesVm, fileNoteListViewModel, recordsVm);
+            ActionViewModel actionVm = new ActionViewModel(api, participantListViewModel, documentsVm, taskListVm, fileNoteListViewModel, recordsVm);
 
             return new LayoutViewModel(api, actionVm, associateActionVm, versionCheck);
         }

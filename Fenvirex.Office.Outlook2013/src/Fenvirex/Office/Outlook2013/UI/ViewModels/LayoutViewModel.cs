@@ -538,10 +538,10 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                     {
                         var actionId = emailAssociation.action.id.ToString();
                         var emailAssociationId = emailAssociation.id.ToString();
-                        var emailLinks = emailAssociation.links.email;
+                        var emailId = emailAssociation.links.email;
                         var actionName = emailAssociation.action.name;
 
-                        actionViewModel.SetInitialDetails(actionId, emailAssociationId, emailLinks, actionName, !mail.Sent);
+                        actionViewModel.SetInitialDetails(actionId, emailAssociationId, emailId, actionName, !mail.Sent);
                         // Writes the server's action back onto the mail so later checks on drafts
                         // and local properties agree with the server.
                         mail.UpdateMailProperties(actionId, actionName, api.CurrentUser.OrgKey);

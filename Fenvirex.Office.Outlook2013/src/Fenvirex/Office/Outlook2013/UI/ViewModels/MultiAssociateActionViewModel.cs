@@ -184,14 +184,14 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                 {
                     // Only mail items are kept; other items in the selection, such as meetings or
                     // contacts, come back null from the cast and are skipped.
-                    Microsoft.Office.Interop.Outlook.MailItem it = selection[i] as Microsoft.Office.Interop.Outlook.MailItem;
-                    if (it != null)
+                    Microsoft.Office.Interop.Outlook.MailItem mailItem = selection[i] as Microsoft.Office.Interop.Outlook.MailItem;
+                    if (mailItem != null)
                     {
-                        var wrapper = new MailWrapper(it);
+                        var wrapper = new MailWrapper(mailItem);
                         mailItems.Add(wrapper);
                     }
 
-                    it = null;
+                    mailItem = null;
                 }
 
                 // The constructor's list is replaced only when an explorer is active; otherwise

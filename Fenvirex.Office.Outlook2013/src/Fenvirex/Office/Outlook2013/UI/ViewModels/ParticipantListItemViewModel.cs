@@ -64,22 +64,22 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 			}
 			Header = ParticipantName + " • " + ParticipantTypeName;
 			Text = "  ";
-			bool flag = !string.IsNullOrEmpty(ParticipantPhone) && !string.IsNullOrWhiteSpace(ParticipantPhone);
-			bool flag2 = !string.IsNullOrEmpty(ParticipantPhoneDescription) && !string.IsNullOrWhiteSpace(ParticipantPhoneDescription);
-			bool flag3 = !string.IsNullOrEmpty(ParticipantEmail) && !string.IsNullOrWhiteSpace(ParticipantEmail);
-			if (flag)
+			bool hasPhone = !string.IsNullOrEmpty(ParticipantPhone) && !string.IsNullOrWhiteSpace(ParticipantPhone);
+			bool hasPhoneDescription = !string.IsNullOrEmpty(ParticipantPhoneDescription) && !string.IsNullOrWhiteSpace(ParticipantPhoneDescription);
+			bool hasEmail = !string.IsNullOrEmpty(ParticipantEmail) && !string.IsNullOrWhiteSpace(ParticipantEmail);
+			if (hasPhone)
 			{
-				if (flag2)
+				if (hasPhoneDescription)
 				{
 					Text = Text + ParticipantPhoneDescription + " ";
 				}
 				Text += ParticipantPhone;
 			}
-			if (flag3)
+			if (hasEmail)
 			{
 				// The separator goes in only when a phone precedes it, so an email-only line has
 				// no leading bullet.
-				if (flag)
+				if (hasPhone)
 				{
 					Text += " • ";
 				}

@@ -110,7 +110,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
 
             // Only the first 50 tasks, newest due date first, are fetched; anything beyond that
             // page is not shown.
-            var t = await api.Resources.Tasks.GetAll(new Dictionary<string, string>()
+            var loadedTasks = await api.Resources.Tasks.GetAll(new Dictionary<string, string>()
                                                          {
                                                              {"include", "action, assignee, rate"},
                                                              {"sort", "-dueTimestamp"},
@@ -119,7 +119,7 @@ namespace Fenvirex.Office.Outlook2013.UI.ViewModels
                                                          });
 
             // Loaded tasks get no actionId, unlike the new task built in NewTask.
-            viewModels.AddRange(t.Select(t2 => new TaskDetailViewModel(this, t2, api)));
+            viewModels.AddRange(loadedTasks.Select(task => new TaskDetailViewModel(this, task, api)));
 
             Tasks = new ObservableCollection<TaskDetailViewModel>(viewModels);
 

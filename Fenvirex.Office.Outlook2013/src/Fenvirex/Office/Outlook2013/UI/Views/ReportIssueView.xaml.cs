@@ -60,14 +60,14 @@ namespace Fenvirex.Office.Outlook2013.UI.Views
 
                 // The logs are zipped only where Trace is on, which makes the logger; 7 is passed
                 // straight to ZipLogs, which defines its meaning.
-                string attachment1 = Globals.ThisAddIn.Logger?.ZipLogs(7);
-                string attachment2 = FileHelper.CreateTempFile("data.json", jsonData);
+                string logsZip = Globals.ThisAddIn.Logger?.ZipLogs(7);
+                string dataFile = FileHelper.CreateTempFile("data.json", jsonData);
 
                 // The window closes before the mail is created, so a failure in CreateMail leaves
                 // nothing open to retry from.
                 Close();
 
-                MailHelper.CreateMail("support@helpdesk.example;", reportSubject, body, new[] { attachment1, attachment2 }.Where(a => a != null).ToArray());
+                MailHelper.CreateMail("support@helpdesk.example;", reportSubject, body, new[] { logsZip, dataFile }.Where(a => a != null).ToArray());
             }
             catch (Exception ex)
             {

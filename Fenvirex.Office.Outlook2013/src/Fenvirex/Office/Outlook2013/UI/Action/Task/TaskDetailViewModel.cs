@@ -376,7 +376,7 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Task
                 return "";
             }
 
-            bool minutes = false;
+            bool hours = false;
 
             // Input made only of removed characters ends up empty and is returned as empty.
             if (string.IsNullOrEmpty(output)) {
@@ -384,13 +384,13 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Task
             }
             else if (output.Last() == 'h') {
                 output = output.Substring(0, output.Length - 1);
-                minutes = true;
+                hours = true;
             }
 
             double minutesOutput;
             // Commas are dots by now, so the number is read invariantly, whatever the culture.
             if (double.TryParse(output, NumberStyles.Float, CultureInfo.InvariantCulture, out minutesOutput)) {
-                if (minutes) {
+                if (hours) {
                     minutesOutput = minutesOutput * 60;
                 }
             }
