@@ -83,7 +83,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                         // reads as null, which counts as not handled.
                         var handled = (bool?)GetPropertyOrNull(pa, HIDE_ATTACHMENT_MARKER) == true;
                         // True means an earlier pass already handled this attachment, because the
-                        // marker is set on line 101.
+                        // marker is set below.
                         if (handled)
                         {
                             continue;
@@ -158,7 +158,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
             }
 
 
-            // The key format matches the check on line 41, so an unchanged mail returns early next
+            // The key format matches the check above, so an unchanged mail returns early next
             // time.
             var localMailId = mail.GetFolderPath() + ":" + mail.EntryID + "-" + mail.LastModificationTime;
 
