@@ -106,11 +106,10 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     if (vm.Cancelled)
                         break;
 
-                    var emailsSharedList = emails;
                     
-                    if (emailsSharedList.Any())
+                    if (emails.Any())
                     {
-                        vm.AddMessage($"{emailsSharedList.Count} uploaded emails with attachments received between {attachmentCheckBoundary.ToShortDateString()} and {attachmentCheckCutOff.ToShortDateString()} were found.");
+                        vm.AddMessage($"{emails.Count} uploaded emails with attachments received between {attachmentCheckBoundary.ToShortDateString()} and {attachmentCheckCutOff.ToShortDateString()} were found.");
                         
                         await vm.UpdateState("Retrieving attachments from server");
 
@@ -122,12 +121,12 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                         var hasError = false;
 
                         //we send requests in batches of 15 emails
-                        var batchCount = emailsSharedList.Count / 15;
+                        var batchCount = emails.Count / 15;
 
                         // Rounds the batch count up so a partial final batch is still sent: 31
                         // emails give 31 / 15 = 2 plus 1 for the remainder, so 3 batches of 15, 15
                         // and 1.
-                        if (emailsSharedList.Count % 15 > 0)
+                        if (emails.Count % 15 > 0)
                             batchCount += 1;
                         
                         var filter = "";
@@ -138,7 +137,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                             
                             var skip = j * 15;
                             
-                            var batch = emailsSharedList.Skip(skip).Take(15);
+                            var batch = emails.Skip(skip).Take(15);
 
                             // Each filter covers one batch of email ids and only emails created by
                             // the current user, which keeps each request small.
