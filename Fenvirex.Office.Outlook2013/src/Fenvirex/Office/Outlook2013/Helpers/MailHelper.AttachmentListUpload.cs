@@ -119,13 +119,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 
                                     item.SaveAsFile(fileName);
 
-                                    var f = FenvirexFile.FromPath(fileName);
+                                    var file = FenvirexFile.FromPath(fileName);
 
-                                    var fp = await
-                                        f.UploadFile(api,
+                                    var uploadedFile = await
+                                        file.UploadFile(api,
                                             attachmentViewModel.FileId);
 
-                                    attachmentViewModel.File = fp;
+                                    attachmentViewModel.File = uploadedFile;
 
                                     // CreateAsObjectToEmail reports back through callbacks, and
                                     // this TaskCompletionSource turns them into something that can
@@ -136,7 +136,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                         new TaskCompletionSource<bool>();
 
                                     var ignore1 =
-                                        api.CreateAsObjectToEmail(emailId, fp,
+                                        api.CreateAsObjectToEmail(emailId, uploadedFile,
                                             d =>
                                             {
                                                 task.SetResult(true);
@@ -190,21 +190,21 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                         FenvirexFile.GetTempPath() +
                                         fileName);
 
-                                    var f = FenvirexFile.FromPath(
+                                    var file = FenvirexFile.FromPath(
                                         FenvirexFile.GetTempPath() +
                                         fileName);
 
-                                    var fp = await
-                                        f.UploadFile(api,
+                                    var uploadedFile = await
+                                        file.UploadFile(api,
                                             attachmentViewModel.FileId);
 
-                                    attachmentViewModel.File = fp;
+                                    attachmentViewModel.File = uploadedFile;
 
                                     var task =
                                         new TaskCompletionSource<bool>();
 
                                     var ignore1 =
-                                        api.CreateAsObjectToEmail(emailId, fp,
+                                        api.CreateAsObjectToEmail(emailId, uploadedFile,
                                             d =>
                                             {
                                                 task.SetResult(true);
@@ -227,16 +227,16 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                         FenvirexFile.GetTempPath() +
                                         fileName);
 
-                                    var f = FenvirexFile.FromPath(
+                                    var file = FenvirexFile.FromPath(
                                         FenvirexFile.GetTempPath() +
                                         fileName);
 
-                                    var fp = await
-                                        f.UploadFile(api,
+                                    var uploadedFile = await
+                                        file.UploadFile(api,
                                             attachmentViewModel
                                                 .FileId);
 
-                                    attachmentViewModel.File = fp;
+                                    attachmentViewModel.File = uploadedFile;
 
                                     var task =
                                         new TaskCompletionSource<bool>();
@@ -245,7 +245,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                     //  as-object relationship may be removed. recreate it. 
 
                                     var ignore1 =
-                                        api.CreateAsObjectToEmail(emailId, fp,
+                                        api.CreateAsObjectToEmail(emailId, uploadedFile,
                                             d =>
                                             {
                                                 task.SetResult(true);
@@ -317,21 +317,21 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 
                                         item.SaveAsFile(fileName);
 
-                                        var f =
+                                        var file =
                                             FenvirexFile.FromPath(fileName);
 
-                                        var fp = await
-                                            f.UploadFile(api,
+                                        var uploadedFile = await
+                                            file.UploadFile(api,
                                                 attachmentViewModel.FileId);
 
-                                        attachmentViewModel.File = fp;
+                                        attachmentViewModel.File = uploadedFile;
 
                                         var task =
                                             new TaskCompletionSource<bool>();
 
                                         var ignore1 =
                                             api.CreateAsObjectToEmail(emailId,
-                                                fp,
+                                                uploadedFile,
                                                 d =>
                                                 {
                                                     task.SetResult(true);
@@ -371,22 +371,22 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                             FenvirexFile.GetTempPath() +
                                             fileName);
 
-                                        var f = FenvirexFile.FromPath(
+                                        var file = FenvirexFile.FromPath(
                                             FenvirexFile.GetTempPath() +
                                             fileName);
 
-                                        var fp = await
-                                            f.UploadFile(api,
+                                        var uploadedFile = await
+                                            file.UploadFile(api,
                                                 attachmentViewModel.FileId);
 
-                                        attachmentViewModel.File = fp;
+                                        attachmentViewModel.File = uploadedFile;
 
                                         var task =
                                             new TaskCompletionSource<bool>();
 
                                         var ignore1 =
                                             api.CreateAsObjectToEmail(emailId,
-                                                fp,
+                                                uploadedFile,
                                                 d =>
                                                 {
                                                     task.SetResult(true);
@@ -410,23 +410,23 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                             FenvirexFile.GetTempPath() +
                                             fileName);
 
-                                        var f = FenvirexFile.FromPath(
+                                        var file = FenvirexFile.FromPath(
                                             FenvirexFile.GetTempPath() +
                                             fileName);
 
-                                        var fp = await
-                                            f.UploadFile(api,
+                                        var uploadedFile = await
+                                            file.UploadFile(api,
                                                 attachmentViewModel
                                                     .FileId);
 
-                                        attachmentViewModel.File = fp;
+                                        attachmentViewModel.File = uploadedFile;
 
                                         var task =
                                             new TaskCompletionSource<bool>();
 
                                         var ignore1 =
                                             api.CreateAsObjectToEmail(emailId,
-                                                fp,
+                                                uploadedFile,
                                                 d =>
                                                 {
                                                     task.SetResult(true);
