@@ -135,12 +135,12 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                     var task =
                                         new TaskCompletionSource<bool>();
 
-                                    var ignore1 =
+                                    _ =
                                         api.CreateAsObjectToEmail(emailId, uploadedFile,
-                                            d =>
+                                            _ =>
                                             {
                                                 task.SetResult(true);
-                                            }, s => task.SetResult(false));
+                                            }, _ => task.SetResult(false));
                                     var linked = await task.Task;
 
                                     // When the upload or the link throws, the catch is reached
@@ -203,12 +203,12 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                     var task =
                                         new TaskCompletionSource<bool>();
 
-                                    var ignore1 =
+                                    _ =
                                         api.CreateAsObjectToEmail(emailId, uploadedFile,
-                                            d =>
+                                            _ =>
                                             {
                                                 task.SetResult(true);
-                                            }, s => task.SetResult(false));
+                                            }, _ => task.SetResult(false));
                                     var linked = await task.Task;
 
                                     File.Delete(FenvirexFile.GetTempPath() +
@@ -244,12 +244,12 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                     // even though this is an existing attachment, the
                                     //  as-object relationship may be removed. recreate it. 
 
-                                    var ignore1 =
+                                    _ =
                                         api.CreateAsObjectToEmail(emailId, uploadedFile,
-                                            d =>
+                                            _ =>
                                             {
                                                 task.SetResult(true);
-                                            }, s => task.SetResult(false));
+                                            }, _ => task.SetResult(false));
                                     var linked = await task.Task;
 
                                     File.Delete(FenvirexFile.GetTempPath() +
@@ -329,13 +329,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                         var task =
                                             new TaskCompletionSource<bool>();
 
-                                        var ignore1 =
+                                        _ =
                                             api.CreateAsObjectToEmail(emailId,
                                                 uploadedFile,
-                                                d =>
+                                                _ =>
                                                 {
                                                     task.SetResult(true);
-                                                }, s => task.SetResult(false));
+                                                }, _ => task.SetResult(false));
                                         var linked = await task.Task;
 
                                         File.Delete(fileName);
@@ -384,13 +384,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                         var task =
                                             new TaskCompletionSource<bool>();
 
-                                        var ignore1 =
+                                        _ =
                                             api.CreateAsObjectToEmail(emailId,
                                                 uploadedFile,
-                                                d =>
+                                                _ =>
                                                 {
                                                     task.SetResult(true);
-                                                }, s => task.SetResult(false));
+                                                }, _ => task.SetResult(false));
                                         var linked = await task.Task;
 
                                         File.Delete(
@@ -424,13 +424,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                                         var task =
                                             new TaskCompletionSource<bool>();
 
-                                        var ignore1 =
+                                        _ =
                                             api.CreateAsObjectToEmail(emailId,
                                                 uploadedFile,
-                                                d =>
+                                                _ =>
                                                 {
                                                     task.SetResult(true);
-                                                }, s => task.SetResult(false));
+                                                }, _ => task.SetResult(false));
                                         var linked = await task.Task;
 
                                         File.Delete(
