@@ -47,11 +47,11 @@ namespace Fenvirex.Office.Outlook2013.Helpers
             try
             {
                 var existingRetainedMailIds = vm.RetainedEmailAttachmentsToIntegrityDictonary.Keys.ToArray();
-                foreach (var eid in existingRetainedMailIds)
+                foreach (var retainedMailId in existingRetainedMailIds)
                 {
                     // The whole key is compared with the mail as it is now, modification time
                     // included, so a mail changed since its entry was retained is checked again.
-                    if (eid != mail.GetFolderPath() + ":" + mail.EntryID + "-" + mail.LastModificationTime) continue;
+                    if (retainedMailId != mail.GetFolderPath() + ":" + mail.EntryID + "-" + mail.LastModificationTime) continue;
                     hasEmailRetainedEntry = true;
                     break;
                 }
@@ -74,14 +74,14 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     // we need to check each attachment to see if it has our ASAPI flag...
                     // this flag dictates what happens when we send
                     var attachment = mail.Attachments[i];
-                    PropertyAccessor pa = null;
+                    PropertyAccessor propertyAccessor = null;
 
                     try
                     {
-                        pa = attachment.PropertyAccessor;
+                        propertyAccessor = attachment.PropertyAccessor;
                         // A new attachment does not carry the marker yet; a missing property
                         // reads as null, which counts as not handled.
-                        var handled = (bool?)GetPropertyOrNull(pa, HIDE_ATTACHMENT_MARKER) == true;
+                        var handled = (bool?)GetPropertyOrNull(propertyAccessor, HIDE_ATTACHMENT_MARKER) == true;
                         // True means an earlier pass already handled this attachment, because the
                         // marker is set below.
                         if (handled)
@@ -99,8 +99,8 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                         // hold: an existing attachment has the same display name and oldNfsPath
                         // "AttachmentIndex" plus the index (for example "AttachmentIndex3"), and
                         // the system NFS path property is non-null.
-                        if (!(GetPropertyOrNull(pa, flagName) == null && (!existingAttachments.Any((dynamic ex) => ex.displayName == fileName && ex.oldNfsPath == "AttachmentIndex" + index) ||
-                            GetPropertyOrNull(pa, systemNfsPathProp) == null)))
+                        if (!(GetPropertyOrNull(propertyAccessor, flagName) == null && (!existingAttachments.Any((dynamic att) => att.displayName == fileName && att.oldNfsPath == "AttachmentIndex" + index) ||
+                            GetPropertyOrNull(propertyAccessor, systemNfsPathProp) == null)))
                         {
                             // Dictionary.Add throws on a second attachment with the same file
                             // name. That attachment is then recorded as errored and logged.
@@ -110,7 +110,7 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                         {
                             // This marks the attachment as handled so later passes skip it, even
                             // when it was not collected. A failure to set it is ignored.
-                            pa.SetProperty(HIDE_ATTACHMENT_MARKER, true);
+                            propertyAccessor.SetProperty(HIDE_ATTACHMENT_MARKER, true);
                         }
                         catch (Exception)
                         { }
@@ -171,11 +171,11 @@ namespace Fenvirex.Office.Outlook2013.Helpers
         /// The value of an attachment's property, or null when the attachment does not carry it
         /// (Outlook throws on reading a missing property).
         /// </summary>
-        private static object GetPropertyOrNull(PropertyAccessor pa, string name)
+        private static object GetPropertyOrNull(PropertyAccessor propertyAccessor, string name)
         {
             try
             {
-                return pa.GetProperty(name);
+                return propertyAccessor.GetProperty(name);
             }
             catch (Exception)
             {
