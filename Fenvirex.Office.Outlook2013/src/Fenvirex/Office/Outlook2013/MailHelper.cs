@@ -278,10 +278,10 @@ namespace Fenvirex.Office.Outlook2013
                     break;
             }
 
-            var dt = mail.SentOn;
+            var sentOn = mail.SentOn;
             // A sent time with a year later than the current year is replaced by the current time.
             // An unsent mail can report a far-future SentOn value.
-            if (dt.Year > DateTime.Now.Year)
+            if (sentOn.Year > DateTime.Now.Year)
             {
                 email.sent_timestamp = TimeZoneInfo.ConvertTimeToUtc(DateTime.Now).ToString("u");
             }
@@ -406,8 +406,8 @@ namespace Fenvirex.Office.Outlook2013
                     }
                     else
                     {
-                        var pa = sender.PropertyAccessor;
-                        senderEmailAddress = pa.GetProperty(PR_SMTP_ADDRESS) as string;
+                        var propertyAccessor = sender.PropertyAccessor;
+                        senderEmailAddress = propertyAccessor.GetProperty(PR_SMTP_ADDRESS) as string;
                     }
                 }
             }

@@ -97,8 +97,8 @@ namespace Fenvirex.Office.Outlook2013.Helpers
 
                         // This runs whether or not the sent-items pass succeeded, so an exception
                         // there still lets the store's uploaded emails be collected.
-                        var ems = await GetUploadedEmailsWithAttachments(rootFolder, vm, folderResults);
-                        emails.AddRange(ems);
+                        var uploadedEmails = await GetUploadedEmailsWithAttachments(rootFolder, vm, folderResults);
+                        emails.AddRange(uploadedEmails);
                     }
 
                     // Checked after collecting emails so a cancel during the folder scan skips the

@@ -694,13 +694,13 @@ namespace Fenvirex.Office.Outlook2013.Helpers
                     {
                         // An email created by the current user is preferred when several share the
                         // unique id; otherwise the first returned is used.
-                        dynamic res = response.Resources.FirstOrDefault((r) => r.links.createdBy == api.CurrentUser.UserId) ?? response.Resources.First();
-                        emailId = res.id.ToString();
-                        attachmentsUploaded = Int32.Parse(res.attachmentCount.ToString());
+                        dynamic existingEmail = response.Resources.FirstOrDefault((r) => r.links.createdBy == api.CurrentUser.UserId) ?? response.Resources.First();
+                        emailId = existingEmail.id.ToString();
+                        attachmentsUploaded = Int32.Parse(existingEmail.attachmentCount.ToString());
                         // The server's externalReference holds "incomplete" until every attachment
                         // is uploaded, and it is then replaced by the user agent further down.
                         // That lets a later retry see that attachments still need uploading.
-                        mailExistsComplete = res.externalReference != "incomplete";
+                        mailExistsComplete = existingEmail.externalReference != "incomplete";
                         urlParameters = new Dictionary<string, string>()
                         {
                             { "fields[emails]", "id" },

@@ -109,8 +109,8 @@ namespace Fenvirex.Office.Outlook2013.UI.Factories
         /// </summary>
         internal MultiAssociateActionView BuildAssignActionWindow(List<MailWrapper> mailitems)
         {
-            var aevm = new ActionExplorerViewModel(api);
-            return new MultiAssociateActionView(new MultiAssociateActionViewModel(api, aevm, mailitems));
+            var actionExplorerViewModel = new ActionExplorerViewModel(api);
+            return new MultiAssociateActionView(new MultiAssociateActionViewModel(api, actionExplorerViewModel, mailitems));
         }
     }
 }

@@ -46,9 +46,9 @@ namespace Fenvirex.Office.Outlook2013.UI.Action.Document
                 ListBoxAttachments.SelectedItems.Clear();
                 if (CheckBoxSelectAll.IsChecked == true)
                 {
-                    foreach (object o in ListBoxAttachments.Items)
+                    foreach (object item in ListBoxAttachments.Items)
                     {
-                        ListBoxAttachments.SelectedItems.Add(o);
+                        ListBoxAttachments.SelectedItems.Add(item);
                     }
                 }
 
