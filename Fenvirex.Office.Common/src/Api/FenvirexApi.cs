@@ -28,7 +28,7 @@ namespace Fenvirex.Office.Common.Api
 		public bool Authorized { get { return api != null && api.Authorized; } }
 		public bool UseUtbms { get { return this.settings.GetSettings<bool>(UtbmsSetting); } private set { this.settings.SaveSettings(UtbmsSetting, value); } }
 		public UserInfo CurrentUser { get { return this.settings.GetSettings<UserInfo>(UserInfoSettings) ?? UserInfo.Empty(); } private set { this.settings.SaveSettings(UserInfoSettings, value); } }
-		public string ActionAlias { get { return this.settings.GetSettings<string>(ActionAliasSetting) ?? "Action"; } private set { this.settings.SaveSettings(ActionAliasSetting, value); } }
+		public string ActionAlias { get { return this.settings.GetSettings<string>(ActionAliasSetting) ?? Fenvirex.Office.Common.Constants.DefaultActionAlias; } private set { this.settings.SaveSettings(ActionAliasSetting, value); } }
 		
 		public string UserAgent { get; private set; }
 
