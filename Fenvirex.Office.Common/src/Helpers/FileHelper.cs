@@ -82,35 +82,35 @@ namespace Fenvirex.Office.Common.Helpers
         private static void ClearDirectory(DirectoryInfo dir, int numDays = 0, bool recursive = false)
         {
             // delete child folders last written before the cutoff day
-            foreach (DirectoryInfo d in dir.GetDirectories())
+            foreach (DirectoryInfo subfolder in dir.GetDirectories())
             {
                 // Example: with numDays 7 on the 20th, anything last written on the 12th or
                 // earlier goes and the 13th stays; numDays 0 keeps only folders from today.
-                if (DateTime.Compare(d.LastWriteTime.Date, DateTime.Today.AddDays(-numDays)) < 0)
+                if (DateTime.Compare(subfolder.LastWriteTime.Date, DateTime.Today.AddDays(-numDays)) < 0)
                 {
                     try
                     {
-                        d.Delete(true);
+                        subfolder.Delete(true);
                     }
                     catch (Exception ex)
                     {
-                        ErrorHelper.LogException(ex, "Failed to delete directory: " + d.FullName);
+                        ErrorHelper.LogException(ex, "Failed to delete directory: " + subfolder.FullName);
                     }
                 }
             }
 
-            SearchOption so = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
+            SearchOption searchOption = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
             // numDays 0 deletes every file whatever its age, unlike the folder pass that comes
             // before it.
-            foreach (FileInfo f in dir.EnumerateFiles("*", so).Where(f => numDays == 0 || DateTime.Compare(f.LastWriteTime.Date, DateTime.Today.AddDays(-numDays)) < 0))
+            foreach (FileInfo file in dir.EnumerateFiles("*", searchOption).Where(f => numDays == 0 || DateTime.Compare(f.LastWriteTime.Date, DateTime.Today.AddDays(-numDays)) < 0))
             {
                 try
                 {
-                    f.Delete();
+                    file.Delete();
                 }
                 catch (Exception ex)
                 {
-                    ErrorHelper.LogException(ex, "Failed to delete file: " + f.FullName);
+                    ErrorHelper.LogException(ex, "Failed to delete file: " + file.FullName);
                 }
             }
         }

@@ -80,14 +80,14 @@ namespace Fenvirex.Office.Common.Helpers
 
                     Directory.CreateDirectory(tempTracePath);
 
-                    DirectoryInfo di = new DirectoryInfo(logDirectoryPath);
-                    CopyFiles(di, tempTracePath, daysPrevious);
+                    DirectoryInfo logDirectory = new DirectoryInfo(logDirectoryPath);
+                    CopyFiles(logDirectory, tempTracePath, daysPrevious);
 
                     // Only one level of subfolders is copied; deeper folders are skipped.
-                    foreach (DirectoryInfo directoryInfo in di.GetDirectories())
+                    foreach (DirectoryInfo logSubfolder in logDirectory.GetDirectories())
                     {
-                        var innerDi = Directory.CreateDirectory(Path.Combine(tempTracePath, directoryInfo.Name + @"\"));
-                        CopyFiles(directoryInfo, innerDi.FullName, daysPrevious);
+                        var tempSubfolder = Directory.CreateDirectory(Path.Combine(tempTracePath, logSubfolder.Name + @"\"));
+                        CopyFiles(logSubfolder, tempSubfolder.FullName, daysPrevious);
                     }
 
                     ZipFile.CreateFromDirectory(tempTracePath, zipPath);
