@@ -19,7 +19,7 @@ namespace Fenvirex.Office.Common.Api.Resources
         /// </summary>
         public async Task<ApiResourceResponse<dynamic>> CreateFilenoteAsync(string text, string actionId)
         {
-            var associates = new List<dynamic>
+            var notes = new List<dynamic>
             {
                 new { text, relationships = new { action = actionId } }
             };
@@ -28,13 +28,13 @@ namespace Fenvirex.Office.Common.Api.Resources
             string json;
             // Always one note, so the single object is sent, because the service rejects a
             // one-element list.
-            if (associates.Count == 1)
+            if (notes.Count == 1)
             {
-                json = JSON.ToJSON(new { filenotes = Enumerable.Single(associates) });
+                json = JSON.ToJSON(new { filenotes = Enumerable.Single(notes) });
             }
             else
             {
-                json = JSON.ToJSON(new { filenotes = associates });
+                json = JSON.ToJSON(new { filenotes = notes });
             }
 
             return await InsertAsync(json);

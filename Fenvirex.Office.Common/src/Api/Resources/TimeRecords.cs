@@ -46,7 +46,7 @@ namespace Fenvirex.Office.Common.Api.Resources
 
             // Unlike the other resources, these fields are not wrapped in "attributes", and the
             // related ids sit under "relationships".
-            var attributes = new
+            var timeRecord = new
             {
                 quantity = time,
                 quantityActual = actual,
@@ -60,27 +60,27 @@ namespace Fenvirex.Office.Common.Api.Resources
                 }
             };
 
-            var associates = new List<dynamic>
+            var timeRecords = new List<dynamic>
             {
-                attributes
+                timeRecord
             };
 
             // If only one associate then sending a list will cause an error
             string json;
             // There is always one record, so it is sent as a single object, because a one-element
             // list causes an error.
-            if (associates.Count == 1)
+            if (timeRecords.Count == 1)
             {
                 json = JSON.ToJSON(new
                 {
-                    timerecords = Enumerable.Single(associates)
+                    timerecords = Enumerable.Single(timeRecords)
                 });
             }
             else
             {
                 json = JSON.ToJSON(new
                 {
-                    timerecords = associates
+                    timerecords = timeRecords
                 });
             }
 
