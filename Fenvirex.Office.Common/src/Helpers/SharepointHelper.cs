@@ -342,7 +342,7 @@ namespace Fenvirex.Office.Common.Helpers
             return result;
         }
 
-        private static bool DeleteAsFile(FileInfo file, FileInfo meta, DirectoryInfo dir, DirectoryInfo actionDir)
+        private static bool DeleteAsFile(FileInfo file, FileInfo meta, DirectoryInfo dir, DirectoryInfo logbookDir)
         {
             try
             {
