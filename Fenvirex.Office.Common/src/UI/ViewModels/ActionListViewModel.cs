@@ -104,7 +104,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                 // from the tree, and so is everything below it.
                 var folders = await this.api.Resources.ActionFolders.GetAll(new Dictionary<string, string> { { "action", this.ActionId }, { "pageSize", "200" } }, null, "");
 
-                var rootFolder = new List<IDocumentExplorerItem>();
+                var topLevelItems = new List<IDocumentExplorerItem>();
                 List<DocumentFolderViewModel> folderViewModels = null;
                 if (folders != null && folders.Any())
                 {
@@ -129,7 +129,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                             // Top-level folders hang directly under this action, so their Parent
                             // is this list.
                             folder.Parent = this;
-                            rootFolder.Add(folder);
+                            topLevelItems.Add(folder);
                         }
                     }
                 }
@@ -174,18 +174,18 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                             // Documents without a folder sit at the top level next to the root
                             // folders.
                             document.Parent = this;
-                            rootFolder.Add(document);
+                            topLevelItems.Add(document);
                         }
                     }
                 }
 
                 // This has to run after the tree is complete and before Contents is assigned, so
                 // the first view of the folders already shows their dates.
-                this.UpdateModifiedDateRecursively(rootFolder);
+                this.UpdateModifiedDateRecursively(topLevelItems);
 
                 // Assigning a new list raises the change notification. Adding to the old list in
                 // place would not.
-                this.Contents = new List<IDocumentExplorerItem>(rootFolder);
+                this.Contents = new List<IDocumentExplorerItem>(topLevelItems);
 
                 this.LoadingContents = false;
             }
