@@ -126,8 +126,7 @@ namespace Fenvirex.Office.Common.Models
             // This reads three segments up, which assumes IsDocument already found at least four
             // segments.
             string idString = splitPath[splitPath.Length - 3]; // This is the Action Id (as a String)
-            int idInt;
-            if (int.TryParse(idString, out idInt))
+            if (int.TryParse(idString, out _))
             {
                 return idString;
             }
@@ -154,8 +153,7 @@ namespace Fenvirex.Office.Common.Models
             // Null unless the segment is a whole number, since int.TryParse fails on null or on
             // other text.
             string idString = (splitPath.Length >= 2) ? splitPath[splitPath.Length - 2] : null; // This is the fileId (as a String) for documents or templates
-            int idInt;
-            if (int.TryParse(idString, out idInt))
+            if (int.TryParse(idString, out _))
             {
                 return idString;
             }
