@@ -126,10 +126,9 @@ namespace Fenvirex.Office.Common.Helpers
                 string path = BuildPath(uri);
                 try
                 {
-                    var content = response.Content;
                     using (var fileStream = File.Create(path))
                     {
-                        await content.CopyToAsync(fileStream);
+                        await response.Content.CopyToAsync(fileStream);
                     }
                 }
                 catch (Exception ex)

@@ -329,8 +329,7 @@ namespace Fenvirex.Office.Common.UI.ViewModels
                 {
                     // If it is neither a list nor a string, the cast gives null and nothing is
                     // shown.
-                    string names = action.primaryParticipants as string;
-                    this.PrimaryParticipants = names;
+                    this.PrimaryParticipants = action.primaryParticipants as string;
                 }
             }
 
