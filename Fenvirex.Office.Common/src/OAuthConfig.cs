@@ -25,8 +25,7 @@ namespace Fenvirex.Office.Common
                 var tokenPath = path + Api.Constants.KeyFileName;
                 if (Directory.Exists(path) && File.Exists(tokenPath))
                 {
-                    var str = File.ReadAllText(tokenPath);
-                    return JSON.Instance.ToObject<TokenBase>(str);
+                    return JSON.Instance.ToObject<TokenBase>(File.ReadAllText(tokenPath));
                 }
                 // Null means no token has been saved yet.
                 return null;
