@@ -383,7 +383,7 @@ namespace Fenvirex.Office.Common.Ribbon
                     message += Environment.NewLine;
 
                     // A null folder means the document sits at the root of the action.
-                    message += "Folder: " + (doc.folder == null ? "Root" : doc.folder.name) + Environment.NewLine;
+                    message += "Folder: " + (doc.folder == null ? Constants.RootFolderName : doc.folder.name) + Environment.NewLine;
                 
                     message += "Modified: " + DateHelper.FormatDateTime(doc.modifiedTimestamp);
                 }
