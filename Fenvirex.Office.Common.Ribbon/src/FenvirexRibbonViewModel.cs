@@ -242,15 +242,15 @@ namespace Fenvirex.Office.Common.Ribbon
             vm.OpenFromFenvirex -= vm_OpenFromFenvirex;
         }
 
-        void vm_OpenFromFenvirex(string id, string path, string file, string fileName)
+        void vm_OpenFromFenvirex(string id, string url, string file, string fileName)
         {
             ErrorHelper.LogMessage("FenvirexRibbonViewModel.vm_OpenFromFenvirex");
 
-            // The path from the explorer must be an absolute URI. A relative or malformed value
+            // The url from the explorer must be an absolute URI. A relative or malformed value
             // makes the Uri constructor throw.
-            var url = new Uri(path);
+            var uri = new Uri(url);
 
-            var dialog = new FileOpDialog(this, FileOpType.Open, null, url);
+            var dialog = new FileOpDialog(this, FileOpType.Open, null, uri);
 
             dialog.ShowDialog();
         }
