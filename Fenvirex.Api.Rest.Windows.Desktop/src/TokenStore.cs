@@ -140,8 +140,7 @@ namespace Fenvirex.Api.Rest.Windows.Desktop
         {
             try
             {
-                bool directoryExists = Directory.Exists(folderPath);
-                if (!directoryExists)
+                if (!Directory.Exists(folderPath))
                 {
                     // The folder may not exist yet on first save.
                     Directory.CreateDirectory(folderPath);
