@@ -422,10 +422,9 @@ namespace Fenvirex.Office.WordUrlProtocolHandler
                 var filePath = BuildFilePath(uri, directoryPath);
                 try
                 {
-                    var content = fileResponse.Content;
                     using (var fileStream = File.Create(filePath))
                     {
-                        await content.CopyToAsync(fileStream);
+                        await fileResponse.Content.CopyToAsync(fileStream);
                     }
                 }
                 catch (Exception ex)
