@@ -571,16 +571,16 @@ namespace Fenvirex.Api
 
             parameters.Add("message_id", entryId);
             parameters.Add("from_address", fromAddress);
-            StringBuilder sb = new StringBuilder();
+            StringBuilder toAddresses = new StringBuilder();
             string comma = "";
             // Recipients are joined with commas and no spaces, so ["a@x", "b@y"] becomes
             // "a@x,b@y". An empty list sends an empty to_address, and a null list throws here.
             foreach (var address in recipientAddresses)
             {
-                sb.Append(comma).Append(address);
+                toAddresses.Append(comma).Append(address);
                 comma = ",";
             }
-            parameters.Add("to_address", sb.ToString());
+            parameters.Add("to_address", toAddresses.ToString());
             // thread_index is added only when a conversation id is given, so the lookup still runs
             // for messages without one.
             if (conversationId != null)
@@ -722,9 +722,9 @@ namespace Fenvirex.Api
         {
 
             // https://api.fenvirex.com/frontend/api/?limit=10&detail=T&keywords=bird
-            StringBuilder sb = new StringBuilder();
-            sb.Append("https://api.fenvirex.com/frontend/api/");
-            sb.Append(endPoint);
+            StringBuilder url = new StringBuilder();
+            url.Append("https://api.fenvirex.com/frontend/api/");
+            url.Append(endPoint);
             if (parameters != null)
             {
                 // Only the first pair gets "?" and each later pair gets "&". An empty dictionary
@@ -735,11 +735,11 @@ namespace Fenvirex.Api
                     // Keys and values are URL-encoded one by one, so spaces, commas and ampersands
                     // inside values cannot split the query. A null value is written as an empty
                     // value.
-                    sb.Append(start).Append(HttpUtility.UrlEncode(item.Key)).Append("=").Append(HttpUtility.UrlEncode(item.Value));
+                    url.Append(start).Append(HttpUtility.UrlEncode(item.Key)).Append("=").Append(HttpUtility.UrlEncode(item.Value));
                     start = "&";
                 }
             }
-            return sb.ToString();
+            return url.ToString();
         }
 
         /// <summary>
@@ -750,19 +750,19 @@ namespace Fenvirex.Api
         {
 
             // https://api.fenvirex.com/frontend/api/?limit=10&detail=T&keywords=bird
-            StringBuilder sb = new StringBuilder();
-            sb.Append("https://api.fenvirex.com/frontend/api/");
-            sb.Append(endPoint);
+            StringBuilder url = new StringBuilder();
+            url.Append("https://api.fenvirex.com/frontend/api/");
+            url.Append(endPoint);
             if (parameters != null)
             {
                 string start = "?";
                 foreach (var item in parameters)
                 {
-                    sb.Append(start).Append(HttpUtility.UrlEncode(item.Key)).Append("=").Append(HttpUtility.UrlEncode(item.Value));
+                    url.Append(start).Append(HttpUtility.UrlEncode(item.Key)).Append("=").Append(HttpUtility.UrlEncode(item.Value));
                     start = "&";
                 }
             }
-            return sb.ToString();
+            return url.ToString();
         }
 
         /// <summary>
@@ -784,15 +784,15 @@ namespace Fenvirex.Api
 
             // https://api.fenvirex.com/frontend/api/?limit=10&detail=T&keywords=bird
 
-            StringBuilder sb = new StringBuilder();
+            StringBuilder url = new StringBuilder();
             StringBuilder searchValue = new StringBuilder();
 
-            sb.Append("https://api.fenvirex.com/frontend/api/");
-            sb.Append(endPoint).Append("?");
+            url.Append("https://api.fenvirex.com/frontend/api/");
+            url.Append(endPoint).Append("?");
             // This overload always writes detail and limit first, so the URL looks like
             // ".../task?detail=T&limit=1000&action_id_eq=42" with the search term after them.
-            sb.Append("detail=").Append(detail ? "T" : "F");
-            sb.Append("&limit=").Append(limit);
+            url.Append("detail=").Append(detail ? "T" : "F");
+            url.Append("&limit=").Append(limit);
 
             if (exactMatch)
             {
@@ -810,9 +810,9 @@ namespace Fenvirex.Api
             {
                 // Every query term gets the same value, so several terms widen the search over
                 // several fields with one pattern instead of each term having its own value.
-                sb.Append("&").Append(HttpUtility.UrlEncode(queryTerm)).Append("=").Append(HttpUtility.UrlEncode(searchValue.ToString()));
+                url.Append("&").Append(HttpUtility.UrlEncode(queryTerm)).Append("=").Append(HttpUtility.UrlEncode(searchValue.ToString()));
             }
-            return sb.ToString();
+            return url.ToString();
         }
 
         public event CredentialsChangedEventHandler CredentialsChanged;
